@@ -1,0 +1,7 @@
+using UnityEngine;
+
+class CustomCameraEffect{
+    public MonoBehaviour effect;
+    public float startTime;
+    public float endStateStartTime;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class UINewInviteFriends : UIWindow
+{
+    public UINewInviteFriends():base()
+    {
+    }
+}

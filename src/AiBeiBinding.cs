@@ -5,7 +5,6 @@ using com.yifu;
 using com.ms.win;
 using com.utils;
 
-using LandeTro;
 
 
 public class AiBeiBinding : MonoBehaviour, PayImplement

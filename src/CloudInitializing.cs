@@ -26,7 +26,8 @@ public class CloudInitializing : MonoBehaviour
 	
 	void Awake()
 	{
-		Url = GetUrlByServerType(ServerType);
+		if (string.IsNullOrEmpty(Url)) // a Url set beforehand (the host's or a test's setting) wins over the fixed addresses
+			Url = GetUrlByServerType(ServerType);
 		Token=DB.GetString("kiitoken");
 	}
 

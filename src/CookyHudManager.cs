@@ -3,16 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using GameEnums;
-using GameVars;
-using UI;
 
-using FolkExtension;
-using SocialPlatforms;
 
-using PurchasedItemDict = System.Collections.Generic.Dictionary<GameEnums.PurchasedItem, int>;
-using PurchasedItemList = System.Collections.Generic.List<GameEnums.PurchasedItem>;
-using TCoolCellDict = System.Collections.Generic.Dictionary<GameEnums.CoolCellType, int>;
 
 public class CookyHudManager : HudManager {
 	UILabel m_heartTime;

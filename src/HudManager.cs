@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using KiiCorp.Cloud.Storage;
 using GameAnalyticsSDK.Wrapper;
 using System.Linq;
 using UnityEngine;

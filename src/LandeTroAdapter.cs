@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using LandeTro;
 
 public class LandeTroAdapter:AdsAdapter
 {

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DataTable;
 using HedgehogTeam.EasyTouch;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using DataTableV530;
 
 /// <summary>
 /// Map controller.
@@ -23,7 +21,10 @@ public class MapController
         MoveToBlocker,
         MoveToPortal,
         StartMapFtue,
-        FlyBird
+        FlyBird,
+        // the head stands at its stage, no move going on (MapUI/CookyMapUI pop queued windows then)
+        Stage = None,
+        START = None
     }
 
 
@@ -2052,6 +2053,7 @@ public class MapController
     {
         UnReached,
         Available,
-        Passed
+        Passed,
+        NotArrived = UnReached
     }
 }

@@ -5,6 +5,7 @@ using BestHTTP;
 using GameAnalyticsSDK.Wrapper;
 using Newtonsoft.Json;
 using UnityEngine;
+using static UnityEngine.Object;
 
 // ReSharper disable once CheckNamespace
 public class Match3Application : BaseApplication
@@ -119,6 +120,7 @@ public class Match3Application : BaseApplication
         hudObj.transform.localPosition = new Vector3(0, 0, 0);
         hudObj.transform.localScale = new Vector3(1, 1, 1);
         hudObj.name = "UIHud";
+        new CookyHudManager();
     }
 
     protected override void DoFixedUpdate()

@@ -476,7 +476,7 @@ public class PaymentManager
         {
             try
             {
-                var gifts = CapsConfig.GiftBags.Where(p => p.type == PurchaseProductType.GiftBag && p.PayIndex == m_currentPayingItem.PayIndex).ToList();
+                var gifts = CapsConfig.GiftBags.Where(p => p.type == (int)PurchaseProductType.GiftBag && p.PayIndex == m_currentPayingItem.PayIndex).ToList();
                 if (gifts.Count > 0)
                 {
                     for (int i = 0; i < gifts[0].Rewards.Items.Count; i++)

@@ -396,13 +396,13 @@ public class PetManager : BaseManager
     public PetObj DrawHidenPet()
     {
         var lastPets = new List<PetEnum>();
-        foreach (var pet in PetsList.Where(p => p.weight > 0))
+        foreach (var data in PetsList.Where(p => p.weight > 0))
         {
-            if (MyPets.ContainsKey(pet.id))
+            if (MyPets.ContainsKey(data.id))
             {
                 continue;
             }
-            lastPets.AddRange(m_weightsIds.Where(p => p == pet.id));
+            lastPets.AddRange(m_weightsIds.Where(p => p == data.id));
         }
         if (lastPets.Count == 0)
         {

@@ -12,6 +12,7 @@ public enum SocialLoginState
     Failed,
     Logouting,
     BadNetwork,
+    None = UnLogin,
 }
 
 public class SocialLoginManager

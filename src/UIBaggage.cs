@@ -2,16 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System;
-using BaseApplication;
-using BaseApplication.BaseState;
-using LordaDex;
-using LordaDex.Threading;
 using Newtonsoft.Json;
-using TDTK;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using KiiCorp.Cloud.Storage;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Wrapper;
 
@@ -188,7 +182,7 @@ public class UIBaggage : UIWindow
 
     public static string GetTimeCountDownString(TimeSpan span)
     {
-        if(GameEnviroment.Instance.CurLanguage == SystemLanguage.Afrikaans)
+        if(GameEnviroment.Instance.CurLanguage == Language.Chinese)
         {
             return StringHelper.GetTimeCountDownString(span);
         }

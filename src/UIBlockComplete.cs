@@ -1,14 +1,8 @@
 using System.Linq;
-using BaseApplication;
-using BaseApplication.BaseState;
-using LordaDex;
-using LordaDex.Threading;
 using Newtonsoft.Json;
-using TDTK;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using KiiCorp.Cloud.Storage;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Wrapper;
 

@@ -1,16 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using BaseApplication;
-using BaseApplication.BaseState;
-using LordaDex;
-using LordaDex.Threading;
 using Newtonsoft.Json;
-using TDTK;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using KiiCorp.Cloud.Storage;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Wrapper;
 

@@ -541,7 +541,7 @@ public class UIChallengeList : UIWindow {
 		UILoading.ShowLoading(delegate {
 			HideWindow(true);
 			PetManager.Singleton.LoadPetsForGame ();
-			BaseApplication.BaseSingleton.ChangeStateNextFrame (TStateEnum.Game);
+			BaseApplication.BaseSingleton.ChangeStateNextFrame ((int)TStateEnum.Game);
 			CameraEffectManager.Singleton.EndBlurRapid();
 			GlobalVars.EnterGame ();
 		}, 20f);

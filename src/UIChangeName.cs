@@ -1,7 +1,6 @@
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SocialLogin;
 
 public class UIChangeName : UIWindow
 {

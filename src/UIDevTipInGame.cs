@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using SydaTor;
 
 public class UIDevTipInGame : UIWindow
 {

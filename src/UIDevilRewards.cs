@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SydaTor;
 using System;
 
 public class UIDevilRewards : UIWindow

@@ -1,4 +1,3 @@
-using BaseFramework;
 using UnityEngine;
 
 public class UIGetItem : UIWindow

@@ -1,4 +1,3 @@
-using Kii;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -593,7 +593,7 @@ public class UIStageInfo : UIWindow
             HudManager.Instance.HideAllItem();
             UILoading.ShowLoading(() =>
             {
-                BaseApplication.BaseSingleton.ChangeStateNextFrame(StateEnum.Game);
+                BaseApplication.BaseSingleton.ChangeStateNextFrame((int)StateEnum.Game);
                 CameraEffectManager.Singleton.EndBlurRapid();
                 GlobalVars.EnterGame();
             });

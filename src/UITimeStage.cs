@@ -256,7 +256,7 @@ public class UITimeStage : UIWindow
                 m_btnCloseDark.gameObject.SetActive(!m_collectReward);
                 if (m_collectReward)
                 {
-                    HudManager.Instance.SetShowItem(true, false, false, true, false, false);
+                    HudManager.Instance.SetShowItem(true, false, false, true, false, false, false);
                     FlyEffectManager.Singleton.AddTweenerAnim("TimeBoxShowCollectBtn", m_btnCollect.transform, maxtime);
                 }
             });

@@ -1,5 +1,4 @@
 using UnityEngine;
-using LandeTro;
 
 public class ZhongLeBinding:MBSingleton<ZhongLeBinding>,PayImplement
 {

@@ -1,0 +1,9 @@
+/// <summary>
+/// How a friend came into the friend list.
+/// </summary>
+public enum KiiFriendEnterMode
+{
+    Request,
+    Invite,
+    Social,
+}

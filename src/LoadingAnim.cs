@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>The turning loading icon.</summary>
+public class LoadingAnim : MonoBehaviour
+{
+    public float DegreesPerSecond = 360f;
+
+    void Update()
+    {
+        transform.localRotation = Quaternion.Euler(0f, 0f, -DegreesPerSecond * Time.time);
+    }
+}

@@ -1,0 +1,7 @@
+public enum UIWindowStateEnum
+{
+    Hide,
+    PlayingShowEffect,
+    Show,
+    PlayingHideEffect,
+}

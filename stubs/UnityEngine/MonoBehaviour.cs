@@ -1,0 +1,44 @@
+// Stand-in for UnityEngine.MonoBehaviour (Unity engine): script base; coroutines and Invoke timers run in EngineLoop.Frame().
+using System;
+using System.Collections;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool m_Awoken, m_Started, m_EnableSent;
+        public bool useGUILayout { get; set; } = true;
+        public static void print(object message) => Debug.Log(message);
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) return null;
+            if (m_Destroyed || m_GameObject == null || !m_GameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            return EngineLoop.StartCoroutine(this, routine);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var r = Messages.Invoke(this, methodName, value) as IEnumerator;
+            if (r == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            var c = StartCoroutine(r); if (c != null) c.m_MethodName = methodName; return c;
+        }
+        public Coroutine StartCoroutine_Auto(IEnumerator routine) => StartCoroutine(routine);
+        public void StopCoroutine(Coroutine routine) => EngineLoop.StopCoroutines(this, c => c == routine);
+        public void StopCoroutine(IEnumerator routine) => EngineLoop.StopCoroutines(this, c => c.m_Routine == routine);
+        public void StopCoroutine(string methodName) => EngineLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
+        public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
+
+        // Invoke timers run on game time (Time.time), also while the behaviour is disabled, as in Unity.
+        public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
+        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
+    }
+}

@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.Resources (Unity engine): text files from <app>/Resources/<path>.*; any other asset is a blank open placeholder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
+        static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        static string FindFile(string path)
+        {
+            var full = Path.Combine(Root, path.Replace('\\', '/'));
+            var dir = Path.GetDirectoryName(full);
+            if (!Directory.Exists(dir)) return null;
+            foreach (var f in Directory.GetFiles(dir, Path.GetFileName(full) + ".*"))
+                if (Path.GetFileNameWithoutExtension(f) == Path.GetFileName(full)) return f;
+            return null;
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            var type = systemTypeInstance ?? typeof(Object);
+            string key = type.Name + ":" + path;
+            if (s_Loaded.TryGetValue(key, out var o) && o) return o;
+            var file = FindFile(path);
+            if (file != null && type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+            else if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(Path.GetFileName(path), true) { IsOpen = true };
+            else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                o = new GameObject(Path.GetFileName(path), true) { IsOpen = true }.GetComponent(type);
+            else if (type == typeof(Texture2D) || type == typeof(Texture)) o = new Texture2D(2, 2) { name = Path.GetFileName(path) };
+            else if (type == typeof(Material)) o = new Material { name = Path.GetFileName(path) };
+            else return null;
+            s_Loaded[key] = o;
+            return o;
+        }
+        public static Object[] LoadAll(string path) => new Object[0];
+        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
+        public static void UnloadAsset(Object assetToUnload) { }
+    }
+}

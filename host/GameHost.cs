@@ -68,7 +68,9 @@ public class GameHost
         new GameObject("LoadingHead");
         new GameObject("LoadingBar").AddComponent<UISprite>();
 
-        new GameObject("GlobalObject").AddComponent<Match3AppLauncher>();
+        var global = new GameObject("GlobalObject");
+        global.AddComponent<CookyNotification>();
+        global.AddComponent<Match3AppLauncher>();
         EngineLoop.Frame();
     }
 

@@ -1,8 +1,6 @@
 /// <summary>
-/// The achievement list tab an achievement shows in (column 7 of Archivement.txt).
+/// The kind of an achievement (column 7 of Archivement.txt: 0 normal, 1 challenge).
 /// </summary>
 public enum ArchivementType
 {
-    Normal,
-    Challenge,
 }

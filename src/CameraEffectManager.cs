@@ -8,8 +8,8 @@ public class CameraEffectManager
 {
     public static float BaseFOV = 28f;
     public static float FocusFOV = 24f;
-    public const float BlurTime = 0.3f;
-    public const float MaskAlpha = 0.6f;
+    private const float BlurTime = 0.3f;
+    private const float MaskAlpha = 0.6f;
 
     public static CameraEffectManager Singleton { get; private set; }
 

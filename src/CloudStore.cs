@@ -274,6 +274,17 @@ public class CloudStore
         }, null);
     }
 
+    /// <summary>Players whose name is nameOrNumberId, or whose number (NumberId) it is.</summary>
+    public void FindUser(string nameOrNumberId, Action<List<CloudGameUser>> onFound, Action onError)
+    {
+        long number;
+        var clause = long.TryParse(nameOrNumberId, out number)
+            ? CloudClause.Or(CloudClause.Equals("displayName", nameOrNumberId), CloudClause.Equals("internalUserID", number))
+            : CloudClause.Equals("displayName", nameOrNumberId);
+        Query<CloudPublicData>(CloudPublicData.BucketName, new CloudQuery(clause),
+            list => onFound(list.Select(CloudGameUser.FromPublicData).ToList()), onError);
+    }
+
     /// <summary>Forgets the local progress (the synced LocalUser fields and the statistics kept in DB).</summary>
     public void ClearLocalProgress()
     {
@@ -393,7 +404,8 @@ public class CloudStore
 
     #region challenge
 
-    void LoadRooms(Action<List<CloudRoom>> onSuccess, Action onError)
+    /// <summary>Loads the challenge rooms (kept in ChallengeManager.ChallengeRooms).</summary>
+    internal void LoadRooms(Action<List<CloudRoom>> onSuccess, Action onError)
     {
         Query<CloudRoom>(CloudRoom.BucketName, null, rooms =>
         {

@@ -8,8 +8,8 @@ using UnityEngine;
 /// </summary>
 public class FlyEffectManager
 {
-    public const float FlyTime = 0.8f;
-    public const float TweenerAnimTime = 0.3f;
+    private const float FlyTime = 0.8f;
+    private const float TweenerAnimTime = 0.3f;
 
     public static FlyEffectManager Singleton { get; private set; }
 

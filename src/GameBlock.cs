@@ -7,7 +7,7 @@ using UnityEngine;
 public class GameBlock : LogicBlock
 {
     public Transform m_blockTransform;
-    public Vector3 m_targetPos;
+    Vector3 m_targetPos;
     UISprite m_sprite;
     UILabel m_bombLabel;
 

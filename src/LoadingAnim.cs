@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>The turning loading icon.</summary>
 public class LoadingAnim : MonoBehaviour
 {
-    public float DegreesPerSecond = 360f;
+    private const float DegreesPerSecond = 360f;
 
     void Update()
     {

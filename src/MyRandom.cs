@@ -9,11 +9,11 @@ public class MyRandom
     public MyRandom(int seed)
     {
         m_state = (ulong)(uint)seed;
-        Next();
+        NextBits();
     }
 
     /// <summary>A number in [0, 2^31).</summary>
-    public int Next()
+    int NextBits()
     {
         m_state = m_state * 6364136223846793005UL + 1442695040888963407UL;
         return (int)(m_state >> 33);
@@ -35,6 +35,6 @@ public class MyRandom
 
     public double NextDouble()
     {
-        return Next() / 2147483648.0;
+        return NextBits() / 2147483648.0;
     }
 }

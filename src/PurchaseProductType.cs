@@ -1,9 +1,7 @@
 /// <summary>
-/// The kind of a gift bag (GiftBag.type): a plain gift bag, a time bag (coins, UIGiftTime), a limited bag (BuyCount).
+/// The kind of a gift bag (GiftBag.type; 1 and 2 are time and limited bags, see GiftBag).
 /// </summary>
 public enum PurchaseProductType
 {
     GiftBag,
-    TimeBag,
-    LimitBag,
 }

@@ -94,7 +94,7 @@ public class RankManager
             CurrChallengeUserCount = list.Count;
             MyRank = list.FindIndex(p => p.UserId == user.Account) + 1;
             if (today)
-                SaveRoomTop3(room);
+                CloudStore.Instance.LoadRooms(rooms => SaveRoomTop3(rooms, room), null);
             else
                 user.ChallengeRank = MyRank;
             CurLoadingState = LoadingState.Succeed;
@@ -104,9 +104,9 @@ public class RankManager
     }
 
     // Keeps the room's best three (shown in the room list) in step with the ranking.
-    void SaveRoomTop3(int roomId)
+    void SaveRoomTop3(List<CloudRoom> rooms, int roomId)
     {
-        var room = ChallengeManager.ChallengeRooms == null ? null : ChallengeManager.ChallengeRooms.Find(r => r.RoomId == roomId);
+        var room = rooms.Find(r => r.RoomId == roomId);
         if (room == null)
             return;
         var top3 = new JArray(m_rankList.Take(3).Select(p => new JObject { ["ChallengeName"] = p.ChallengeName, ["HeadUrl"] = p.HeadUrl }));

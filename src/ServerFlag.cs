@@ -68,6 +68,12 @@ public class ServerFlag
         return string.Empty;
     }
 
+    /// <summary>The flag's value, or null when the server set none.</summary>
+    public object GetConfigByName(string name)
+    {
+        return ContainsKey(name) ? m_serverExtend[name] : null;
+    }
+
     public void Dump()
     {
     }

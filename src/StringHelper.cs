@@ -6,7 +6,7 @@ using System.Text;
 /// <summary>
 /// Text helpers: count-down times, Chinese numerals, int arrays as text (the cloud keeps them as "1,2,3").
 /// </summary>
-public class StringHelper
+public static class StringHelper
 {
     const string ChineseDigits = "零一二三四五六七八九";
     const string ChineseUnits = " 十百千";
@@ -50,7 +50,8 @@ public class StringHelper
         return string.Format("{0:D2}:{1:D2}:{2:D2}", (int)span.TotalHours, span.Minutes, span.Seconds);
     }
 
-    public static string GetTimeCountDownString(int seconds)
+    /// <summary>Seconds as a count-down (90.GetTimeCountDownString() is "00:01:30").</summary>
+    public static string GetTimeCountDownString(this int seconds)
     {
         return GetTimeCountDownString(TimeSpan.FromSeconds(seconds));
     }

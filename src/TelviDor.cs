@@ -817,7 +817,7 @@ public class TelviDor : MBSingleton<TelviDor>
         AdPlatform platform = AdPlatform.none;
         
         AdId ad = null;
-        AdsRuleState adsRule;
+        AdsRuleState adsRule = AdsRuleState.Closed;
         if ((platform = GetPriority(AdType.Insert,insertId))!=AdPlatform.none)
         {
             if (FindState(platform,AdType.Insert, AdState.Loaded, insertId))

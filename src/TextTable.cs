@@ -1,12 +1,6 @@
 /// <summary>
-/// The table of the game's texts; created once at start (the texts themselves come from Localization).
+/// The table of the game's texts, made once at start; the texts themselves come from Localization.
 /// </summary>
 public class TextTable
 {
-    public static TextTable Singleton { get; private set; }
-
-    public TextTable()
-    {
-        Singleton = this;
-    }
 }

@@ -19,6 +19,15 @@ public static class TypeExtend
         return double.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : 0;
     }
 
+    /// <summary>The decimal number in the text ("0.5"), 0 when there is none.</summary>
+    public static float ToSingle(this string s)
+    {
+        float f;
+        return s != null && float.TryParse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out f) ? f : 0f;
+    }
+
+    public static bool IsNullOrWhiteSpace(this string s) { return string.IsNullOrWhiteSpace(s); }
+
     public static int ToInt(this Enum e) { return Convert.ToInt32(e); }
 
     public static int ToInt(this int i) { return i; }

@@ -179,7 +179,7 @@ public class UINoMoreHearts : UIWindow
                             GameAnalyticsSDK.Wrapper.GA_Wrapper.AddResourceEvent(GameAnalyticsSDK.GAResourceFlowType.Source, "Heart", 1f, "Ads", "Limit_1_Hour");
                             GameAnalyticsSDK.Wrapper.GA_Wrapper.AddDesignEvent("Ads:GetLimitHeart");
                         }
-                        HudManager.Instance.FlyItem(PurchasedItem.Item_InfiniteHeart, m_mapHeartFront.transform, 1);
+                        HudManager.Instance.FlyItem(PurchasedItem.Item_InfiniteHeart, m_mapHeartFront.transform, 1, null);
                     }
                     else 
                     {

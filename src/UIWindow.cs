@@ -15,7 +15,7 @@ public class UIWindow
         UICamera,
     }
 
-    public const float EffectTime = 0.3f;
+    private const float EffectTime = 0.3f;
 
     public GameObject mUIObject;
     public string prefabName;

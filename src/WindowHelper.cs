@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public static class WindowHelper
 {
-    public const float LoadingTimeOut = 15f;
+    private const float LoadingTimeOut = 15f;
 
     class Loading
     {

@@ -11,7 +11,5 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
 
         public static implicit operator int(ObscuredInt value) { return value.m_value; }
-
-        public override string ToString() { return m_value.ToString(); }
     }
 }

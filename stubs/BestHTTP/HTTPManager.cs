@@ -6,7 +6,15 @@ namespace BestHTTP
 {
     public static class HTTPManager
     {
+        static int s_inFlight;
+
         public static bool KeepAliveDefaultValue { get; set; }
+
+        /// <summary>Requests sent whose answer (or failure) has not come yet; a host may wait for 0 between frames.</summary>
+        public static int RequestsInFlight
+        {
+            get { return System.Threading.Volatile.Read(ref s_inFlight); }
+        }
 
         static HTTPManager()
         {
@@ -16,11 +24,16 @@ namespace BestHTTP
         public static HTTPRequest SendRequest(HTTPRequest request)
         {
             request.State = HTTPRequestStates.Queued;
-            HttpClientBridge.Send(request, () => UnityEngine.EngineLoop.Post(() =>
+            System.Threading.Interlocked.Increment(ref s_inFlight);
+            HttpClientBridge.Send(request, () =>
             {
-                if (request.Callback != null)
-                    request.Callback(request, request.Response);
-            }));
+                UnityEngine.EngineLoop.Post(() =>
+                {
+                    if (request.Callback != null)
+                        request.Callback(request, request.Response);
+                });
+                System.Threading.Interlocked.Decrement(ref s_inFlight);
+            });
             return request;
         }
     }

@@ -1,5 +1,5 @@
-// Stand-in for the Facebook Unity SDK (Facebook.Unity.FB): initialised, never logged in (a login answers cancelled at
-// once); app events are logged as one Debug.Log line each and nothing is sent.
+// Stand-in for the Facebook Unity SDK (Facebook.Unity.FB): initialised, never logged in (a login answers cancelled on
+// the next frame); app events are logged as one Debug.Log line each and nothing is sent.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,12 +28,12 @@ namespace Facebook.Unity
         public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             Debug.Log("[Facebook] login: cancelled (no Facebook here)");
-            if (callback != null) callback(new CancelledLogin());
+            if (callback != null) EngineLoop.Post(() => callback(new CancelledLogin()));
         }
 
         public static void LogOut() { }
 
-        public static void LogPurchase(float logPurchase, string currency = null)
+        public static void LogPurchase(float logPurchase, string currency)
         {
             Debug.Log("[Facebook] LogPurchase " + logPurchase + " " + currency);
         }

@@ -4,9 +4,9 @@ using UnityEngine;
 
 namespace GameAnalyticsSDK
 {
-    public enum GAResourceFlowType { Undefined = 0, Source = 1, Sink = 2 }
+    public enum GAResourceFlowType { Source = 1, Sink = 2 }
 
-    public enum GAProgressionStatus { Undefined = 0, Start = 1, Complete = 2, Fail = 3 }
+    public enum GAProgressionStatus { Start = 1, Complete = 2, Fail = 3 }
 
     public static class GameAnalytics
     {

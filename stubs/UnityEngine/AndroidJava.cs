@@ -11,9 +11,7 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) => default(T);
         public T Get<T>(string fieldName) => default(T);
-        public void Set<T>(string fieldName, T val) { }
         public T GetStatic<T>(string fieldName) => default(T);
-        public void SetStatic<T>(string fieldName, T val) { }
         public IntPtr GetRawObject() => IntPtr.Zero;
         public IntPtr GetRawClass() => IntPtr.Zero;
         public void Dispose() { }
@@ -24,7 +22,7 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
-    public struct jvalue { public IntPtr l; }
+    public struct jvalue { }
 
     public static class AndroidJNI
     {

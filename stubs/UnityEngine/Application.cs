@@ -10,20 +10,11 @@ namespace UnityEngine
         public static string persistentDataPath { get { return s_Persistent; } set { s_Persistent = Path.GetFullPath(value); } }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(persistentDataPath, "cache");
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static bool isPlaying => true;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static string identifier { get; set; } = "com.example.match3";
-        public static string bundleIdentifier => identifier;
-        public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Match3";
-        public static string companyName { get; set; } = "";
-        public static string unityVersion => "5.6.0f1";
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void Quit() { EngineLoop.QuitRequested = true; }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
@@ -32,7 +23,7 @@ namespace UnityEngine
     public enum RuntimePlatform
     {
         OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11,
-        LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17
+        LinuxPlayer = 13
     }
 
     public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }

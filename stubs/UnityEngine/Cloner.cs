@@ -33,7 +33,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(src.name, true) { IsOpen = src.IsOpen, tag = src.tag, layer = src.layer, isStatic = src.isStatic };
+            var g = new GameObject(src.name, true) { IsOpen = src.IsOpen, tag = src.tag };
             g.m_ActiveSelf = src.m_ActiveSelf;
             var st = src.transform; var t = g.transform;
             t.localPosition = st.localPosition; t.localRotation = st.localRotation; t.localScale = st.localScale;

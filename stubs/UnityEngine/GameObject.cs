@@ -16,12 +16,9 @@ namespace UnityEngine
         // Open objects (placeholder prefabs and their copies): Find creates missing children, GetComponent adds missing components.
         public bool IsOpen { get; set; }
         public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, false) { foreach (var t in components) AddComponent(t); }
         internal GameObject(string name, bool asset)
         {
             this.name = name; m_Asset = asset;
@@ -32,12 +29,9 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null ? !m_Asset : m_Transform.m_Parent.m_GameObject.activeInHierarchy);
         internal bool IsAsset { get { var t = m_Transform; while (t.m_Parent != null) t = t.m_Parent; return t.m_GameObject.m_Asset; } }
         public void SetActive(bool value) { if (m_ActiveSelf == value) return; m_ActiveSelf = value; EngineLoop.RefreshActive(this); }
-        public void SetActiveRecursively(bool state) { foreach (var t in GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(state); }
-        public bool CompareTag(string t) => tag == t;
 
         // --- components ---
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -56,16 +50,8 @@ namespace UnityEngine
             foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c;
             return CanOpenAdd(type) ? AddComponent(type) : null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_Components) if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component) { component = (T)(object)Existing(typeof(T)); return component != null; }
         Component Existing(Type type) { foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) return c; return null; }
-        public T[] GetComponents<T>() => m_Components.Where(c => c is T && !c.m_Destroyed).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Components.Where(c => type.IsInstanceOfType(c) && !c.m_Destroyed).ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
         // depth first over this object and its children; inactive ones only when asked
         internal void Collect(Type type, bool includeInactive, List<Component> into, bool firstOnly)
@@ -82,19 +68,10 @@ namespace UnityEngine
             var l = new List<Component>(); Collect(type, includeInactive, l, true);
             return l.Count > 0 ? l[0] : CanOpenAdd(type) ? AddComponent(type) : null;
         }
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
         {
             var l = new List<Component>(); Collect(type, includeInactive, l, false); return l.ToArray();
-        }
-        public T GetComponentInParent<T>() { for (var t = m_Transform; t != null; t = t.m_Parent) { var c = t.m_GameObject.Existing(typeof(T)); if (c != null && t.gameObject.activeInHierarchy) return (T)(object)c; } return default(T); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = m_Transform; t != null; t = t.m_Parent) if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.m_GameObject.GetComponents<T>());
-            return l.ToArray();
         }
 
         // --- messages ---
@@ -115,21 +92,6 @@ namespace UnityEngine
                 if (c is MonoBehaviour b && !b.m_Destroyed && Messages.Send(b, methodName, value)) any = true;
             return any;
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool any = false;
-            for (var t = m_Transform; t != null; t = t.m_Parent) any |= t.m_GameObject.Deliver(methodName, value);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-        {
-            bool any = false;
-            foreach (var t in GetComponentsInChildren<Transform>(false)) any |= t.m_GameObject.Deliver(methodName, parameter);
-            if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
 
         // --- scene search (active objects only) ---
         public static GameObject Find(string name)
@@ -146,9 +108,5 @@ namespace UnityEngine
                 }
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) { var a = FindGameObjectsWithTag(tag); return a.Length > 0 ? a[0] : null; }
-        public static GameObject[] FindGameObjectsWithTag(string tag) =>
-            EngineLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => t.m_GameObject).Where(g => g.tag == tag).ToArray();
     }
 }

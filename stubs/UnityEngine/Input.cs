@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3 }
 
     public struct Touch
     {
@@ -38,20 +38,10 @@ namespace UnityEngine
         public static bool GetKey(KeyCode k) => s_Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => s_Down.Contains(k);
         public static bool GetKeyUp(KeyCode k) => s_Up.Contains(k);
-        public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
         public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         public static Vector3 mousePosition => s_Mouse;
-        public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
-        public static Vector3 acceleration => Vector3.zero;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool touchSupported => true;
 
         // the mouse is the one finger
         public static int touchCount => GetMouseButton(0) || GetMouseButtonUp(0) ? 1 : 0;
@@ -61,6 +51,5 @@ namespace UnityEngine
                 : s_Delta.sqrMagnitude > 0f ? TouchPhase.Moved : TouchPhase.Stationary;
             return new Touch { fingerId = 0, position = s_Mouse, deltaPosition = s_Delta, deltaTime = Time.deltaTime, tapCount = 1, phase = phase };
         }
-        public static Touch[] touches => touchCount > 0 ? new[] { GetTouch(0) } : new Touch[0];
     }
 }

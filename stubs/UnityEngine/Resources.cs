@@ -38,9 +38,6 @@ namespace UnityEngine
             s_Loaded[key] = o;
             return o;
         }
-        public static Object[] LoadAll(string path) => new Object[0];
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 }

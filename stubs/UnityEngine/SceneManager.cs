@@ -4,6 +4,5 @@ namespace UnityEngine.SceneManagement
     public static class SceneManager
     {
         public static AsyncOperation LoadSceneAsync(string sceneName) { Debug.Log("LoadScene " + sceneName); return new AsyncOperation { isDone = true }; }
-        public static void LoadScene(string sceneName) => LoadSceneAsync(sceneName);
     }
 }

@@ -1,8 +1,5 @@
 // Stand-in for UnityEngine.UI (Unity's uGUI): ten game files import the namespace but use none of its names; Text keeps the namespace present.
 namespace UnityEngine.UI
 {
-    public class Text : Behaviour
-    {
-        public string text { get; set; }
-    }
+    public class Text : Behaviour { }
 }

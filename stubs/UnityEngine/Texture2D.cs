@@ -35,10 +35,6 @@ namespace UnityEngine
             return false;
         }
         public byte[] EncodeToJPG() => (byte[])m_Data.Clone();
-        public byte[] EncodeToJPG(int quality) => EncodeToJPG();
-        public byte[] EncodeToPNG() => (byte[])m_Data.Clone();
         public void Compress(bool highQuality) { }
-        public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
     }
 }

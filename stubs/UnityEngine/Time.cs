@@ -9,15 +9,10 @@ namespace UnityEngine
         static float s_TimeScale = 1f;
 
         public static float time => (float)s_Time;
-        public static float timeSinceLevelLoad => (float)s_Time;
         public static float deltaTime => s_DeltaTime;
-        public static float smoothDeltaTime => s_DeltaTime;
-        public static float unscaledTime => (float)s_Unscaled;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static float fixedTime => (float)s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = value < 0f ? 0f : value; } }
         public static int frameCount => s_FrameCount;
     }

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         static readonly HttpClient s_Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
         volatile bool m_Done;
@@ -37,12 +37,9 @@ namespace UnityEngine
                 m_Done = true;
             });
         }
-        public bool isDone => m_Done;
         public override bool keepWaiting => !m_Done;
-        public float progress => m_Done ? 1f : 0f;
         public byte[] bytes => m_Bytes;
         public string text => Encoding.UTF8.GetString(m_Bytes);
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(m_Bytes); return t; } }
-        public void Dispose() { }
     }
 }

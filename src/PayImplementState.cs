@@ -1,0 +1,9 @@
+/// <summary>
+/// Where a PayImplement's initialisation is: PaymentManager.Pay waits while Initing and initialises again after InitFailue.
+/// </summary>
+public enum PayImplementState
+{
+    Initing,
+    InitSuccess,
+    InitFailue,
+}

@@ -1,0 +1,20 @@
+/// <summary>
+/// The bottom of the stage window on the first stages (up to 12): how many stages are left to the gift the
+/// player gets at stage 12.
+/// </summary>
+public class UIGiftGuide : UIWindow
+{
+    const int GiftStage = 12;
+
+    public override UIWindowManager.Anchor GetDefaultAnchor()
+    {
+        return UIWindowManager.Anchor.Bottom;
+    }
+
+    public override void OnShow()
+    {
+        base.OnShow();
+        int left = GiftStage - LocalUser.Current.FinishedStageCount;
+        GetChildComponent<UILabel>("GuideLabel").text = string.Format(Localization.Get("GiftGuideTip"), left > 0 ? left : 0);
+    }
+}

@@ -71,7 +71,17 @@ public class GameHost
         var global = new GameObject("GlobalObject");
         global.AddComponent<CookyNotification>();
         global.AddComponent<Match3AppLauncher>();
+        Frame();
+    }
+
+    // One frame; then, as a real device's network would have answered by the time game time moved on, the host waits
+    // for the cloud requests in flight (frames run far faster than wall time here).
+    static void Frame()
+    {
         EngineLoop.Frame();
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (BestHTTP.HTTPManager.RequestsInFlight > 0 && DateTime.UtcNow < until)
+            System.Threading.Thread.Sleep(1);
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -108,14 +118,14 @@ public class GameHost
                 });
             case "back":
                 Input.SetKey(KeyCode.Escape, true);
-                EngineLoop.Frame();
+                Frame();
                 Input.SetKey(KeyCode.Escape, false);
-                EngineLoop.Frame();
+                Frame();
                 return true;
             case "pause":
             case "resume":
                 EngineLoop.Pause(parts[0] == "pause");
-                EngineLoop.Frame();
+                Frame();
                 return true;
             case "screen":
                 Screen();
@@ -131,7 +141,7 @@ public class GameHost
     public void Wait(float seconds)
     {
         for (int i = (int)Math.Round(seconds / EngineLoop.FrameTime); i > 0 && !EngineLoop.QuitRequested; i--)
-            EngineLoop.Frame();
+            Frame();
     }
 
     bool With(string[] parts, Action<GameObject> act)
@@ -143,7 +153,7 @@ public class GameHost
             return false;
         }
         act(go);
-        EngineLoop.Frame();
+        Frame();
         return true;
     }
 
@@ -158,7 +168,7 @@ public class GameHost
     {
         Physics.TouchTarget = go.TryGetComponent(out Collider c) ? c : go.AddComponent<BoxCollider>();
         EasyTouch.RaiseSimpleTap(new Gesture { position = ScreenPos(go), pickedObject = go });
-        EngineLoop.Frame();
+        Frame();
         Physics.TouchTarget = null;
     }
 
@@ -168,13 +178,13 @@ public class GameHost
         Vector2 a = ScreenPos(from), b = ScreenPos(to);
         Input.SetMouse(a, true);
         EasyTouch.RaiseSwipeStart(new Gesture { position = a, pickedObject = from });
-        EngineLoop.Frame();
+        Frame();
         for (int i = 1; i <= 5; i++)
         {
             var p = Vector2.Lerp(a, b, i / 5f);
             Input.SetMouse(p, true);
             EasyTouch.RaiseSwipe(new Gesture { position = p, deltaPosition = (b - a) / 5f, pickedObject = from });
-            EngineLoop.Frame();
+            Frame();
         }
         Input.SetMouse(b, false);
         EasyTouch.RaiseSwipeEnd(new Gesture { position = b, pickedObject = from });

@@ -126,6 +126,10 @@ public class GameLogic
         }
         if (IsChallenge)
         {
+            if (ChallengeManager.CurrChallengeProgress == 0)
+            {
+                ChallengeManager.CurrChallengeScore = 0;
+            }
             UIGameChallengeHead head = UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>();
             head.Reset();
             head.SetChallengeScore(ChallengeManager.CurrChallengeScore);
@@ -368,21 +372,20 @@ public class GameLogic
 
     void OnSwapEnd()
     {
-        if (!m_forceExchange && !IsMatchAt(m_first) && !IsMatchAt(m_second))
+        Position first = m_first;
+        m_first = Position.UnAvailablePos;
+        if (!m_forceExchange && !IsMatchAt(first) && !IsMatchAt(m_second))
         {
-            Swap(m_first, m_second);
+            Swap(first, m_second);
             m_history.Pop();
             m_phase = Phase.SwapBack;
+            return;
         }
-        else
+        m_phase = Phase.Fall;
+        if (!m_forceExchange)
         {
-            if (!m_forceExchange)
-            {
-                SpendStep();
-            }
-            m_phase = Phase.Fall;
+            SpendStep();
         }
-        m_first = Position.UnAvailablePos;
     }
 
     void SpendStep()
@@ -520,14 +523,14 @@ public class GameLogic
             eaten[b.color] = n + 1;
             LastGetProgressPos = p;
         }
+        m_timer = EatTime;
+        m_phase = Phase.Eat;
         m_progress += total;
         HeadChangeProgress(total);
         foreach (KeyValuePair<TBlockColor, int> kv in eaten)
         {
             Collect(kv.Key, kv.Value);
         }
-        m_timer = EatTime;
-        m_phase = Phase.Eat;
     }
 
     void Collect(TBlockColor color, int count)
@@ -672,10 +675,10 @@ public class GameLogic
         if (PlayingStageData.StepLimit > 0)
         {
             PlayingStageData.StepLimit--;
-            HeadChangeStep();
             m_progress += StepBonusScore;
-            HeadChangeProgress(StepBonusScore);
             m_timer = SugarCrushStepTime;
+            HeadChangeStep();
+            HeadChangeProgress(StepBonusScore);
         }
         else
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame and friends (Unity engine).
+// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame and CustomYieldInstruction (Unity engine): what a coroutine can wait for; EngineLoop runs them.
 using System.Collections;
 
 namespace UnityEngine

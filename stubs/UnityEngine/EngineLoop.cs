@@ -31,7 +31,8 @@ namespace UnityEngine
             foreach (var b in s_Behaviours.ToArray())
                 if (!b.m_Destroyed && b.m_EnableSent && (!started || b.m_Started)) yield return b;
         }
-        static void Each(string message, bool started = true) { foreach (var b in Live(started)) if (b.m_EnableSent && !b.m_Destroyed) Messages.Lifecycle(b, message); }
+        // each started behaviour still enabled and active when its turn comes
+        static void Each(string message) { foreach (var b in Live(true)) if (b.m_EnableSent && !b.m_Destroyed) Messages.Lifecycle(b, message); }
 
         public static void Frame()
         {

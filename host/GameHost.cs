@@ -64,6 +64,12 @@ public class GameHost
         ui.AddComponent<UIRoot>();
         Child(ui, "CameraUI").AddComponent<Camera>();
         Child(ui, "CenterAnchor").AddComponent<UIAnchor>();
+        foreach (var name in new[] { "MapNear", "MapFog" })
+        {
+            var layer = Child(ui, name);
+            layer.AddComponent<UISprite>();
+            layer.AddComponent<TweenAlpha>();
+        }
         new GameObject("LoadingPanel");
         new GameObject("LoadingHead");
         new GameObject("LoadingBar").AddComponent<UISprite>();

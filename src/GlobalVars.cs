@@ -154,7 +154,7 @@ public class GlobalVars
     /// <summary>The game state is about to start: the map stops taking input and hides, the game camera shows.</summary>
     public static void EnterGame()
     {
-        if (MapController.Instance != null)
+        Initor.CheckMapInit();
         {
             MapController.Instance.DeActiveMap();
             MapController.Instance.OpenFog(false, false);

@@ -93,7 +93,7 @@ namespace UnityEngine
             return any;
         }
 
-        // --- scene search (active objects only) ---
+        // --- scene search (active objects only; a path matches its last parts, "/a/b" starts at a root) ---
         public static GameObject Find(string name)
         {
             if (string.IsNullOrEmpty(name)) return null;
@@ -106,6 +106,15 @@ namespace UnityEngine
                     while (i >= 0 && cur != null && cur.name == parts[i]) { cur = cur.m_Parent; i--; }
                     if (i < 0 && (!rooted || cur == null)) return t.m_GameObject;
                 }
+            // an active open object (placeholder copy) named by the first part gets the rest of the path made, as its Find does
+            if (parts.Length > 1)
+                foreach (var root in EngineLoop.Roots)
+                    foreach (var t in root.GetComponentsInChildren<Transform>(false))
+                        if (t.name == parts[0] && t.m_GameObject.IsOpen && (!rooted || t.m_Parent == null))
+                        {
+                            var r = t.Find(string.Join("/", parts, 1, parts.Length - 1));
+                            if (r.m_GameObject.activeInHierarchy) return r.m_GameObject;
+                        }
             return null;
         }
     }

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Resources (Unity engine): text files from <app>/Resources/<path>.*; any other asset is a blank open placeholder.
+// Stand-in for UnityEngine.Resources (Unity engine): text files from <app>/Resources/<path>.*; any other asset is a blank open placeholder
+// (with the children listed, one path a line, in <path>.prefab.txt where the game counts a prefab's children).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,7 +30,15 @@ namespace UnityEngine
             if (s_Loaded.TryGetValue(key, out var o) && o) return o;
             var file = FindFile(path);
             if (file != null && type.IsAssignableFrom(typeof(TextAsset))) o = new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
-            else if (type.IsAssignableFrom(typeof(GameObject))) o = new GameObject(Path.GetFileName(path), true) { IsOpen = true };
+            else if (type.IsAssignableFrom(typeof(GameObject)))
+            {
+                var go = new GameObject(Path.GetFileName(path), true) { IsOpen = true };
+                var listing = Path.Combine(Root, path + ".prefab.txt");
+                if (File.Exists(listing))
+                    foreach (var line in File.ReadAllLines(listing))
+                        if (line.Trim().Length > 0 && !line.StartsWith("//")) go.transform.Find(line.Trim());
+                o = go;
+            }
             else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
                 o = new GameObject(Path.GetFileName(path), true) { IsOpen = true }.GetComponent(type);
             else if (type == typeof(Texture2D) || type == typeof(Texture)) o = new Texture2D(2, 2) { name = Path.GetFileName(path) };

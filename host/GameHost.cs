@@ -20,6 +20,7 @@ public class GameHost
             if (args[i] == "--data") data = args[++i];
             else if (args[i] == "--script") script = args[++i];
             else if (args[i] == "--cloud") cloud = args[++i];
+            else if (args[i] == "--seed") GlobalVars.Seed = new MyRandom(int.Parse(args[++i])); // a fixed board
         }
         var host = new GameHost();
         host.Start(data, cloud ?? CloudServer.Start());

@@ -54,7 +54,7 @@ public class GameLogic
     TGameFlow m_gameFlow = TGameFlow.EGameState_Playing;
     TGameFailReason m_failReason = TGameFailReason.None;
     Phase m_phase;
-    bool m_started, m_paused, m_moving, m_forceExchange;
+    bool m_started, m_paused, m_moving, m_forceExchange, m_uiHidden;
     float m_timer, m_idleTime;
     int m_progress, m_combo;
     Position m_first = Position.UnAvailablePos, m_second, m_pressPos = Position.UnAvailablePos;
@@ -115,6 +115,7 @@ public class GameLogic
 
         m_gameFlow = TGameFlow.EGameState_Playing;
         m_failReason = TGameFailReason.None;
+        m_paused = false;
         m_progress = 0;
         AddStepCount = 0;
         m_extraStepAdded = 0;
@@ -166,19 +167,12 @@ public class GameLogic
         }
     }
 
-    /// <summary>Shows the board and the game's head and bottom bars, and lets the player move.</summary>
+    /// <summary>Shows the board, the game's head and bottom bars and the in-game main menu, and lets the player move.</summary>
     public void PlayStartEffect()
     {
         m_gameArea.SetActive(true);
-        if (IsChallenge)
-        {
-            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().ShowWindow();
-        }
-        else
-        {
-            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().ShowWindow();
-        }
-        UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().ShowWindow();
+        ShowUI();
+        HudManager.Instance.JustShowMainMenu();
         PlayMusic();
         m_started = true;
         m_idleTime = 0;
@@ -893,9 +887,14 @@ public class GameLogic
         m_paused = true;
     }
 
+    /// <summary>Goes on after a window; the bars hidden by HideUI come back while the game is still played.</summary>
     public void ResumeGame(bool force = false)
     {
         m_paused = false;
+        if (m_uiHidden && m_gameFlow == TGameFlow.EGameState_Playing)
+        {
+            ShowUI();
+        }
     }
 
     /// <summary>The game is over: the board dims and the statistics count a win or a loss (giving up after running out of steps is NoStep).</summary>
@@ -930,12 +929,38 @@ public class GameLogic
         m_gameArea.transform.localPosition = new Vector3(0, up ? 150f : 0f, 0);
     }
 
-    /// <summary>Hides what the board shows over the blocks: the help point and a chosen block.</summary>
+    /// <summary>Hides the game's head and bottom bars, the help point and a chosen block (at the end, or under a shop window).</summary>
     public void HideUI()
     {
         ClearHelpPoint();
         CancelExchangeBlock();
         m_pressPos = Position.UnAvailablePos;
+        if (IsChallenge)
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().HideWindow(true);
+        }
+        else
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().HideWindow(true);
+        }
+        UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().HideWindow(true);
+        m_uiHidden = true;
+    }
+
+    /// <summary>Shows the bars; the head stays away while the bottom bar is choosing an item's target (it hid the head).</summary>
+    void ShowUI()
+    {
+        UIGameBottom bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
+        if (!bottom.IsItemShown && IsChallenge)
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameChallengeHead>().ShowWindow();
+        }
+        else if (!bottom.IsItemShown)
+        {
+            UIWindowManager.Singleton.GetUIWindow<UIGameHead>().ShowWindow();
+        }
+        bottom.ShowWindow();
+        m_uiHidden = false;
     }
 
     /// <summary>Undoes the last move or item: the board, steps, score and targets as they were before it.</summary>

@@ -76,6 +76,7 @@ public class LoginStateDefaultImpl : LoginState
     public override void PopChallengeListUI()
     {
         ClosePopUpWindow(true, false);
+        UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().InitCloudData();
         UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().ShowWindow();
     }
 

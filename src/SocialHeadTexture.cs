@@ -13,6 +13,7 @@ public class SocialHeadTexture : MonoBehaviour
 
     public bool hasDestroyed { get; private set; }
 
+    // also called before the parts are used: a head under an inactive parent has not had its Awake yet
     void Awake()
     {
         if (BeforeLoadingImg == null)
@@ -37,6 +38,7 @@ public class SocialHeadTexture : MonoBehaviour
 
     void Show(bool sprite, bool loading, bool texture)
     {
+        Awake();
         BeforeLoadingImg.gameObject.SetActive(sprite);
         LoadingImg.gameObject.SetActive(loading);
         HeadImg.gameObject.SetActive(texture);
@@ -51,8 +53,8 @@ public class SocialHeadTexture : MonoBehaviour
             CloudLoginManager.Instance.DownLoadHead(head, this);
             return;
         }
-        BeforeLoadingImg.spriteName = head.StartsWith("Head") ? head : "Head" + head;
         Show(true, false, false);
+        BeforeLoadingImg.spriteName = head.StartsWith("Head") ? head : "Head" + head;
     }
 
     public void StartLoadingHead()
@@ -67,8 +69,8 @@ public class SocialHeadTexture : MonoBehaviour
             TryDisplayHead("Head1");
             return;
         }
-        HeadImg.mainTexture = img;
         Show(false, false, true);
+        HeadImg.mainTexture = img;
     }
 
     public void HideImg()

@@ -10,7 +10,7 @@ public static class HostRun
 {
     public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "cooky-test-" + Guid.NewGuid().ToString("N"));
 
-    public static string Run(string script, string dataDir = null, string cloudUrl = null)
+    public static string Run(string script, string dataDir = null, string cloudUrl = null, int seed = -1)
     {
         dataDir = dataDir ?? NewDataDir();
         Directory.CreateDirectory(dataDir);
@@ -26,6 +26,11 @@ public static class HostRun
         psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
         foreach (var a in new[] { "--data", dataDir, "--script", scriptFile })
             psi.ArgumentList.Add(a);
+        if (seed >= 0)
+        {
+            psi.ArgumentList.Add("--seed");
+            psi.ArgumentList.Add(seed.ToString());
+        }
         if (cloudUrl != null)
         {
             psi.ArgumentList.Add("--cloud");

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Resources (Unity engine): text files from <app>/Resources/<path>.*; any other asset is a blank open placeholder
-// (with the children listed, one path a line, in <path>.prefab.txt where the game counts a prefab's children).
+// (with the children listed, one path a line, in <path>.prefab.txt where the game counts a prefab's children; "-path": inactive).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -36,7 +36,12 @@ namespace UnityEngine
                 var listing = Path.Combine(Root, path + ".prefab.txt");
                 if (File.Exists(listing))
                     foreach (var line in File.ReadAllLines(listing))
-                        if (line.Trim().Length > 0 && !line.StartsWith("//")) go.transform.Find(line.Trim());
+                        if (line.Trim().Length > 0 && !line.StartsWith("//"))
+                        {
+                            // "-path": the object starts inactive in the prefab
+                            var child = go.transform.Find(line.Trim().TrimStart('-'));
+                            if (line.StartsWith("-")) child.gameObject.SetActive(false);
+                        }
                 o = go;
             }
             else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json;
+using Xunit;
+
+// A returning player's save, written before the start as the game keeps it (PlayerPrefs.json in the data folder; DB
+// obscures its core fields): stages 1..finished won with 3 stars, today's daily reward taken. Extra keys: "Key=Value".
+public static class SavedPlayer
+{
+    public static string Make(int finished, int coins, int petPoint, params string[] more)
+    {
+        var keys = new Dictionary<string, string>
+        {
+            ["StageAvailableCount"] = Obscure(finished + 1),
+            ["FinishedStageCount"] = Obscure(finished),
+            ["Coins"] = Obscure(coins),
+            ["PetPoint"] = Obscure(petPoint),
+            ["StageStars"] = string.Join(",", Enumerable.Range(0, 30).Select(i => i < finished ? 3 : 0)),
+            ["DailyGetRewardDay"] = "991231",
+        };
+        foreach (var kv in more.Select(m => m.Split('=', 2)))
+            keys[kv[0]] = kv[1];
+        var dir = HostRun.NewDataDir();
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "PlayerPrefs.json"), JsonConvert.SerializeObject(keys));
+        return dir;
+    }
+
+    static string Obscure(int value)
+    {
+        byte[] b = Encoding.UTF8.GetBytes(value.ToString()), key = Encoding.UTF8.GetBytes("Cooky.DB");
+        for (int i = 0; i < b.Length; i++)
+            b[i] ^= (byte)(key[i % key.Length] + i);
+        return Convert.ToBase64String(b);
+    }
+
+    // The start of a returning player: the map, with the challenge notice (open from stage 10) closed.
+    public const string ToMap = "wait 10\nclick NGUIRootUI/CenterAnchor/UILogin/PlayBtn\nwait 3\n"
+        + "click NGUIRootUI/CenterAnchor/UIChallengeNotice/CloseBtn\nwait 1\n";
+}
+
+public class PetTests
+{
+    const string List = "NGUIRootUI/CenterAnchor/UIPetList/";
+
+    // Stage 11 reached: the Goat (PetData.txt: opens at stage 10) has joined the four first pets, the Jester (12) is
+    // still locked; the Bear levels up with 50 pet points; the Goat's skill gives one more challenge a day; the next
+    // start remembers the Bear's level and the points left.
+    [Fact]
+    public void PetsListedUnlockedAndLevelledUpAreKeptAcrossARestart()
+    {
+        var data = SavedPlayer.Make(11, 500, 300);
+        var output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIHud/MyInfoBtn\nwait 0.5\n"
+            + "click NGUIRootUI/CenterAnchor/UIUserInfo/PetCard1\nwait 1\nscreen\n"
+            + "click " + List + "Enough/LevelUpBtn\nwait 2\nscreen\nclick " + List + "CancelBtn\nwait 1\n"
+            + "click NGUIRootUI/CenterAnchor/UIUserInfo/CancelBtn\nwait 1\n"
+            + "click NGUIRootUI/CenterAnchor/UIHud/ChallengeBtn\nwait 1\nscreen\nquit\n", data);
+        Assert.Contains(List + "Pet(Clone) sprite=Block5 button", output);
+        Assert.Contains(List + "Pet(Clone) sprite=Block6_1 button", output);
+        Assert.Contains(List + "PetName label=\"Bear\"", output);
+        Assert.Contains(List + "PetLevel label=\"Lv 2\"", output);
+        Assert.Contains("UIChallengeList/ChanceTxt label=\"2\"", output);
+        Assert.DoesNotContain("[error]", output);
+
+        output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIHud/MyInfoBtn\nwait 0.5\nscreen\nquit\n", data);
+        Assert.Contains("UIUserInfo/PetCard1/LevelTxt label=\"Lv2\"", output);
+        Assert.Contains("UIUserInfo/FriendPointTxt label=\"250\"", output);
+    }
+}

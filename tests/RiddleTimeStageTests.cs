@@ -1,0 +1,48 @@
+using Xunit;
+
+public class RiddleTimeStageTests
+{
+    const string Riddle = "NGUIRootUI/TopAnchor/UIRiddle/";
+    const string ReduceTime = "NGUIRootUI/CenterAnchor/UIRiddleReduceTime/";
+
+    // Riddle 1's three stages passed (BoxStage.txt: opens at stage 8, first box at 10 stars): tapping the riddle on
+    // the map opens UIRiddle, the wooden box starts its hour (RiddleBoxOpenTime), UIRiddleReduceTime opens it at once
+    // for 4 coins, and the box gives its 20 coins; the next start shows the second box.
+    [Fact]
+    public void RiddleBoxOpensAfterItsTimeIsBoughtAndGivesItsReward()
+    {
+        var data = SavedPlayer.Make(11, 500, 0, "RiddleStars=3,3,3", "RiddleProgress=3");
+        var output = HostRun.Run(SavedPlayer.ToMap + "tap Map3D/MapArea1(Clone)/RidleStages/Riddle1\nwait 1\n"
+            + "click " + Riddle + "BoxCurrent\nwait 3\nclick " + Riddle + "BoxCurrent\nwait 1\nscreen\n"
+            + "click " + ReduceTime + "OpenImmediateBtn\nwait 1\nclick " + Riddle + "BoxCurrent\nwait 5\nscreen\n"
+            + "click NGUIRootUI/CenterAnchor/UIUnlockItem/OKBtn\nwait 2\nclick " + Riddle + "CancelBtn\nwait 1\nscreen\nquit\n", data);
+        Assert.Contains(ReduceTime + "OpenBoxTimeTxt label=\"01:00:00\"", output);
+        Assert.Contains(ReduceTime + "UnlockGoldTxt label=\"4\"", output);
+        Assert.Contains("NGUIRootUI/CenterAnchor/UIUnlockItem/Item/UnlockitemCount label=\" x 20\"", output);
+        Assert.Contains("UIHud/MoneyNumber label=\"516\"", output);
+        Assert.DoesNotContain("[error]", output);
+
+        output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIHud/RiddleBtn\nwait 0.5\n"
+            + "click NGUIRootUI/CenterAnchor/UIRiddleRetry/List/Item/PlayBtn\nwait 1\nscreen\nquit\n", data);
+        Assert.Contains(Riddle + "BoxCurrent sprite=PuzzleBox2", output);
+        Assert.Contains(Riddle + "BoxNo sprite=TxtBox2", output);
+    }
+
+    // Tapping the box while it is still opening only offers to shorten its time: no reward, nothing spent; a riddle
+    // whose stage is not reached yet does not open at all.
+    [Fact]
+    public void RiddleBoxBeforeItsTimeOrRiddleNotReachedIsRefused()
+    {
+        var data = SavedPlayer.Make(11, 500, 0, "RiddleStars=3,3,3", "RiddleProgress=3");
+        var output = HostRun.Run(SavedPlayer.ToMap + "tap Map3D/MapArea1(Clone)/RidleStages/Riddle1\nwait 1\n"
+            + "click " + Riddle + "BoxCurrent\nwait 3\nclick " + Riddle + "BoxCurrent\nwait 1\n"
+            + "click " + ReduceTime + "CloseBtn\nwait 1\nclick " + Riddle + "CancelBtn\nwait 1\nscreen\nquit\n", data);
+        Assert.DoesNotContain("UIUnlockItem", output);
+        Assert.Contains("UIHud/MoneyNumber label=\"500\"", output);
+
+        output = HostRun.Run(SavedPlayer.ToMap + "wait 5\ntap Map3D/MapArea1(Clone)/RidleStages/Riddle1\nwait 0.5\nscreen\nquit\n",
+            SavedPlayer.Make(5, 500, 0));
+        Assert.Contains("UIInGameNotice/NoticeLabel label=\"Opens at stage 8.\"", output);
+        Assert.DoesNotContain(Riddle, output);
+    }
+}

@@ -1,0 +1,48 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The message box and the first-time guide, opened by the first-commit code that uses them.
+[Collection("game")]
+public class WindowTests
+{
+    readonly GameFixture m_game;
+    public WindowTests(GameFixture game) { m_game = game; }
+
+    const string Box = "NGUIRootUI/CenterAnchor/UIMessageBox/";
+
+    string Run(string script)
+    {
+        var sb = ((StringWriter)m_game.Host.Out).GetStringBuilder();
+        sb.Clear();
+        foreach (var line in script.Split('\n'))
+            m_game.Host.Run(line);
+        return sb.ToString();
+    }
+
+    // A new player (no coins) clicks the store's 150-coin Hammer Bag: UIStore asks by UIMessageBox.ShowConfirm
+    // whether to get coins; OK runs UIStore's callback (the coin tab opens), Cancel or the back key only closes the box.
+    [Theory]
+    [InlineData("click " + Box + "RightBtn", true)]
+    [InlineData("click " + Box + "LeftBtn", false)]
+    [InlineData("back", false)]
+    public void StoreConfirmRunsItsCallbackOnOk(string answer, bool coinTab)
+    {
+        Assert.True(LocalUser.Current.Coins < 150);
+        LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.GIFT);
+        Run("wait 0.5");
+        var bag = GameObject.Find("NGUIRootUI/CenterAnchor/UIStore").GetComponentsInChildren<UILabel>(false)
+            .Single(l => l.name == "GiftBagName" && l.text == "Hammer Bag").transform.parent;
+        bag.Find("Texture").gameObject.SendMessage("OnClick");
+        var asked = Run("wait 0.5\nscreen");
+        var answered = Run(answer + "\nwait 0.5\nscreen");
+        Run("click NGUIRootUI/CenterAnchor/UIStore/Other/CloseBtn\nwait 0.5");
+
+        Assert.Contains(Box + "MessageLabel label=\"Not enough coins. Get more?\"", asked);
+        Assert.Contains(Box + "RightBtn/Label label=\"OK\"", asked);
+        Assert.DoesNotContain(Box, answered);
+        Assert.Equal(coinTab, answered.Contains("UIStore/Other/GoldTrans/"));
+        Assert.Equal(!coinTab, answered.Contains("GiftBagName label=\"Hammer Bag\""));
+    }
+}

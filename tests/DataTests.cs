@@ -149,4 +149,14 @@ public class DataTests
         Assert.Equal("BtnMidOrange", buttons.Single(b => b.name == "CoinBtn3").normalSprite);
         Assert.Equal("BtnMid", buttons.Single(b => b.name == "CoinBtn4").normalSprite);
     }
+
+    // LevelRewards.txt: on the map, stage 4's reward board tells what reaching it gives (row 4: ItemName1, the hammer).
+    [Fact]
+    public void MapRewardBoardTellsTheRewardOfLevelRewardsTxt()
+    {
+        var output = HostRun.Run(CloudTests.WinStage1 + "click NGUIRootUI/CenterAnchor/UIStageInfo/CloseBtn\nwait 1\n" +
+            "tap Map3D/MapArea1(Clone)/Reward4/StageRewardBoard\nwait 0.5\nscreen\nquit\n", null, null, 1);
+        Assert.Contains("UIInGameNotice/NoticeLabel label=\"Reach stage 4 to get: Hammer\"", output);
+        Assert.DoesNotContain("[error]", output);
+    }
 }

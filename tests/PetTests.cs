@@ -29,7 +29,7 @@ public static class SavedPlayer
         return dir;
     }
 
-    static string Obscure(int value)
+    public static string Obscure(int value)
     {
         byte[] b = Encoding.UTF8.GetBytes(value.ToString()), key = Encoding.UTF8.GetBytes("Cooky.DB");
         for (int i = 0; i < b.Length; i++)

@@ -1,3 +1,4 @@
+using CloudServerStandIn;
 using Xunit;
 
 public class StartTests
@@ -9,5 +10,28 @@ public class StartTests
         var output = HostRun.Run("wait 10\nscreen\nquit\n");
         Assert.Contains("NGUIRootUI/CenterAnchor/UIComic/BtSkip button", output);
         Assert.DoesNotContain("[error]", output);
+    }
+
+    // The new player wins stage 1 and comes to the map with its HUD. The second start with the same data folder (and
+    // cloud) ends its loading at the login screen; PlayBtn brings the map with the star and stage 2 the first one saved.
+    [Fact]
+    public void MapHudComesUpAndASecondStartKeepsWhatTheFirstSaved()
+    {
+        const string Ui = "NGUIRootUI/CenterAnchor/";
+        string url = CloudServer.Start(), dir = HostRun.NewDataDir();
+        var first = HostRun.Run(CloudTests.WinStage1 + "screen\nquit\n", dir, url, 1);
+        var second = HostRun.Run("wait 10\nscreen\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", dir, url);
+        var login = second.Split("[screen end]")[0];
+
+        Assert.Contains(Ui + "UILogin/PlayBtn button", login);
+        Assert.DoesNotContain("UIHud", login);
+        foreach (var map in new[] { first, second.Substring(login.Length) })
+        {
+            Assert.Contains(Ui + "UIHud/MapBtn button", map);
+            Assert.Contains(Ui + "UIHud/TotalStarTxt label=\"1/45\"", map);
+            Assert.Contains("Map3D/MapArea1(Clone)/StageButtons/Stage2/Number label=\"2\"", map);
+            Assert.DoesNotContain("StageButtons/Stage3/", map);
+        }
+        Assert.DoesNotContain("[error]", first + second);
     }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using CloudServerStandIn;
 using UnityEngine;
 using Xunit;
 
@@ -44,5 +45,24 @@ public class WindowTests
         Assert.DoesNotContain(Box, answered);
         Assert.Equal(coinTab, answered.Contains("UIStore/Other/GoldTrans/"));
         Assert.Equal(!coinTab, answered.Contains("GiftBagName label=\"Hammer Bag\""));
+    }
+
+    // The first-time guide of stage 2 (Ftue.txt) shows when a returning player's map comes up; after its NextBtn the
+    // step is done: the map opens stage 2 instead, and the next start (same data folder) shows no guide.
+    [Fact]
+    public void FirstTimeGuideShowsOnceAndNotAgainAfterARestart()
+    {
+        const string Ui = "NGUIRootUI/CenterAnchor/", Map = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\n";
+        string url = CloudServer.Start(), dir = HostRun.NewDataDir();
+        HostRun.Run(CloudTests.WinStage1 + "quit\n", dir, url, 1);
+        var first = HostRun.Run(Map + "click " + Ui + "UIFTUENew/NextBtn\nwait 1\nscreen\nquit\n", dir, url).Split("[screen end]");
+        var second = HostRun.Run(Map + "quit\n", dir, url);
+
+        Assert.Contains(Ui + "UIFTUENew/ContentLabel label=\"Well done! Tap the next level on the map to keep playing.\"", first[0]);
+        Assert.DoesNotContain("UIFTUENew", first[1]);
+        Assert.Contains(Ui + "UIStageInfo/StageLabel label=\"Level 2\"", first[1]);
+        Assert.Contains(Ui + "UIHud/MainBtn", second);
+        Assert.DoesNotContain("UIFTUENew", second);
+        Assert.DoesNotContain("[error]", string.Join("", first) + second);
     }
 }

@@ -1,0 +1,145 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Issue 11, a stage played from the map, and issue 6, the match-3 play of GameLogic as GameStateDefaultImpl sets it
+// up: each test drives the host as a player would, picking its swaps from the board on the screen (HostSession).
+public class StagePlayTests
+{
+    const string Ui = "NGUIRootUI/CenterAnchor/", Head = "NGUIRootGameArea/TopAnchor/UIGameHead/";
+    const string Bottom = "NGUIRootGameArea/BottomLeftAnchor/UIGameBottom/", Area = HostSession.Area;
+    const string Comic = "wait 10\nclick " + Ui + "UIComic/BtSkip\nwait 5";
+    // A returning player's start (SavedPlayer): the map, with the offers its arrival pops up closed.
+    const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nclick " + Ui + "UIGift/CancelBtn\nwait 1\n"
+        + "click " + Ui + "UIChallengeNotice/CloseBtn\nwait 1";
+
+    static string Enter(int stage) => $"tap Map3D/MapArea1(Clone)/StageButtons/Stage{stage}\nwait 1\nclick {Ui}UIStageInfo/PlayBtn\nwait 5";
+
+    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
+
+    // Job 1: on the map a tap on a stage opens UIStageInfo with the stage's number and target; its play button starts
+    // the stage: the head shows the stage, its step limit and target, the board is up.
+    [Fact]
+    public void MapStageOpensItsWindowAndPlayStartsIt()
+    {
+        using var s = new HostSession(1, SavedPlayer.Make(2, 0, 0));
+        s.Run(ToMap);
+        var info = s.Run("tap Map3D/MapArea1(Clone)/StageButtons/Stage3\nwait 1");
+        Assert.Equal("Level 3", Label(info, Ui + "UIStageInfo/StageLabel"));
+        Assert.Contains(Ui + "UIStageInfo/TargetItem1 sprite=Green", info);
+        var game = s.Run("click " + Ui + "UIStageInfo/PlayBtn\nwait 5");
+        Assert.Equal("Level 3", Label(game, Head + "StageLabel"));
+        Assert.Equal("20", Label(game, Head + "MoveStep"));
+        Assert.Contains(Head + "Collect0 sprite=Green", game);
+        Assert.Equal("14", Label(game, Head + "Collect0Num"));
+        Assert.Equal(49, HostSession.Board(game).Count);
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // Jobs 2 and 3 (won) with the harmless mistake; issue 6's swaps and target. A new player's stage 1: a swap that
+    // makes no line goes back and spends nothing; a swap that makes one clears it (the progress moves), the board
+    // refills and one step is spent; played on to its target the stage ends won: the map, stage 2's window, the
+    // stars kept by a second start.
+    [Fact]
+    public void SwapsPlayTheStageToItsTargetAndTheWinIsSaved()
+    {
+        var data = HostRun.NewDataDir();
+        string stars;
+        using (var s = new HostSession(1, data))
+        {
+            var start = s.Run(Comic);
+            var board = HostSession.Board(start);
+            var miss = HostSession.Swaps(board).First(m => m.line.Count == 0);
+            var after = s.Run(HostSession.Drag(miss.a, miss.b) + "\nwait 2");
+            Assert.Equal("20", Label(after, Head + "MoveStep"));
+            Assert.Equal(board, HostSession.Board(after));
+
+            var hit = HostSession.Swaps(board).First(m => m.line.Count > 0);
+            after = s.Run(HostSession.Drag(hit.a, hit.b) + "\nwait 3");
+            Assert.Equal("19", Label(after, Head + "MoveStep"));
+            Assert.NotEqual("0", Label(after, Head + "ScoreNumber"));
+            Assert.Equal(49, HostSession.Board(after).Count);
+            Assert.NotEqual(board, HostSession.Board(after));
+
+            s.Play(win: true);
+            var map = s.Run("wait 10\nclick " + Ui + "UIFTUENew/NextBtn\nwait 3");
+            Assert.Contains(Ui + "UIHud/MainBtn", map);
+            Assert.Equal("Level 2", Label(map, Ui + "UIStageInfo/StageLabel"));
+            stars = Label(map, Ui + "UIHud/TotalStarTxt");
+            Assert.Matches("^[1-3]/", stars);
+            Assert.DoesNotContain("[error]", s.Output.ToString());
+        }
+        var again = HostRun.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", data);
+        Assert.Equal(stars, Label(again, Ui + "UIHud/TotalStarTxt"));
+        Assert.Contains("StageButtons/Stage2/Number label=\"2\"", again);
+    }
+
+    // Job 3 (lost) and issue 6's steps running out: the steps of stage 11 run out (UIGameEnd says no more moves); the
+    // offer of 5 more steps for money answers unpaid; giving up loses the stage: UIRetry, and the heart spent on
+    // entering stays spent on the map.
+    [Fact]
+    public void StepsRunOutIntoTheLostStageAndItsHeart()
+    {
+        using var s = new HostSession(1, SavedPlayer.Make(10, 0, 0));
+        s.Run(ToMap + "\n" + Enter(11));
+        var end = s.Play(win: false);
+        Assert.Equal("0", Label(end, Head + "MoveStep"));
+        Assert.Equal("UINoMoreMoves", Label(end, "UIGameEnd/AlertInfo"));
+        var unpaid = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/PlayOnWithBuy1\nwait 2");
+        Assert.Equal("The purchase failed.", Label(unpaid, Ui + "UIMessageBox/MessageLabel"));
+        var lost = s.Run("click " + Ui + "UIMessageBox/OKBtn\nwait 1\nclick NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 1\n"
+            + "click " + Ui + "UIGameEndConfirm/ConfirmBtn\nwait 3");
+        Assert.Equal("Level 11", Label(lost, Ui + "UIRetry/StageLabel"));
+        var map = s.Run("click " + Ui + "UIRetry/CloseBtn\nwait 3");
+        Assert.Equal("4/5", Label(map, Ui + "UIHud/HeartNum"));
+        Assert.Contains("StageButtons/Stage11", map);
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // Job 4: the player owns a hammer, a rainbow and an exchange (stage 9, all three unlocked): the hammer smashes the
+    // block touched, the rainbow clears every block of the touched one's colour, the exchange swaps two blocks far
+    // apart; each is used up and no step is spent.
+    [Fact]
+    public void OwnedItemsWorkOnTheBoardWithoutSpendingSteps()
+    {
+        using var s = new HostSession(1, SavedPlayer.Make(8, 0, 0, "FreeItems=0,1,1,1"));
+        var game = s.Run(ToMap + "\n" + Enter(9));
+        Assert.Equal("1", Label(game, Bottom + "FreeItem1"));
+        var hammer = s.Run("click " + Bottom + "UseItem1Btn\nwait 1\ndrag " + Area + "Block_3_3 " + Area + "Block_3_3\nwait 3");
+        Assert.Equal("+", Label(hammer, Bottom + "FreeItem1"));
+        Assert.NotEqual("0", Label(hammer, Head + "ScoreNumber"));
+
+        var board = HostSession.Board(hammer);
+        var colour = board[(0, 0)];
+        var rainbow = s.Run("click " + Bottom + "UseItem3Btn\nwait 1\ndrag " + Area + "Block_0_0 " + Area + "Block_0_0\nwait 3");
+        Assert.Equal("+", Label(rainbow, Bottom + "FreeItem3"));
+        Assert.True(HostSession.Board(rainbow).Count(b => b.Value == colour) < board.Count(b => b.Value == colour));
+
+        board = HostSession.Board(rainbow);
+        var exchange = s.Run("click " + Bottom + "UseItem4Btn\nwait 1\ndrag " + Area + "Block_0_0 " + Area + "Block_0_0\nwait 1\n"
+            + "drag " + Area + "Block_5_5 " + Area + "Block_5_5\nwait 3");
+        Assert.Equal("+", Label(exchange, Bottom + "FreeItem4"));
+        Assert.Equal(board[(5, 5)], HostSession.Board(exchange)[(0, 0)]);
+        Assert.Equal("15", Label(exchange, Head + "MoveStep"));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // Job 5: after a move the back key asks to quit (UIQuitGame); quitting loses the stage (UIRetry), whose close
+    // button goes back to the map.
+    [Fact]
+    public void BackKeyQuitsTheStageAfterAskingAndGoesToTheMap()
+    {
+        using var s = new HostSession(1);
+        var board = HostSession.Board(s.Run(Comic));
+        var hit = HostSession.Swaps(board).First(m => m.line.Count > 0);
+        var ask = s.Run(HostSession.Drag(hit.a, hit.b) + "\nwait 3\nback\nwait 1");
+        Assert.Contains(Ui + "UIQuitGame/QuitBtn button", ask);
+        var lost = s.Run("click " + Ui + "UIQuitGame/QuitBtn\nwait 3");
+        Assert.Equal("Level 1", Label(lost, Ui + "UIRetry/StageLabel"));
+        var map = s.Run("click " + Ui + "UIRetry/CloseBtn\nwait 3");
+        Assert.Contains(Ui + "UIHud/MainBtn", map);
+        Assert.Contains("StageButtons/Stage1/Number", map);
+        Assert.DoesNotContain(Head, map);
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+}

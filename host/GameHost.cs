@@ -11,6 +11,7 @@ using UnityEngine;
 public class GameHost
 {
     public TextWriter Out = Console.Out;
+    bool m_quitSent;
 
     public static int Main(string[] args)
     {
@@ -28,7 +29,7 @@ public class GameHost
         string line;
         while (!EngineLoop.QuitRequested && (line = input.ReadLine()) != null)
             host.Run(line);
-        if (!EngineLoop.QuitRequested)
+        if (!host.m_quitSent) // also when the game itself asked to quit (Application.Quit): Unity then sends OnApplicationQuit
             host.Run("quit");
         CloudServer.Stop();
         return 0;
@@ -138,6 +139,7 @@ public class GameHost
                 Screen();
                 return true;
             case "quit":
+                m_quitSent = true;
                 EngineLoop.Quit();
                 return true;
         }

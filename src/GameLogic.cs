@@ -897,7 +897,7 @@ public class GameLogic
         }
     }
 
-    /// <summary>The game is over: the board dims and the statistics count a win or a loss (giving up after running out of steps is NoStep).</summary>
+    /// <summary>The game is over: the board dims and the statistics count a win or a loss (giving up after running out of steps is NoStep; a game quit by the player then offers UIRetry).</summary>
     public void PlayEndGameAnim(bool win)
     {
         m_gameFlow = TGameFlow.EGameState_End;
@@ -918,6 +918,11 @@ public class GameLogic
             if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle)
             {
                 RiddleManager.Singleton.StatisticsGameFailed(m_failReason);
+            }
+            if (m_failReason == TGameFailReason.QuitBySelf)
+            {
+                // quit by the player (GameState.QuitGame): after the failed banner, as UIGameEnd's give-up does
+                Timer.AddDelayFunc(1.3f, () => GameState.Instance.PopUpRetryUI(true));
             }
         }
         ForEachBlock(b => b.SetDim(true));

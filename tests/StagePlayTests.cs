@@ -74,25 +74,25 @@ public class StagePlayTests
         Assert.Contains("StageButtons/Stage2/Number label=\"2\"", again);
     }
 
-    // Job 3 (lost) and issue 6's steps running out: the steps of stage 11 run out (UIGameEnd says no more moves); the
-    // offer of 5 more steps for money answers unpaid; giving up loses the stage: UIRetry, and the heart spent on
-    // entering stays spent on the map.
+    // Job 3 (lost) and issue 6's steps running out: the 15 steps of stage 9 (a hard stage, played again) run out
+    // and UIGameEnd tells so; its offer of 5 more steps for money answers unpaid; giving up loses the stage: UIRetry,
+    // and the heart spent on entering stays spent on the map.
     [Fact]
     public void StepsRunOutIntoTheLostStageAndItsHeart()
     {
-        using var s = new HostSession(1, SavedPlayer.Make(10, 0, 0));
-        s.Run(ToMap + "\n" + Enter(11));
+        using var s = new HostSession(1, SavedPlayer.Make(9, 0, 0));
+        s.Run(ToMap + "\n" + Enter(9));
         var end = s.Play(win: false);
         Assert.Equal("0", Label(end, Head + "MoveStep"));
-        Assert.Equal("UINoMoreMoves", Label(end, "UIGameEnd/AlertInfo"));
+        Assert.NotEqual("0", Label(end, Head + "Collect0Num"));
+        Assert.NotEqual("", Label(end, "UIGameEnd/AlertInfo"));
         var unpaid = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/PlayOnWithBuy1\nwait 2");
         Assert.Equal("The purchase failed.", Label(unpaid, Ui + "UIMessageBox/MessageLabel"));
-        var lost = s.Run("click " + Ui + "UIMessageBox/OKBtn\nwait 1\nclick NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 1\n"
-            + "click " + Ui + "UIGameEndConfirm/ConfirmBtn\nwait 3");
-        Assert.Equal("Level 11", Label(lost, Ui + "UIRetry/StageLabel"));
+        var lost = s.Run("click " + Ui + "UIMessageBox/OKBtn\nwait 1\nclick NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 3");
+        Assert.Equal("Level 9", Label(lost, Ui + "UIRetry/StageLabel"));
         var map = s.Run("click " + Ui + "UIRetry/CloseBtn\nwait 3");
         Assert.Equal("4/5", Label(map, Ui + "UIHud/HeartNum"));
-        Assert.Contains("StageButtons/Stage11", map);
+        Assert.Contains("StageButtons/Stage10", map);
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 

@@ -1,0 +1,106 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// Issue 18: the blocker at the end of the first map area (Blockers.txt: after stage 15, 30 stars), stages to win
+// more stars, and the hard ("devil") stages with their rewards; driven through the host on a returning player's save.
+public class MapBlockerTests
+{
+    const string Ui = "NGUIRootUI/CenterAnchor/", Board = Ui + "UIBlocker/StageBoard/", Blocker = "Map3D/MapArea1(Clone)/Blocker1";
+    const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nclick " + Ui + "UIGift/CancelBtn\nwait 1\n"
+        + "click " + Ui + "UIChallengeNotice/CloseBtn\nwait 1\n";
+
+    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
+
+    // Stage 15 won with `stars` stars on every stage of the area: the head stands at the blocker.
+    static string AtBlocker(int stars, int coins) => SavedPlayer.Make(15, coins, 0, "StageAvailableCount=" + SavedPlayer.Obscure(15),
+        "StageStars=" + string.Join(",", Enumerable.Range(0, 30).Select(i => i < 15 ? stars : 0)));
+
+    // After the blocker opens: its story, a touch, then the second area with stage 16; the area picker (HUD MapBtn)
+    // offers the second area.
+    static void AssertNextAreaOpen(HostSession s)
+    {
+        var story = s.Run("wait 6");
+        Assert.Equal("The way is open. On to new lands!", Label(story, Ui + "UIStory/DialogContent"));
+        var map = s.Run($"drag {Ui}UIStory/DialogImg {Ui}UIStory/DialogImg\nwait 8");
+        Assert.Contains("Map3D/MapArea2(Clone)/StageButtons/Stage1/Number label=\"16\"", map);
+        Assert.Contains(Ui + "UIBlockerSelector/Area2 button", s.Run("click " + Ui + "UIHud/MapBtn\nwait 1"));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // 15 stars of 30: UIBlocker shows the stars needed and the coin price; its "more stars" button lists the stages
+    // not yet won with three stars; 100 coins pay the 90 of the unlock: 10 left, the next area opens.
+    [Fact]
+    public void BlockerOpensForCoinsAndListsStagesForMoreStars()
+    {
+        using var s = new HostSession(1, AtBlocker(1, 100));
+        s.Run(ToMap);
+        var blocker = s.Run("tap " + Blocker + "\nwait 2");
+        Assert.Equal("Collect 30 stars", Label(blocker, Board + "CollectLeftLabel"));
+        Assert.Equal("15/30", Label(blocker, Board + "StarCountLabel"));
+        Assert.Equal("Unlock for 90 coins", Label(blocker, Board + "CostGoldLabel"));
+        var more = s.Run("click " + Ui + "UIBlocker/CollectMoreStar\nwait 1");
+        Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()),
+            Regex.Matches(more, @"UIGetMoreStar/ListLevel/Level\(Clone\)/LevelTxt label=""(\d+)""").Select(m => m.Groups[1].Value));
+        Assert.Contains("Level(Clone)/Star sprite=MapPointStar1_hard", more);
+        var paid = s.Run("click " + Ui + "UIGetMoreStar/CancelBtn\nwait 1\ntap " + Blocker + "\nwait 2\nclick " + Board + "BuyBtn\nwait 1");
+        Assert.Equal("10", Label(paid, Ui + "UIHud/MoneyNumber"));
+        AssertNextAreaOpen(s);
+    }
+
+    // 45 stars of 30: the blocker offers to open (UIBlockComplete with the stars counted) and its confirm opens the
+    // next area.
+    [Fact]
+    public void BlockerOpensWithEnoughStars()
+    {
+        using var s = new HostSession(1, AtBlocker(3, 0));
+        s.Run(ToMap);
+        var complete = s.Run("tap " + Blocker + "\nwait 2");
+        Assert.Equal("[88ff88]45[-]/30", Label(complete, Ui + "UIBlockComplete/StarCount"));
+        s.Run("click " + Ui + "UIBlockComplete/ConfirmBtn");
+        AssertNextAreaOpen(s);
+    }
+
+    // Harmless mistake: too few stars and no coins: the unlock is refused (the store opens at its coins), nothing is
+    // taken and the blocker stays.
+    [Fact]
+    public void BlockerWithTooFewStarsAndCoinsStaysClosed()
+    {
+        using var s = new HostSession(1, AtBlocker(1, 0));
+        s.Run(ToMap);
+        var store = s.Run("tap " + Blocker + "\nwait 2\nclick " + Board + "BuyBtn\nwait 1");
+        Assert.Contains(Ui + "UIStore/TabBtn3 sprite=store_button_CoinsBright_page", store);
+        var again = s.Run("click " + Ui + "UIStore/Other/CloseBtn\nwait 1\nclick " + Ui + "UIBlocker/CloseBtn\nwait 1\ntap " + Blocker + "\nwait 2");
+        Assert.Equal("15/30", Label(again, Board + "StarCountLabel"));
+        Assert.Equal("0", Label(again, Ui + "UIHud/MoneyNumber"));
+        Assert.Contains("Map3D/MapArea1(Clone)/StageButtons/Stage15", again);
+        Assert.DoesNotContain("MapArea2", again);
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // Stage 9 is a hard stage (HardStages.txt): its window is the devil's, it plays its own file (15 steps, Green and
+    // Orange 25 each); lost the first time with no moves left, UIDevilRewards gives the rewards of HardStages.txt's
+    // row that UIDevilRewards reads (stage 18's: 50 coins and a Rainbow), then UIRetry.
+    [Fact]
+    public void HardStageLostGivesTheDevilRewards()
+    {
+        using var s = new HostSession(1, SavedPlayer.Make(8, 0, 0));
+        s.Run(ToMap);
+        var info = s.Run("tap Map3D/MapArea1(Clone)/StageButtons/Stage9\nwait 1");
+        Assert.Contains(Ui + "UIStageInfo/WindowTitle sprite=title-difficult", info);
+        Assert.Contains(Ui + "UIStageInfo/PlayBtn sprite=btn-play-devil", info);
+        var game = s.Run("click " + Ui + "UIStageInfo/PlayBtn\nwait 5");
+        Assert.Contains("UIGameHead/MoveStep label=\"15\"", game);
+        Assert.Contains("UIGameHead/Collect1 sprite=Orange", game);
+        s.Play(win: false);
+        var devil = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 3");
+        Assert.Equal("x50", Label(devil, Ui + "UIDevilRewards/Reward0/CountLabel"));
+        Assert.Equal("Rainbow", Label(devil, Ui + "UIDevilRewards/Reward1/ItemName"));
+        var retry = s.Run("click " + Ui + "UIDevilRewards/NextLevelBtn\nwait 8");
+        Assert.Equal("Level 9", Label(retry, Ui + "UIRetry/StageLabel"));
+        var bag = s.Run("click " + Ui + "UIRetry/CloseBtn\nwait 3\nclick " + Ui + "UIHud/MainBtn\nwait 1\nclick " + Ui + "UIHud/BagBtn\nwait 1");
+        Assert.Equal("50", Label(bag, Ui + "UIHud/MoneyNumber"));
+        Assert.Equal("Rainbow", Label(bag, Ui + "UIBaggage/Item0/ItemName"));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+}

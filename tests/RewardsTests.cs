@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+// Issue 13: the daily sign-in reward, the missions and the achievements, each from the HUD of a returning player's map
+// (SavedPlayer writes the save before the start).
+public class RewardsTests
+{
+    const string Ui = "NGUIRootUI/CenterAnchor/", Hud = Ui + "UIHud/", Daily = Ui + "UIDailyRewards/";
+    const string Mission = Ui + "UIMission/", Item = Ui + "UIArchivement/Item/";
+    const string Login = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\n";
+
+    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
+
+    static string[] Screens(string output) => output.Split("[screen end]");
+
+    // Job 1 and job 4: stage 5 reached, never signed in: the map pops the sign-in window with day 1's 20 coins; taken
+    // once, a second claim that day only closes the window. The next day (the save's claim date moved back one day) the
+    // cloud token of the old stand-in fails: DailyRewardBtn waits in UIConnectWaitting, logs in to the local stand-in
+    // and opens the window on day 2, whose hammer is added.
+    [Fact]
+    public void DailyRewardIsTakenOnceADayAndTheNextDayGivesTheNext()
+    {
+        var data = SavedPlayer.Make(4, 0, 0, "DailyGetRewardDay=0");
+        var s = Screens(HostRun.Run(Login + "screen\nclick " + Daily + "OKBtn\nwait 3\nclick " + Hud + "DailyRewardBtn\n"
+            + "wait 0.5\nscreen\nclick " + Daily + "OKBtn\nwait 1\nscreen\nquit\n", data));
+        Assert.Equal("Get", Label(s[0], Daily + "OKText"));
+        Assert.Contains(Daily + "Day1Board/Selected", s[0]);
+        Assert.Equal("OK", Label(s[1], Daily + "OKText"));
+        Assert.Contains(Daily + "Day1Board/Checked", s[1]);
+        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
+        Assert.DoesNotContain(Daily, s[2]);
+        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
+        Assert.Single(Regex.Matches(string.Concat(s), "Source Coins 20 DailyRewards"));
+
+        var prefs = Path.Combine(data, "PlayerPrefs.json");
+        var json = JObject.Parse(File.ReadAllText(prefs));
+        var yesterday = DateTime.Now.AddDays(-1);
+        json["DailyGetRewardDay"] = ((yesterday.Year % 100) * 10000 + yesterday.Month * 100 + yesterday.Day).ToString();
+        File.WriteAllText(prefs, json.ToString());
+        var output = HostRun.Run(Login + "click " + Hud + "DailyRewardBtn\nwait 0.5\nscreen\nwait 5\nscreen\n"
+            + "click " + Daily + "OKBtn\nwait 8\nscreen\nquit\n", data);
+        s = Screens(output);
+        Assert.Contains(Ui + "UIConnectWaitting/", s[0]);
+        Assert.Contains("[kiicloud] login account:", s[1]);
+        Assert.Contains(Daily + "Day2Board/Selected", s[1]);
+        Assert.Equal("Get", Label(s[1], Daily + "OKText"));
+        Assert.Contains("AddItem Item = ItemInGame_Hammer count = 1", s[2]);
+        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
+        Assert.DoesNotContain("[error]", output);
+    }
+
+    // Job 2 and the harmless mistake: 4 of mission 0's 5 stages finished; its Go button leads to stage 5, played to a
+    // win; then the mission is at 5/5 and its 50 coins are claimed once: the next mission (a hammer used) starts at
+    // 0/1, and its OK, the reward not reached, only closes the window.
+    [Fact]
+    public void MissionProgressesWithStagesAndItsRewardIsClaimedOnce()
+    {
+        using var s = new HostSession(1, SavedPlayer.Make(4, 0, 0));
+        s.Run(Login + "click " + Ui + "UIGift/CancelBtn\nwait 1");
+        var m = s.Run("click " + Hud + "MissionBtn\nwait 0.5");
+        Assert.Equal("First steps", Label(m, Mission + "MissionTitle"));
+        Assert.Equal("4/5", Label(m, Mission + "ProgressLabel"));
+        Assert.Equal("Go", Label(m, Mission + "OKBtnLabel"));
+        var game = s.Run("click " + Mission + "OKBtn\nwait 3\nclick " + Ui + "UIStageInfo/PlayBtn\nwait 5");
+        Assert.Contains("UIGameHead/StageLabel label=\"Level 5\"", game);
+        s.Play(win: true);
+        s.Run("wait 10\nclick " + Ui + "UIStageInfo/CloseBtn\nwait 1");
+        m = s.Run("click " + Hud + "MissionBtn\nwait 0.5");
+        Assert.Equal("5/5", Label(m, Mission + "ProgressLabel"));
+        Assert.Equal("Get reward", Label(m, Mission + "OKBtnLabel"));
+        var coins = int.Parse(Label(m, Hud + "MoneyNumber"));
+        var next = s.Run("click " + Mission + "OKBtn\nwait 3");
+        Assert.Equal((coins + 50).ToString(), Label(next, Hud + "MoneyNumber"));
+        Assert.Equal("Smash!", Label(next, Mission + "MissionTitle"));
+        Assert.Equal("0/1", Label(next, Mission + "ProgressLabel"));
+        var closed = s.Run("click " + Mission + "OKBtn\nwait 1");
+        Assert.DoesNotContain(Mission, closed);
+        Assert.Equal((coins + 50).ToString(), Label(closed, Hud + "MoneyNumber"));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
+    }
+
+    // Job 3 and the harmless mistake: 5 stages passed reach the first target of "Stage master": its reward (20 coins)
+    // is claimed once from the achievements of the main menu; then it aims at 15 stages and its button, the target not
+    // reached, gives nothing.
+    [Fact]
+    public void AchievementReachedInPlayIsClaimedOnce()
+    {
+        var s = Screens(HostRun.Run(Login + "click " + Hud + "MainBtn\nwait 1\nclick " + Hud + "ArchivementBtn\nwait 0.5\n"
+            + "screen\nclick " + Item + "GetBtn\nwait 2\nscreen\nclick " + Item + "GetBtn\nwait 2\nscreen\nquit\n",
+            SavedPlayer.Make(5, 0, 0)));
+        Assert.Equal("Stage master", Label(s[0], Item + "Name"));
+        Assert.Equal("5/5", Label(s[0], Item + "Progress"));
+        Assert.Contains(Item + "GetBtn button\n", s[0]);
+        Assert.Equal("5/15", Label(s[1], Item + "Progress"));
+        Assert.Contains(Item + "GetBtn button(disabled)", s[1]);
+        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
+        Assert.Single(Regex.Matches(string.Concat(s), "Source Coins 20 Archivement"));
+        Assert.DoesNotContain("[error]", string.Concat(s));
+    }
+}

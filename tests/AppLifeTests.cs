@@ -46,8 +46,9 @@ public class AppLifeTests
         Assert.Contains(Ui + "UIHud/MoneyNumber label=\"0\"", screens[1]);
         Assert.DoesNotContain("UIDevelopControl", screens[2]);
         Assert.Contains(Ui + "UIHud/MoneyNumber label=\"500\"", screens[2]);
-        Assert.Contains(Ui + "UIHud/TotalStarTxt label=\"22/45\"", screens[2]);
-        Assert.Equal(SavedPlayer.Obscure(12), (string)SettingsTests.Saved(data)["StageAvailableCount"]);
+        var saved = SettingsTests.Saved(data);
+        Assert.Equal(SavedPlayer.Obscure(12), (string)saved["StageAvailableCount"]);
+        Assert.StartsWith("2,2,2,2,2,2,2,2,2,2,2,0,", (string)saved["StageStars"]);
         Assert.DoesNotContain("purchase", output);
         Assert.DoesNotContain("[error]", output);
     }

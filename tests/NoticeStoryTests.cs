@@ -15,7 +15,7 @@ public class NoticeStoryTests
     {
         long now = DateTime.Now.Ticks, day = TimeSpan.TicksPerDay;
         var data = SavedPlayer.Make(5, 0, 0, "PushTime=" + (now - 3 * day), "PushBackTime=" + (now - 2 * day));
-        var output = HostRun.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 1\nscreen\nwait 4\nscreen\n"
+        var output = HostRun.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 1\nscreen\nclick " + Ui + "UIGift/CancelBtn\nwait 4\nscreen\n"
             + "click " + Ui + "UINoticeAlert/MidBtn\nwait 3\nscreen\nquit\n", data);
         var screens = output.Split("[screen end]");
         Assert.Contains("notice success", screens[0]);

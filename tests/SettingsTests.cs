@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -11,7 +13,8 @@ using Xunit;
 public class SettingsTests
 {
     const string Ui = "NGUIRootUI/CenterAnchor/", Set = Ui + "UISetting/Android/";
-    public const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 5\n";
+    // The start of a returning player: the map, with the gift bag the map offers at the login (if any) closed.
+    public const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 5\nclick " + Ui + "UIGift/CancelBtn\nwait 1\n";
     public const string OpenSettings = "click " + Ui + "UIHud/MainBtn\nwait 1\nclick " + Ui + "UIHud/SettingBtn\nwait 1\n";
 
     // Puts an object into a bucket of the cloud stand-in (what the game's server would hold); returns the server's URL.
@@ -99,5 +102,31 @@ public class SettingsTests
         foreach (var key in new[] { "Music", "SFX", "UsePush", "MoreEffect" })
             Assert.Equal("0", (string)saved[key]);
         Assert.DoesNotContain("[error]", output);
+    }
+}
+
+// Level comments: no window of the first commit lists them (UIComment is the rating window), so the like is driven
+// through LevelCommentManager in the game started in this process.
+[Collection("game")]
+public class LevelCommentTests
+{
+    readonly GameFixture m_game;
+    public LevelCommentTests(GameFixture game) { m_game = game; }
+
+    // A comment of stage 5 liked once (LevelCommentManager.Sentiment -> CloudStore.SentimentComment): the server's
+    // copy counts one like and the game remembers it was liked.
+    [Fact]
+    public void CommentLikedCountsOnTheServer()
+    {
+        List<CloudCommentData> posted = null, read = null;
+        LevelCommentManager.Singleton.Comment(5, "Hard one", list => posted = list, null);
+        m_game.Host.Run("wait 0.2");
+        var id = posted.Single(c => c.Comment == "Hard one").Id;
+        LevelCommentManager.Singleton.Sentiment(5, id);
+        m_game.Host.Run("wait 0.2");
+        LevelCommentManager.Singleton.GetCommentList(5, 10, list => read = list);
+        m_game.Host.Run("wait 0.2");
+        Assert.Equal(1, read.Single(c => c.Id == id).Sentiment);
+        Assert.True(LevelCommentManager.Singleton.IsSentimented(id));
     }
 }

@@ -242,7 +242,7 @@ public class GameLogic
     }
 
     #region input
-    /// <summary>Press on a block and drag toward a neighbour to swap them; with an item chosen a press picks its target.</summary>
+    /// <summary>Press on a block and release on another to swap them (only a neighbour swaps); with an item chosen a press picks its target.</summary>
     void HandleTouch()
     {
         if (Input.GetMouseButtonDown(0))
@@ -262,22 +262,16 @@ public class GameLogic
             ClearHelpPoint();
             m_pressPos = p;
         }
-        else if (m_pressPos.IsAvailable() && (Input.GetMouseButton(0) || Input.GetMouseButtonUp(0)))
+        else if (m_pressPos.IsAvailable() && Input.GetMouseButtonUp(0))
         {
             Vector2 c = TouchCell();
-            float dx = c.x - m_pressPos.x, dy = c.y - m_pressPos.y;
-            if (Mathf.Max(Mathf.Abs(dx), Mathf.Abs(dy)) >= 0.5f)
+            Position to = new Position(Mathf.RoundToInt(c.x), Mathf.RoundToInt(c.y));
+            if (!to.Equals(m_pressPos))
             {
-                Position to = Mathf.Abs(dx) > Mathf.Abs(dy) ? new Position(m_pressPos.x + (dx > 0 ? 1 : -1), m_pressPos.y)
-                                                            : new Position(m_pressPos.x, m_pressPos.y + (dy > 0 ? 1 : -1));
                 SelectFirstExchangeBlock(m_pressPos);
                 SelectSecondExchangeBlock(to, null);
-                m_pressPos = Position.UnAvailablePos;
             }
-            else if (Input.GetMouseButtonUp(0))
-            {
-                m_pressPos = Position.UnAvailablePos;
-            }
+            m_pressPos = Position.UnAvailablePos;
         }
     }
 

@@ -266,7 +266,7 @@ public class GameLogic
         {
             Vector2 c = TouchCell();
             Position to = new Position(Mathf.RoundToInt(c.x), Mathf.RoundToInt(c.y));
-            if (!to.Equals(m_pressPos))
+            if (!to.Equals(m_pressPos) && m_blockArea.IsInside(to))
             {
                 SelectFirstExchangeBlock(m_pressPos);
                 SelectSecondExchangeBlock(to, null);

@@ -116,7 +116,7 @@ public sealed class HostSession : IDisposable
             if (!m_host.WaitForExit(30000))
                 m_host.Kill();
         }
-        catch (InvalidOperationException)
+        catch (Exception e) when (e is InvalidOperationException || e is IOException)
         {
         }
         m_host.Dispose();

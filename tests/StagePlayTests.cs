@@ -37,9 +37,9 @@ public class StagePlayTests
     }
 
     // Jobs 2 and 3 (won) with the harmless mistake; issue 6's swaps and target. A new player's stage 1: a swap that
-    // makes no line goes back and spends nothing; a swap that makes one clears it (the progress moves), the board
-    // refills and one step is spent; played on to its target the stage ends won: the map, stage 2's window, the
-    // stars kept by a second start.
+    // makes no line goes back and spends nothing, as does a drag over a neighbour (whose swap would make a line) onto
+    // the block behind it; a swap that makes a line clears it (the progress moves), the board refills and one step is
+    // spent; played on to its target the stage ends won: the map, stage 2's window, the stars kept by a second start.
     [Fact]
     public void SwapsPlayTheStageToItsTargetAndTheWinIsSaved()
     {
@@ -50,7 +50,8 @@ public class StagePlayTests
             var start = s.Run(Comic);
             var board = HostSession.Board(start);
             var miss = HostSession.Swaps(board).First(m => m.line.Count == 0);
-            var after = s.Run(HostSession.Drag(miss.a, miss.b) + "\nwait 2");
+            var far = HostSession.Swaps(board).First(m => m.line.Count > 0 && m.b.y == m.a.y && board.ContainsKey((m.a.x + 2, m.a.y)));
+            var after = s.Run(HostSession.Drag(miss.a, miss.b) + "\nwait 2\n" + HostSession.Drag(far.a, (far.a.x + 2, far.a.y)) + "\nwait 2");
             Assert.Equal("20", Label(after, Head + "MoveStep"));
             Assert.Equal(board, HostSession.Board(after));
 
@@ -74,9 +75,9 @@ public class StagePlayTests
         Assert.Contains("StageButtons/Stage2/Number label=\"2\"", again);
     }
 
-    // Job 3 (lost) and issue 6's steps running out: the 15 steps of stage 9 (a hard stage, played again) run out
-    // and UIGameEnd tells so; its offer of 5 more steps for money answers unpaid; giving up loses the stage: UIRetry,
-    // and the heart spent on entering stays spent on the map.
+    // Job 3 (lost) and issue 6's steps running out: the 15 steps of stage 9 (a hard stage, played again) run out and
+    // UIGameEnd tells why (the step limit); its offer of 5 more steps for money answers unpaid; giving up loses the
+    // stage: UIRetry, and the heart spent on entering stays spent on the map.
     [Fact]
     public void StepsRunOutIntoTheLostStageAndItsHeart()
     {
@@ -85,7 +86,7 @@ public class StagePlayTests
         var end = s.Play(win: false);
         Assert.Equal("0", Label(end, Head + "MoveStep"));
         Assert.NotEqual("0", Label(end, Head + "Collect0Num"));
-        Assert.NotEqual("", Label(end, "UIGameEnd/AlertInfo"));
+        Assert.Equal("No more moves!", Label(end, "UIGameEnd/AlertInfo"));   // TGameFailReason.StepLimit
         var unpaid = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/PlayOnWithBuy1\nwait 2");
         Assert.Equal("The purchase failed.", Label(unpaid, Ui + "UIMessageBox/MessageLabel"));
         var lost = s.Run("click " + Ui + "UIMessageBox/OKBtn\nwait 1\nclick NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 3");

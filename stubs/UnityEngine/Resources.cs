@@ -1,8 +1,9 @@
 // Stand-in for UnityEngine.Resources (Unity engine): text files from <app>/Resources/<path>.*; any other asset is a blank open placeholder
-// (with the children listed, one path a line, in <path>.prefab.txt where the game counts a prefab's children; "-path": inactive).
+// (with the children listed, one path a line, in <path>.prefab.txt where the game counts a prefab's children; "-path": inactive, "path +Type": with that component).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -38,9 +39,13 @@ namespace UnityEngine
                     foreach (var line in File.ReadAllLines(listing))
                         if (line.Trim().Length > 0 && !line.StartsWith("//"))
                         {
-                            // "-path": the object starts inactive in the prefab
-                            var child = go.transform.Find(line.Trim().TrimStart('-'));
+                            // "-path": the object starts inactive in the prefab; "path +Type": it carries that component
+                            var parts = line.Trim().TrimStart('-').Split(" +");
+                            var child = go.transform.Find(parts[0].Trim());
                             if (line.StartsWith("-")) child.gameObject.SetActive(false);
+                            foreach (var typeName in parts.Skip(1))
+                                child.gameObject.AddComponent(AppDomain.CurrentDomain.GetAssemblies()
+                                    .Select(a => a.GetType(typeName.Trim())).First(t => t != null));
                         }
                 o = go;
             }

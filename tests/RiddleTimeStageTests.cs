@@ -28,27 +28,23 @@ public class RiddleTimeStageTests
         Assert.Contains(Riddle + "BoxNo sprite=TxtBox2", output);
     }
 
-    // Riddle 1's first stage (Stages/Riddle1: 14 Yellow in 18 moves) chosen in UIRiddle and won with these swaps on
-    // the board of seed 1: back on the map, UIRiddle shows it passed with its star and opens the second stage.
+    // Riddle 1's first stage (Stages/Riddle1: 14 Yellow in 18 moves), chosen in UIRiddle, played and won: back on the
+    // map, UIRiddle shows it passed with its star and opens the second stage.
     [Fact]
     public void RiddleStageWonFromUIRiddleIsKept()
     {
-        var swaps = "5_2 5_3,7_1 7_2,3_5 4_5,1_5 2_5,0_2 1_2,1_3 2_3,2_2 2_3,6_3 7_3,0_2 1_2,3_2 4_2,2_1 2_2,0_1 1_1,0_7 1_7";
-        var play = "";
-        foreach (var swap in swaps.Split(','))
-            play += "drag " + string.Join(" ", System.Array.ConvertAll(swap.Split(' '),
-                b => "NGUIRootGameArea/CenterAnchor/GameArea/Block_" + b)) + "\nwait 2\n";
-        var output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIHud/RiddleBtn\nwait 0.5\n"
-            + "click NGUIRootUI/CenterAnchor/UIRiddleRetry/List/Item/PlayBtn\nwait 1\nclick " + Riddle + "Stage1\nwait 1\n"
-            + "click NGUIRootUI/CenterAnchor/UIStageInfo/PlayBtn\nwait 5\nscreen\n" + play + "wait 10\n"
-            + "click NGUIRootUI/CenterAnchor/UIHud/RiddleBtn\nwait 0.5\n"
-            + "click NGUIRootUI/CenterAnchor/UIRiddleRetry/List/Item/PlayBtn\nwait 1\nscreen\nquit\n",
-            SavedPlayer.Make(11, 500, 0), seed: 1);
-        Assert.Contains("UIGameHead/StageLabel label=\"Riddle 1\"", output);
-        Assert.Contains(Riddle + "Stage1/Pass", output);
-        Assert.Contains(Riddle + "Stage1/Star1", output);
-        Assert.Contains(Riddle + "Stage2 button\n", output.Replace("\r", ""));
-        Assert.DoesNotContain("[error]", output);
+        const string ToRiddle = "click NGUIRootUI/CenterAnchor/UIHud/RiddleBtn\nwait 0.5\n"
+            + "click NGUIRootUI/CenterAnchor/UIRiddleRetry/List/Item/PlayBtn\nwait 1";
+        using var s = new HostSession(1, SavedPlayer.Make(11, 500, 0));
+        var start = s.Run(SavedPlayer.ToMap + ToRiddle + "\nclick " + Riddle + "Stage1\nwait 1\n"
+            + "click NGUIRootUI/CenterAnchor/UIStageInfo/PlayBtn\nwait 5");
+        Assert.Contains("UIGameHead/StageLabel label=\"Riddle 1\"", start);
+        s.Play(win: true);
+        var riddle = s.Run("wait 10\n" + ToRiddle);
+        Assert.Contains(Riddle + "Stage1/Pass", riddle);
+        Assert.Contains(Riddle + "Stage1/Star1", riddle);
+        Assert.Contains(Riddle + "Stage2 button\n", riddle.Replace("\r", ""));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
     // Tapping the box while it is still opening only offers to shorten its time: no reward, nothing spent; a riddle

@@ -10,7 +10,6 @@ public class EventDelegate
 
     public EventDelegate(Callback call) { m_callback = call; }
 
-    public bool isValid { get { return m_callback != null; } }
 
     public bool Execute()
     {

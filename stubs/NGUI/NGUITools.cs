@@ -19,22 +19,4 @@ public static class NGUITools
         if (go != null) go.SetActive(state);
     }
 
-    public static bool GetActive(GameObject go)
-    {
-        return go != null && go.activeInHierarchy;
-    }
-
-    // Instantiates prefab (or a new empty object) under parent, keeping its local transform.
-    public static GameObject AddChild(GameObject parent, GameObject prefab = null)
-    {
-        GameObject go = prefab != null ? (GameObject)Object.Instantiate(prefab) : new GameObject();
-        if (parent != null)
-        {
-            go.transform.parent = parent.transform;
-            go.transform.localPosition = Vector3.zero;
-            go.transform.localRotation = Quaternion.identity;
-            go.transform.localScale = Vector3.one;
-        }
-        return go;
-    }
 }

@@ -28,12 +28,6 @@ public class UITweener : MonoBehaviour
     [SerializeField] bool m_played;   // played or sampled once: a copy of it is not a waiting placeholder
     float m_wait;
 
-    public float tweenFactor
-    {
-        get { return m_factor; }
-        set { m_factor = Mathf.Clamp01(value); }
-    }
-
     public AnimationOrTween.Direction direction
     {
         get { return m_sign < 0f ? AnimationOrTween.Direction.Reverse : AnimationOrTween.Direction.Forward; }

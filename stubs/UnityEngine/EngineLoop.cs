@@ -38,7 +38,7 @@ namespace UnityEngine
         {
             float dt = FrameTime * Time.timeScale;
             Time.s_FrameCount++; Time.s_DeltaTime = dt; Time.s_Time += Exact(dt);
-            Time.s_UnscaledDelta = FrameTime; Time.s_Unscaled += Exact(FrameTime);
+            Time.s_Unscaled += Exact(FrameTime);
             Input.BeginFrame();
             while (s_Posted.TryDequeue(out var a))
                 try { a(); } catch (Exception e) { Debug.LogException(e); }

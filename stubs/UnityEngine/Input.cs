@@ -1,26 +1,14 @@
-// Stand-in for UnityEngine.Input (Unity engine): keys, mouse and one touch, set by the host; Down/Up hold for the next frame.
+// Stand-in for UnityEngine.Input (Unity engine): keys and the mouse, set by the host; Down/Up hold for the next frame.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3 }
-
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public float deltaTime { get; set; }
-        public int tapCount { get; set; }
-        public TouchPhase phase { get; set; }
-    }
-
     public static class Input
     {
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_NextDown = new HashSet<KeyCode>(), s_NextUp = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
-        static Vector3 s_Mouse, s_FramePos, s_Delta;
+        static Vector3 s_Mouse;
 
         // host side
         public static void SetKey(KeyCode k, bool down)
@@ -32,7 +20,6 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             s_Down = s_NextDown; s_Up = s_NextUp; s_NextDown = new HashSet<KeyCode>(); s_NextUp = new HashSet<KeyCode>();
-            s_Delta = s_Mouse - s_FramePos; s_FramePos = s_Mouse;
         }
 
         public static bool GetKey(KeyCode k) => s_Held.Contains(k);
@@ -42,14 +29,5 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         public static Vector3 mousePosition => s_Mouse;
-
-        // the mouse is the one finger
-        public static int touchCount => GetMouseButton(0) || GetMouseButtonUp(0) ? 1 : 0;
-        public static Touch GetTouch(int index)
-        {
-            var phase = GetMouseButtonDown(0) ? TouchPhase.Began : GetMouseButtonUp(0) ? TouchPhase.Ended
-                : s_Delta.sqrMagnitude > 0f ? TouchPhase.Moved : TouchPhase.Stationary;
-            return new Touch { fingerId = 0, position = s_Mouse, deltaPosition = s_Delta, deltaTime = Time.deltaTime, tapCount = 1, phase = phase };
-        }
     }
 }

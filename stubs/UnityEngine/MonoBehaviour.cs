@@ -24,7 +24,6 @@ namespace UnityEngine
 
         // Invoke timers run on game time (Time.time), also while the behaviour is disabled, as in Unity.
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using UnityEngine;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -68,5 +69,66 @@ public class PetTests
         output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIHud/MyInfoBtn\nwait 0.5\nscreen\nquit\n", data);
         Assert.Contains("UIUserInfo/PetCard1/LevelTxt label=\"Lv2\"", output);
         Assert.Contains("UIUserInfo/FriendPointTxt label=\"250\"", output);
+    }
+}
+
+// The pet spin and a locked pet, in the game started in this process: the list's items are copies of one prefab item,
+// all named "Pet(Clone)", which a host path cannot tell apart, so the test finds the item by its picture (as the player
+// does) and taps it as the host's click does (OnClick).
+[Collection("game")]
+public class PetSpinTests
+{
+    readonly GameFixture m_game;
+    public PetSpinTests(GameFixture game) { m_game = game; }
+
+    string Tap(string picture)
+    {
+        var item = GameObject.Find("NGUIRootUI/CenterAnchor/UIPetList").GetComponentsInChildren<UIButton>(false)
+            .First(b => b.name == "Pet(Clone)" && b.normalSprite == picture);
+        item.gameObject.SendMessage("OnClick");
+        return Screen("wait 1");
+    }
+
+    string Screen(string command)
+    {
+        var log = ((StringWriter)m_game.Host.Out).GetStringBuilder();
+        int start = log.Length;
+        foreach (var line in command.Split('\n'))
+            m_game.Host.Run(line);
+        m_game.Host.Screen();
+        return log.ToString(start, log.Length - start);
+    }
+
+    // A hidden pet (PetData.txt weight > 0) is found with PetSpinNeedPoint (100) pet points and joins at level 1; a
+    // locked pet (the Jester opens at stage 12) shows where it opens and offers no button to spend anything on it.
+    [Fact]
+    public void HiddenPetSpinUsesPetPointsAndALockedPetIsRefused()
+    {
+        PetManager.Singleton.AddPetPoint(100);
+        int points = LocalUser.Current.PetPoint, coins = LocalUser.Current.Coins;
+        var owned = PetManager.Singleton.MyPets.Keys.ToList();
+        BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
+        m_game.Host.Run("wait 1");
+
+        var locked = Tap("Block6_1");
+        Assert.Contains("UIPetList/Unlock label=\"Opens at stage 12.\"", locked);
+        Assert.DoesNotContain("Enough/", locked);
+
+        var hidden = Tap("None");
+        Assert.Contains("UIPetList/PetName label=\"Hidden pet\"", hidden);
+        Assert.Contains("UIPetList/Enough/LevelUpBtn/PetLevelUpTxt1 label=\"Find a pet\"", hidden);
+        var found = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Enough/LevelUpBtn\nwait 3");
+        var pet = PetManager.Singleton.MyPets.Keys.Except(owned).Single();
+        Assert.True(PetManager.Singleton.GetPetData(pet).weight > 0);
+        Assert.Contains("UIPetList/PetName label=\"" + PetManager.Singleton.GetPetData(pet).name + "\"", found);
+        Assert.Contains("UIPetList/PetLevel label=\"Lv 1\"", found);
+        Assert.Equal(points - 100, LocalUser.Current.PetPoint);
+        Assert.Equal(coins, LocalUser.Current.Coins);
+        Assert.DoesNotContain("[error]", found + hidden + locked);
+        Screen("click NGUIRootUI/CenterAnchor/UIPetList/CancelBtn\nwait 1");
+        // the game in this process is shared: give the found pet back, as other tests count a new player's pets
+        PetManager.Singleton.MyPets.Remove(pet);
+        PetManager.Singleton.NewPets.Remove(pet);
+        PetManager.Singleton.Save();
     }
 }

@@ -64,4 +64,39 @@ public class RiddleTimeStageTests
         Assert.Contains("UIInGameNotice/NoticeLabel label=\"Opens at stage 8.\"", output);
         Assert.DoesNotContain(Riddle, output);
     }
+
+    const string TimeStage = "NGUIRootUI/CenterAnchor/UITimeStage/";
+
+    // A player at stage 30 (time stages need StageAvailableCount > 29) whose saved time event (TimeStage.txt's random
+    // row: 3 boxes) runs for stages 31, 33 and 36 until endTicks.
+    static string TimeEvent(long endTicks) => SavedPlayer.Make(29, 500, 0, "TimeStageType=1", "TimeStages=31,33,36",
+        "TimeStageEndTime=" + endTicks, "TimeStageCurrentIndex=0", "TimeStageRewardIndex=-1", "TimeStageFinishedIndex=-1");
+
+    const string StageInfo30 = "tap Map3D/MapArea2(Clone)/StageButtons/Stage15\nwait 3\nscreen\n";
+
+    // UIStageInfo of the next stage shows UITimeStage below it: the three stages with the time left, and a box's
+    // reward; the event is kept by the next start.
+    [Fact]
+    public void TimeStagesAreListedWithTheirTimeAndKept()
+    {
+        var data = TimeEvent(System.DateTime.Now.AddDays(2).Ticks);
+        var output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "click " + TimeStage + "Box2\nwait 3\nscreen\nquit\n", data);
+        Assert.Contains(TimeStage + "Stage1/StageInfo/StageNum label=\"31\"", output);
+        Assert.Contains(TimeStage + "Stage3/StageInfo/StageNum label=\"36\"", output);
+        Assert.Matches(TimeStage + "Time label=\"4[78]:\\d\\d:\\d\\d\"", output);
+        Assert.Contains(TimeStage + "Reward1/CountLabel label=\"x1\"", output);
+        Assert.DoesNotContain("[error]", output);
+
+        output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "quit\n", data);
+        Assert.Contains(TimeStage + "Stage2/StageInfo/StageNum label=\"33\"", output);
+    }
+
+    // An event whose time is over is not offered: the stage info shows the ranking, not the time stages.
+    [Fact]
+    public void TimeStagesWhoseTimeIsOverAreNotOffered()
+    {
+        var output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "quit\n", TimeEvent(System.DateTime.Now.AddDays(-1).Ticks));
+        Assert.Contains("NGUIRootUI/CenterAnchor/UIStageInfo/PlayBtn", output);
+        Assert.DoesNotContain(TimeStage, output);
+    }
 }

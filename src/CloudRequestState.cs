@@ -24,14 +24,10 @@ public class CloudRequestState
         get { return State == HTTPRequestStates.Finished && ResponseCode >= 200 && ResponseCode < 300; }
     }
 
-    /// <summary>The answer as JSON (an empty object when it is none).</summary>
+    /// <summary>The answer as JSON.</summary>
     public JObject Json
     {
-        get
-        {
-            try { return string.IsNullOrEmpty(DataText) ? new JObject() : JObject.Parse(DataText); }
-            catch (Exception) { return new JObject(); }
-        }
+        get { return JObject.Parse(DataText); }
     }
 
     /// <summary>The server's clock, as its last answer told it.</summary>
@@ -44,37 +40,25 @@ public class CloudRequestState
         byte[] raw = null, string contentType = "application/json")
     {
         var state = new CloudRequestState { Url = url, Method = method.ToString(), ResponseCode = -1 };
-        HTTPRequest request;
-        try
+        var request = new HTTPRequest(new Uri(url), method, (req, resp) =>
         {
-            request = new HTTPRequest(new Uri(url), method, (req, resp) =>
+            state.State = req.State;
+            if (resp != null)
             {
-                state.State = req.State;
-                if (resp != null)
-                {
-                    state.ResponseCode = resp.StatusCode;
-                    state.DataText = resp.DataAsText;
-                    state.Message = resp.Message;
-                    DateTime date;
-                    if (DateTime.TryParse(resp.GetFirstHeaderValue("date"), out date))
-                        s_serverTimeOffset = date - DateTime.Now;
-                }
-                else
-                    state.Message = req.Exception != null ? req.Exception.Message : req.State.ToString();
-                if (CloudInitializing.Instance != null)
-                    CloudInitializing.Instance.Log(state);
-                if (callback != null)
-                    callback(state);
-            });
-        }
-        catch (UriFormatException e)
-        {
-            state.State = HTTPRequestStates.Error;
-            state.Message = e.Message;
+                state.ResponseCode = resp.StatusCode;
+                state.DataText = resp.DataAsText;
+                state.Message = resp.Message;
+                DateTime date;
+                if (DateTime.TryParse(resp.GetFirstHeaderValue("date"), out date))
+                    s_serverTimeOffset = date - DateTime.Now;
+            }
+            else
+                state.Message = req.Exception != null ? req.Exception.Message : req.State.ToString();
+            if (CloudInitializing.Instance != null)
+                CloudInitializing.Instance.Log(state);
             if (callback != null)
                 callback(state);
-            return;
-        }
+        });
         request.AddHeader("X-Kii-AppID", pars.AppId ?? string.Empty);
         request.AddHeader("X-Kii-AppKey", pars.Appkey ?? string.Empty);
         if (!string.IsNullOrEmpty(pars.Token))

@@ -17,6 +17,8 @@ public class FlyEffectManager
     {
         public float endTime;
         public Action callback;
+        public Transform target; // a tweener anim's part, shown when its animation starts
+        public float startTime;
     }
 
     private readonly List<Effect> m_flyEffects = new List<Effect>();
@@ -60,12 +62,19 @@ public class FlyEffectManager
     /// <summary>Plays the named animation on target after delay seconds; returns target.</summary>
     public Transform AddTweenerAnim(string animName, Transform target, float delay = 0f, Action callback = null)
     {
-        m_tweenerAnims.Add(new Effect { endTime = Timer.GetSysTimeSinceStartUp() + delay + TweenerAnimTime, callback = callback });
+        float start = Timer.GetSysTimeSinceStartUp() + delay;
+        m_tweenerAnims.Add(new Effect { endTime = start + TweenerAnimTime, callback = callback, target = target, startTime = start });
         return target;
     }
 
     public void Update()
     {
+        // playing an animation on a part shows it (as NGUI's ActiveAnimation enables the object, then plays)
+        foreach (Effect effect in m_tweenerAnims.FindAll(e => e.target != null && e.startTime <= Timer.GetSysTimeSinceStartUp()))
+        {
+            effect.target.gameObject.SetActive(true);
+            effect.target = null;
+        }
         RunFinished(m_tweenerAnims);
     }
 

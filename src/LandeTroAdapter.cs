@@ -110,7 +110,6 @@ public class LandeTroAdapter:AdsAdapter
     public override T GetAdData<T>(string id, T defaultValue)
     {
         var data= MBSingleton<TelviDor>.Instance.GetAdsRule(id);
-        if (data == null) return defaultValue;
         
         if (id == "freeCoins")
         {

@@ -29,7 +29,7 @@ public class UIBuyPetPosition : UIWindow
     public void BuyPosition(int position)
     {
         int[] prices = CapsConfig.ParseStringToIntArray(new ConfigOperator("CapsConfig").GetStringValue("PetPositionPrice"));
-        m_price = position > 0 && position <= prices.Length ? prices[position - 1] : 0;
+        m_price = prices[position - 1];
         GetChildComponent<UILabel>("PriceLabel").text = m_price.ToString();
         GetChildComponent<UILabel>("MessageLabel").text = string.Format(Localization.Get("BuyPetPosition"), m_price);
         LoginState.Instance.PopUpSubWindow(this);

@@ -70,6 +70,33 @@ public class PetTests
         Assert.Contains("UIUserInfo/PetCard1/LevelTxt label=\"Lv2\"", output);
         Assert.Contains("UIUserInfo/FriendPointTxt label=\"250\"", output);
     }
+
+    const string Challenge = "NGUIRootUI/CenterAnchor/UIChallengeList/";
+    const string BuySlot2 = "click NGUIRootUI/CenterAnchor/UIHud/ChallengeBtn\nwait 1\nclick " + Challenge + "Pet2Btn\nwait 1\nscreen\n"
+        + "click NGUIRootUI/CenterAnchor/UIBuyPetPosition/BuyBtn\nwait 1\n";
+
+    // Stage 40 finished (the challenge pet slots open; slot 1 holds the Octopus): the second slot costs 200 coins
+    // (UIBuyPetPosition, PetPositionPrice); bought, it takes the pet the player selects (the Bear, first in the list)
+    // and the third slot is next to buy. With 150 coins the purchase is refused: the coin store opens, nothing spent.
+    [Fact]
+    public void ChallengePetSlotIsBoughtWithCoinsAndTakesAPet()
+    {
+        var output = HostRun.Run(SavedPlayer.ToMap + BuySlot2 + "click " + Challenge + "Pet2Btn\nwait 1\n"
+            + "click " + Challenge + "SelectPetBtn\nwait 1\nscreen\nclick " + Challenge + "CancelBtn\nwait 1\nscreen\nquit\n",
+            SavedPlayer.Make(40, 500, 0, "PetsInChallenge=2"));
+        Assert.Contains("UIBuyPetPosition/MessageLabel label=\"Unlock a pet position for 200 coins?\"", output);
+        Assert.Contains(Challenge + "PetTrans1 label=\"Lv1\" sprite=Block2", output);
+        Assert.Contains(Challenge + "PetTrans2 label=\"Lv1\" sprite=Block1", output);
+        Assert.Contains(Challenge + "Pet3Btn sprite=bg-companions-lock button", output);
+        Assert.Contains("UIHud/MoneyNumber label=\"300\"", output);
+        Assert.DoesNotContain("[error]", output);
+
+        output = HostRun.Run(SavedPlayer.ToMap + BuySlot2 + "screen\nclick NGUIRootUI/CenterAnchor/UIStore/Other/CloseBtn\nwait 1\n"
+            + "click " + Challenge + "CancelBtn\nwait 1\nscreen\nquit\n", SavedPlayer.Make(40, 150, 0));
+        Assert.Contains("UIStore/Other/GoldTrans/BuyItem1Btn", output);
+        Assert.Contains("UIHud/MoneyNumber label=\"150\"", output);
+        Assert.DoesNotContain(Challenge + "PetTrans2", output);
+    }
 }
 
 // The pet spin and a locked pet, in the game started in this process: the list's items are copies of one prefab item,

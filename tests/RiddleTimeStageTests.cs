@@ -67,35 +67,52 @@ public class RiddleTimeStageTests
 
     const string TimeStage = "NGUIRootUI/CenterAnchor/UITimeStage/";
 
-    // A player at stage 30 (time stages need StageAvailableCount > 29) whose saved time event (TimeStage.txt's random
-    // row: 3 boxes) runs for stages 31, 33 and 36 until endTicks.
-    static string TimeEvent(long endTicks) => SavedPlayer.Make(29, 500, 0, "TimeStageType=1", "TimeStages=31,33,36",
-        "TimeStageEndTime=" + endTicks, "TimeStageCurrentIndex=0", "TimeStageRewardIndex=-1", "TimeStageFinishedIndex=-1");
-
-    const string StageInfo30 = "tap Map3D/MapArea2(Clone)/StageButtons/Stage15\nwait 3\nscreen\n";
-
-    // UIStageInfo of the next stage shows UITimeStage below it: the three stages with the time left, and a box's
-    // reward; the event is kept by the next start.
+    // A paying player (PayScore above NormalScore) who wins stage 31 and so reaches 32 gets TimeStage.txt's group for
+    // 32: stage 32's info lists 33, 35 and 38 with their 48 hours; the map's marker on 35 opens UITimeStageInfo with its
+    // reward, whose PlayBtn only closes it, and stage 35 itself, not reached, does not open. Stage 32 won: the head
+    // reaches 33, its box opens and gives its 20 coins; the next start keeps the opened box and the coins.
     [Fact]
-    public void TimeStagesAreListedWithTheirTimeAndKept()
+    public void TimeStagesStartAtTheirTriggerAndTheReachedOneIsKept()
     {
-        var data = TimeEvent(System.DateTime.Now.AddDays(2).Ticks);
-        var output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "click " + TimeStage + "Box2\nwait 3\nscreen\nquit\n", data);
-        Assert.Contains(TimeStage + "Stage1/StageInfo/StageNum label=\"31\"", output);
-        Assert.Contains(TimeStage + "Stage3/StageInfo/StageNum label=\"36\"", output);
-        Assert.Matches(TimeStage + "Time label=\"4[78]:\\d\\d:\\d\\d\"", output);
-        Assert.Contains(TimeStage + "Reward1/CountLabel label=\"x1\"", output);
-        Assert.DoesNotContain("[error]", output);
-
-        output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "quit\n", data);
-        Assert.Contains(TimeStage + "Stage2/StageInfo/StageNum label=\"33\"", output);
+        const string Area3 = "Map3D/MapArea3(Clone)/";
+        const string Play = "\nwait 1\nclick NGUIRootUI/CenterAnchor/UIStageInfo/PlayBtn\nwait 5";
+        var data = SavedPlayer.Make(30, 500, 0, "PayScore=30");
+        using (var s = new HostSession(1, data))
+        {
+            Assert.DoesNotContain(TimeStage, s.Run(SavedPlayer.ToMap + "tap " + Area3 + "StageButtons/Stage1" + Play));
+            s.Play(win: true);
+            var list = s.Run("wait 10");
+            Assert.Contains(TimeStage + "Stage1/StageInfo/StageNum label=\"33\"", list);
+            Assert.Contains(TimeStage + "Stage3/StageInfo/StageNum label=\"38\"", list);
+            Assert.Matches(TimeStage + "Time label=\"4[78]:\\d\\d:\\d\\d\"", list);
+            var info = s.Run("click NGUIRootUI/CenterAnchor/UIStageInfo/CloseBtn\nwait 1\n"
+                + "click NGUIRootUI/CenterAnchor/UIChallengeNotice/CloseBtn\nwait 1\ntap " + Area3 + "Reward35/StageRewardBoard\nwait 1");
+            Assert.Contains("UITimeStageInfo/RewardInfo label=\"Reach stage 35 in time for this reward!\"", info);
+            var refused = s.Run("click NGUIRootUI/CenterAnchor/UITimeStageInfo/PlayBtn\nwait 1\ntap " + Area3 + "StageButtons/Stage5\nwait 1");
+            Assert.DoesNotContain("UIStageInfo/", refused);
+            Assert.DoesNotContain("UITimeStageInfo/", refused);
+            s.Run("tap " + Area3 + "StageButtons/Stage2" + Play);
+            s.Play(win: true);
+            var reached = s.Run("wait 10");
+            Assert.Contains(TimeStage + "lblAlert label=\"You reached stage 33!\"", reached);
+            Assert.Contains(TimeStage + "Reward1/CountLabel label=\"x20\"", reached);
+            s.Run("click " + TimeStage + "BtCollect\nwait 5");
+            Assert.DoesNotContain("[error]", s.Output.ToString());
+        }
+        var output = HostRun.Run(SavedPlayer.ToMap + "tap " + Area3 + "StageButtons/Stage3\nwait 3\nscreen\nquit\n", data);
+        Assert.Contains(TimeStage + "Box1_1", output);
+        Assert.Contains(TimeStage + "Stage2/StageInfo/StageNum label=\"35\"", output);
+        Assert.Contains("UIHud/MoneyNumber label=\"520\"", output);
     }
 
-    // An event whose time is over is not offered: the stage info shows the ranking, not the time stages.
+    // An event whose time is over is not offered: the stage info shows the ranking, not the time stages (a paying
+    // player at stage 30, for which TimeStage.txt has no group, so no new event starts).
     [Fact]
     public void TimeStagesWhoseTimeIsOverAreNotOffered()
     {
-        var output = HostRun.Run(SavedPlayer.ToMap + StageInfo30 + "quit\n", TimeEvent(System.DateTime.Now.AddDays(-1).Ticks));
+        var data = SavedPlayer.Make(29, 500, 0, "PayScore=30", "TimeStageType=1", "TimeStages=31,33,36", "TimeStageCurrentIndex=0",
+            "TimeStageEndTime=" + System.DateTime.Now.AddDays(-1).Ticks, "TimeStageRewardIndex=-1", "TimeStageFinishedIndex=-1");
+        var output = HostRun.Run(SavedPlayer.ToMap + "tap Map3D/MapArea2(Clone)/StageButtons/Stage15\nwait 3\nscreen\nquit\n", data);
         Assert.Contains("NGUIRootUI/CenterAnchor/UIStageInfo/PlayBtn", output);
         Assert.DoesNotContain(TimeStage, output);
     }

@@ -71,7 +71,9 @@ public class GameHost
         var ui = new GameObject("NGUIRootUI");
         ui.AddComponent<UIRoot>();
         Child(ui, "CameraUI").AddComponent<Camera>();
-        Child(ui, "CenterAnchor").AddComponent<UIAnchor>();
+        foreach (var root in new[] { gameArea, ui })
+            foreach (var anchor in new[] { "TopAnchor", "CenterAnchor", "BottomAnchor", "BottomLeftAnchor" })
+                Child(root, anchor).AddComponent<UIAnchor>();
         foreach (var name in new[] { "MapNear", "MapFog" })
         {
             var layer = Child(ui, name);

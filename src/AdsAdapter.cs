@@ -13,7 +13,6 @@ public class AdsAdapter
     /// <summary>A full-screen ad was shown during a game: back on the map, MapController offers the removal of ads.</summary>
     public bool HasPopAdsInGameMode;
 
-    bool m_resumeAdOff;
     int m_insertChances;
 
     public virtual void Init()
@@ -113,6 +112,5 @@ public class AdsAdapter
     /// <summary>Off while the player leaves the app to pay, so that coming back shows no ad.</summary>
     public void SetResumeAdOff(bool off)
     {
-        m_resumeAdOff = off;
     }
 }

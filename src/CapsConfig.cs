@@ -121,7 +121,7 @@ public class CapsConfig
     /// </summary>
     public static void LoadConfigFile(string name, Action<string[]> callback)
     {
-        foreach (var values in new ConfigOperator().ReadTextTable(ConfigOperator.LoadText(name), new[] { "\t" }))
+        foreach (var values in new ConfigOperator().ReadTextTable(ResourceManager.Singleton.LoadTextFile(name), new[] { "\t" }))
         {
             callback(values);
         }
@@ -162,8 +162,6 @@ public class CapsConfig
                     value.ItemId = (PurchasedItem)Enum.Parse(typeof(PurchasedItem), parts[1]);
                     parts = parts.Skip(1).ToArray();
                     break;
-                default:
-                    throw new FormatException("Unknown reward: " + itemStr);
             }
             value.Value = Convert.ToInt32(parts[1]);
             value.TimeLimit = parts.Length > 2 ? Convert.ToInt32(parts[2]) : 0;

@@ -6,6 +6,8 @@ public class CloudChallenge : CloudObject
 {
     public const string DayBucket = "ChallengeScore";
     public const string WeekBucket = "ChallengeWeek";
+    /// <summary>What one stage passed counts in ChallengeScore.</summary>
+    public const int LevelScore = 10000000;
 
     public CloudChallenge() : base(new CloudBucket(DayBucket))
     {

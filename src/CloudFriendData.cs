@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 /// <summary>
 /// One friendship as its owner sees it (bucket GameFriend: one object each way) with the friend's public data
@@ -39,16 +38,8 @@ public class CloudFriendData : CloudObject
         DisplayName = data.Get<string>("displayName", string.Empty);
         HeadUrl = data.Get<string>("HeadUrl");
         AvailabeStage = data.Get<int>("AvailabeStage");
-        Stars = ParseInts(data.Get<string>("Stars"));
+        Stars = CapsConfig.ParseStringToIntArray(data.Get<string>("Stars", string.Empty));
         TotalStars = data.Get<int>("TotalStar");
         LastLoginTime = data.Get<DateTime>("LastLoginTime");
-    }
-
-    /// <summary>"1,2,3" as numbers (how the cloud keeps int arrays).</summary>
-    public static int[] ParseInts(string text)
-    {
-        if (string.IsNullOrEmpty(text))
-            return new int[0];
-        return text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => { int n; int.TryParse(s, out n); return n; }).ToArray();
     }
 }

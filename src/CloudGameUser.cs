@@ -40,7 +40,7 @@ public class CloudGameUser : CloudUser
     public int AvailabeStage { get { return Get<int>("AvailabeStage"); } set { this["AvailabeStage"] = value; } }
     public int TotalStar { get { return Get<int>("TotalStar"); } set { this["TotalStar"] = value; } }
     public int FinishedStageCount { get { return Get<int>("FinishedStageCount"); } set { this["FinishedStageCount"] = value; } }
-    public int[] Stars { get { return CloudFriendData.ParseInts(Get<string>("Stars")); } }
+    public int[] Stars { get { return CapsConfig.ParseStringToIntArray(Get<string>("Stars", string.Empty)); } }
     public string HeadUrl { get { return Get<string>("HeadUrl"); } set { this["HeadUrl"] = value; } }
     public string Pets { get { return Get<string>("Pets"); } set { this["Pets"] = value; } }
     public string PetInChallenge { get { return Get<string>("PetInChallenge"); } set { this["PetInChallenge"] = value; } }

@@ -13,7 +13,6 @@ using UnityEngine;
 public class CloudStore
 {
     const float MessageRefreshInterval = 60f;
-    const int ChallengeLevelScore = 10000000;
 
     public static CloudStore Instance { get; private set; }
     /// <summary>Whether the saved notices are loaded (the loading screen waits for it).</summary>
@@ -124,7 +123,7 @@ public class CloudStore
                 DB.SetInt("DownloadedConfigVersion", files.Max(f => f.Get<int>("Version")));
             }
             string flags;
-            if (ServerFlag.Instance != null && ServerConfig.LocalMap.TryGetValue("ServerFlag", out flags))
+            if (ServerConfig.LocalMap.TryGetValue("ServerFlag", out flags))
                 ServerFlag.Instance.LoadServerFlag(flags);
             Query<CloudObject>("GameNotice", null, notices =>
             {
@@ -473,8 +472,8 @@ public class CloudStore
         if (clear)
             CurrLevelChallengeRankList = new List<CloudChallenge>();
         var query = new CloudQuery(CloudClause.And(RoomDay(CurrentUser.ChallengeRoomId, Today),
-            CloudClause.GreaterThan("ChallengeScore", (level - 1) * ChallengeLevelScore + score),
-            CloudClause.LessThan("ChallengeScore", (level + 1) * ChallengeLevelScore),
+            CloudClause.GreaterThan("ChallengeScore", (level - 1) * CloudChallenge.LevelScore + score),
+            CloudClause.LessThan("ChallengeScore", (level + 1) * CloudChallenge.LevelScore),
             CloudClause.NotEquals("UserId", CurrentUser.Account ?? string.Empty))).OrderBy("ChallengeScore", false);
         Query<CloudChallenge>(CloudChallenge.DayBucket, query, list => CurrLevelChallengeRankList = list, null);
     }
@@ -483,7 +482,7 @@ public class CloudStore
     public void GetMyChallengeRankByScore(int progress, int score, Action callback)
     {
         var query = new CloudQuery(CloudClause.And(RoomDay(CurrentUser.ChallengeRoomId, Today),
-            CloudClause.GreaterThan("ChallengeScore", progress * ChallengeLevelScore + score),
+            CloudClause.GreaterThan("ChallengeScore", progress * CloudChallenge.LevelScore + score),
             CloudClause.NotEquals("UserId", CurrentUser.Account ?? string.Empty)));
         Query<CloudChallenge>(CloudChallenge.DayBucket, query, list =>
         {
@@ -516,7 +515,7 @@ public class CloudStore
         if (level > -1)
         {
             int week = GlobalVars.ServerTime.Year * 100 + GlobalVars.ServerTime.WeekOfYear();
-            int score = level * ChallengeLevelScore + CurrentUser.ChallengeScore;
+            int score = level * CloudChallenge.LevelScore + CurrentUser.ChallengeScore;
             var bucket = new CloudBucket(CloudChallenge.WeekBucket);
             var query = new CloudQuery(CloudClause.And(CloudClause.Equals("UserId", CurrentUser.Account), CloudClause.Equals("Week", week)));
             bucket.Query<CloudChallenge>(query, (list, state) =>

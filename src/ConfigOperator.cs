@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using UnityEngine;
 
 /// <summary>
 /// Reads the game's text data files (src/Resources/NAME.txt): tables of separated values, lists of lines, and
@@ -21,12 +20,6 @@ public class ConfigOperator
         m_name = name;
     }
 
-    public static string LoadText(string name)
-    {
-        var asset = Resources.Load<TextAsset>(name);
-        return asset == null ? string.Empty : asset.text;
-    }
-
     public List<string[]> ReadTextTable(string text, string[] separators)
     {
         var table = new List<string[]>();
@@ -42,7 +35,7 @@ public class ConfigOperator
     /// </summary>
     public void ReadToList(Action<List<string>> callback)
     {
-        var text = LoadText(m_name);
+        var text = ResourceManager.Singleton.LoadTextFile(m_name);
         callback(text == string.Empty ? null : ReadLines(text));
     }
 
@@ -51,7 +44,7 @@ public class ConfigOperator
         if (m_values == null)
         {
             m_values = new Dictionary<string, string>();
-            foreach (var row in ReadTextTable(LoadText(m_name), new[] { "\t" }))
+            foreach (var row in ReadTextTable(ResourceManager.Singleton.LoadTextFile(m_name), new[] { "\t" }))
             {
                 m_values[row[0].Trim()] = row.Length > 1 ? row[1].Trim() : string.Empty;
             }

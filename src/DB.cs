@@ -102,10 +102,7 @@ public static class DB
     /// <summary>The saved array, or an empty one.</summary>
     public static int[] GetIntArray(string key)
     {
-        string s = GetString(key);
-        if (s.Length == 0)
-            return new int[0];
-        return s.Split(',').Select(p => p.ToInt()).ToArray();
+        return CapsConfig.ParseStringToIntArray(GetString(key));
     }
 
     /// <summary>The saved array made exactly count long, the missing values being defaultValue.</summary>

@@ -108,7 +108,7 @@ public class GlobalVars
     public static void RefreshADInterval()
     {
         const string key = "ShowFullScreenADInterval";
-        if (ServerFlag.Instance != null && ServerFlag.Instance.ContainsKey(key))
+        if (ServerFlag.Instance.ContainsKey(key))
             ShowFullScreenADInterval = ServerFlag.Instance.GetIntFlag(key);
     }
 
@@ -160,10 +160,8 @@ public class GlobalVars
             MapController.Instance.OpenFog(false, false);
             MapController.Instance.HideMapObj();
         }
-        if (cameraMap != null)
-            cameraMap.GetComponent<Camera>().enabled = false;
-        if (cameraGame != null)
-            cameraGame.SetActive(true);
+        cameraMap.GetComponent<Camera>().enabled = false;
+        cameraGame.SetActive(true);
     }
 
     /// <summary>Leaves the game for the map behind the loading screen.</summary>
@@ -204,8 +202,6 @@ public class GlobalVars
     /// <summary>Leaving the map for the login screen: the map stops taking input and hides.</summary>
     public static void BackToLoginUIStep1()
     {
-        if (MapController.Instance == null)
-            return;
         MapController.Instance.DeActiveMap();
         MapController.Instance.OpenFog(false, false);
         MapController.Instance.HideMapObj();
@@ -214,8 +210,7 @@ public class GlobalVars
     /// <summary>Hides the HUD and forgets the windows queued for the map.</summary>
     public static void BackToLoginUIStep2()
     {
-        if (HudManager.Instance != null)
-            HudManager.Instance.HideAllItem(true);
+        HudManager.Instance.HideAllItem(true);
         InMapNeedPopWindowQueue.Clear();
     }
     #endregion

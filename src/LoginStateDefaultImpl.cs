@@ -20,8 +20,7 @@ public class LoginStateDefaultImpl : LoginState
         base.DoInitState();
         Instance = this;
         // the map's first-time guide, as the game state loads the game's (it replaces the guide of the stage left)
-        if (FtueManager.Instance != null)
-            FtueManager.Instance.LoadStageFtue(FtueType.Map);
+        FtueManager.Instance.LoadStageFtue(FtueType.Map);
     }
 
     public override void Update()

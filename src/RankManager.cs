@@ -17,8 +17,6 @@ public class RankManager
         Failed,
     }
 
-    const int ChallengeLevelScore = 10000000;
-
     public static RankManager Singleton { get; private set; }
 
     List<CloudChallenge> m_rankList = new List<CloudChallenge>();
@@ -52,7 +50,7 @@ public class RankManager
     public bool IsCachedDataAvailable()
     {
         return CurLoadingState == LoadingState.Succeed && IsTodayLoaded && m_rankDay == Today
-            && CloudLoginManager.Instance != null && m_rankRoom == CloudLoginManager.Instance.CurrentUser.ChallengeRoomId;
+            && m_rankRoom == CloudLoginManager.Instance.CurrentUser.ChallengeRoomId;
     }
 
     public bool IsLoadingRank()
@@ -131,7 +129,7 @@ public class RankManager
     /// </summary>
     public void QuitChallenge(bool submitData)
     {
-        if (!submitData || CloudLoginManager.Instance == null || CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
+        if (!submitData || CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
             return;
         var user = CloudLoginManager.Instance.CurrentUser;
         string today = Today;
@@ -161,7 +159,7 @@ public class RankManager
             record.ChallengeName = LocalUser.Current.GetDisplayName();
             record.HeadUrl = CloudLoginManager.Instance.GetUserHeadStr();
             record.ChallengeLevel = level;
-            record.ChallengeScore = level * ChallengeLevelScore + score;
+            record.ChallengeScore = level * CloudChallenge.LevelScore + score;
             record.Save(null);
         });
         CloudLoginManager.Instance.UploadUserData();

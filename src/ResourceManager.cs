@@ -16,12 +16,7 @@ public class ResourceManager
     public string LoadTextFile(string name)
     {
         TextAsset asset = Resources.Load<TextAsset>(name);
-        if (asset == null)
-        {
-            Debug.LogWarning("[ResourceManager] no text file " + name);
-            return string.Empty;
-        }
-        return asset.text;
+        return asset == null ? string.Empty : asset.text;
     }
 
     /// <summary>Called each fixed frame; every load is synchronous, so nothing is pending.</summary>

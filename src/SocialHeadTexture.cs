@@ -7,38 +7,14 @@ using UnityEngine;
 /// </summary>
 public class SocialHeadTexture : MonoBehaviour
 {
-    public UISprite BeforeLoadingImg;
-    public UISprite LoadingImg;
-    public UITexture HeadImg;
+    public UISprite BeforeLoadingImg { get { return transform.Find("BeforeLoadingImg").GetComponent<UISprite>(); } }
+    public UISprite LoadingImg { get { return transform.Find("LoadingImg").GetComponent<UISprite>(); } }
+    public UITexture HeadImg { get { return transform.Find("HeadImg").GetComponent<UITexture>(); } }
 
     public bool hasDestroyed { get; private set; }
 
-    // also called before the parts are used: a head under an inactive parent has not had its Awake yet
-    void Awake()
-    {
-        if (BeforeLoadingImg == null)
-            BeforeLoadingImg = Part<UISprite>("BeforeLoadingImg");
-        if (LoadingImg == null)
-            LoadingImg = Part<UISprite>("LoadingImg");
-        if (HeadImg == null)
-            HeadImg = Part<UITexture>("HeadImg");
-    }
-
-    T Part<T>(string name) where T : Component
-    {
-        Transform child = transform.Find(name);
-        if (child == null)
-        {
-            child = new GameObject(name).transform;
-            child.parent = transform;
-        }
-        T part = child.GetComponent<T>();
-        return part != null ? part : child.gameObject.AddComponent<T>();
-    }
-
     void Show(bool sprite, bool loading, bool texture)
     {
-        Awake();
         BeforeLoadingImg.gameObject.SetActive(sprite);
         LoadingImg.gameObject.SetActive(loading);
         HeadImg.gameObject.SetActive(texture);

@@ -52,13 +52,7 @@ public class StageData
 
     void Load(string path)
     {
-        TextAsset file = Resources.Load<TextAsset>(path);
-        if (file == null)
-        {
-            Debug.LogError("Stage file not found: " + path);
-            return;
-        }
-        foreach (string line in file.text.Split('\n'))
+        foreach (string line in ResourceManager.Singleton.LoadTextFile(path).Split('\n'))
         {
             string[] v = line.Split(new char[] { ' ', '\t', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             if (v.Length < 2 || v[0].StartsWith("#"))

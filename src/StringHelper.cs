@@ -83,9 +83,9 @@ public static class StringHelper
         int[] array = new int[size];
         if (string.IsNullOrEmpty(s))
             return array;
-        string[] parts = s.Split(',');
-        for (int i = 0; i < size && i < parts.Length; i++)
-            array[i] = parts[i].ToInt();
+        int[] values = CapsConfig.ParseStringToIntArray(s);
+        for (int i = 0; i < size && i < values.Length; i++)
+            array[i] = values[i];
         return array;
     }
 }

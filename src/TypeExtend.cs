@@ -40,9 +40,8 @@ public static class TypeExtend
     static int Sum(IEnumerable<int> values)
     {
         int sum = 0;
-        if (values != null)
-            foreach (int v in values)
-                sum += v;
+        foreach (int v in values)
+            sum += v;
         return sum;
     }
 

@@ -31,8 +31,6 @@ public class UIBlockerSelector : UIWindow
     void OnAreaClick(int area)
     {
         mCurGameState.ClosePopUpWindow();
-        if (GlobalVars.CurAppFlow != TAppFlow.Map || AreaStartStage(area) > LocalUser.Current.StageAvailableCount)
-            return;
         MapController.Instance.MoveToStage(Mathf.Min(LocalUser.Current.StageAvailableCount, CapsConfig.MapAreaEndStageArray[area]));
     }
 }

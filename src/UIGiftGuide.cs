@@ -14,7 +14,6 @@ public class UIGiftGuide : UIWindow
     public override void OnShow()
     {
         base.OnShow();
-        int left = GiftStage - LocalUser.Current.FinishedStageCount;
-        GetChildComponent<UILabel>("GuideLabel").text = string.Format(Localization.Get("GiftGuideTip"), left > 0 ? left : 0);
+        GetChildComponent<UILabel>("GuideLabel").text = string.Format(Localization.Get("GiftGuideTip"), GiftStage - LocalUser.Current.FinishedStageCount);
     }
 }

@@ -18,8 +18,6 @@ public class UILogin : UIWindow
         });
         AddChildComponentMouseClick("LoginBtn", () =>
         {
-            if (SocialLoginManager.Instance == null)
-                return;
             GlobalVars.InitFinished = true;
             SocialLoginManager.Instance.Login(() => SocialLoginManager.Instance.OnLoginSuccess());
         });
@@ -28,7 +26,7 @@ public class UILogin : UIWindow
     public override void OnShow()
     {
         base.OnShow();
-        RefreshLoginUI(SocialLoginManager.Instance == null ? SocialLoginState.UnLogin : SocialLoginManager.Instance.CurrentLoginState);
+        RefreshLoginUI(SocialLoginManager.Instance.CurrentLoginState);
     }
 
     /// <summary>The social login button while signing in (disabled) or not.</summary>

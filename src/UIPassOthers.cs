@@ -23,7 +23,7 @@ public class UIPassOthers : UIWindow
     public void SetMyPos(int newRank, int oldRank)
     {
         GetChildComponent<UILabel>("MyRank").text = newRank.ToString();
-        GetChildComponent<UILabel>("PassCount").text = Mathf.Max(0, oldRank - newRank).ToString();
+        GetChildComponent<UILabel>("PassCount").text = (oldRank - newRank).ToString();
     }
 
     public void ChangeRunState(RunState state)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
@@ -40,20 +39,24 @@ public class UIRankBottom : UIWindow
 
     public void RefreshFriendsRank()
     {
+        ShowFriendsRank(this, "Rank", ShowCount, true);
+    }
+
+    /// <summary>
+    /// In the window's items &lt;itemName&gt;1..count: the friends who reached the stage (and the player first, withPlayer),
+    /// most stars on it first.
+    /// </summary>
+    public static void ShowFriendsRank(UIWindow window, string itemName, int count, bool withPlayer)
+    {
         int stage = GlobalVars.CurStageNum;
-        var entries = new List<RankEntry>
+        var entries = CloudLoginManager.Instance.CurrentUser.Friends.Where(p => p.Stars.Length >= stage)
+            .Select(p => new RankEntry { Name = p.DisplayName, HeadUrl = p.HeadUrl, Stars = p.Stars[stage - 1] }).ToList();
+        if (withPlayer)
+            entries.Insert(0, new RankEntry { Name = LocalUser.Current.DisplayName, HeadUrl = CloudLoginManager.Instance.CurrentUser.HeadUrl, Stars = LocalUser.Current.StageStars[stage - 1] });
+        entries = entries.OrderByDescending(p => p.Stars).Take(count).ToList();
+        for (int i = 0; i < count; i++)
         {
-            new RankEntry { Name = LocalUser.Current.DisplayName, HeadUrl = CloudLoginManager.Instance.CurrentUser.HeadUrl, Stars = LocalUser.Current.StageStars[stage - 1] },
-        };
-        if (CloudLoginManager.Instance.CurrentUser.Friends != null)
-        {
-            entries.AddRange(CloudLoginManager.Instance.CurrentUser.Friends.Where(p => p.Stars != null && p.Stars.Length >= stage)
-                .Select(p => new RankEntry { Name = p.DisplayName, HeadUrl = p.HeadUrl, Stars = p.Stars[stage - 1] }));
-        }
-        entries = entries.OrderByDescending(p => p.Stars).Take(ShowCount).ToList();
-        for (int i = 0; i < ShowCount; i++)
-        {
-            Transform item = GetChildComponent<Transform>("Rank" + (i + 1));
+            Transform item = window.GetChildComponent<Transform>(itemName + (i + 1));
             item.gameObject.SetActive(i < entries.Count);
             if (i >= entries.Count)
                 continue;

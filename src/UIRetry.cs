@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -49,18 +48,6 @@ public class UIRetry : UIWindow
     /// <summary>The friends who reached the stage, best stars first.</summary>
     public void RefreshFriendsRank()
     {
-        int stage = GlobalVars.CurStageNum;
-        var friends = CloudLoginManager.Instance.CurrentUser.Friends ?? new System.Collections.Generic.List<CloudFriendData>();
-        var ranked = friends.Where(p => p.Stars != null && p.Stars.Length >= stage).OrderByDescending(p => p.Stars[stage - 1]).Take(3).ToList();
-        for (int i = 0; i < 3; i++)
-        {
-            Transform item = GetChildComponent<Transform>("Friend" + (i + 1));
-            item.gameObject.SetActive(i < ranked.Count);
-            if (i >= ranked.Count)
-                continue;
-            item.FindComponent<UILabel>("Name").text = ranked[i].DisplayName;
-            item.FindComponent<UISprite>("Star").spriteName = "Star" + ranked[i].Stars[stage - 1];
-            item.FindComponent<SocialHeadTexture>("Head").TryDisplayHead(ranked[i].HeadUrl);
-        }
+        UIRankBottom.ShowFriendsRank(this, "Friend", 3, false);
     }
 }

@@ -43,15 +43,7 @@ public class UIWindowManager
         GameObject[] anchors = new GameObject[names.Length];
         for (int i = 0; i < names.Length; i++)
         {
-            Transform anchor = root.Find(names[i] + "Anchor");
-            if (anchor == null)
-            {
-                anchor = new GameObject(names[i] + "Anchor").transform;
-                anchor.parent = root;
-                anchor.localPosition = Vector3.zero;
-                anchor.localScale = Vector3.one;
-            }
-            anchors[i] = anchor.gameObject;
+            anchors[i] = root.Find(names[i] + "Anchor").gameObject;
         }
         return anchors;
     }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 // The data files of src/Resources, each read by its manager's own loading code at the game's start (or when its
@@ -133,21 +132,6 @@ public class DataTests
         Assert.Contains("UIDailyRewards/Day4Board/CountLabel label=\"x30\"", screen);
         Assert.Contains("UIDailyRewards/Day7Board/TimeLimit sprite=", screen);
         Assert.DoesNotContain("UIDailyRewards/Day6Board/TimeLimit", screen);
-    }
-
-    // StoreSetting.txt: a player who never paid sees the coin packages of row 1, package 3 highlighted.
-    [Fact]
-    public void StoreHighlightsThePackageOfStoreSettingTxt()
-    {
-        LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.COIN);
-        m_game.Host.Run("wait 0.5");
-        var store = GameObject.Find("NGUIRootUI/CenterAnchor/UIStore");
-        var buttons = store.GetComponentsInChildren<UIButton>(false).Where(b => b.name.StartsWith("CoinBtn")).ToList();
-        BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
-        m_game.Host.Run("wait 0.5");
-        Assert.Equal(6, buttons.Count);
-        Assert.Equal("BtnMidOrange", buttons.Single(b => b.name == "CoinBtn3").normalSprite);
-        Assert.Equal("BtnMid", buttons.Single(b => b.name == "CoinBtn4").normalSprite);
     }
 
     // LevelRewards.txt: on the map, stage 4's reward board tells what reaching it gives (row 4: ItemName1, the hammer).

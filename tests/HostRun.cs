@@ -10,21 +10,11 @@ public static class HostRun
 {
     public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "cooky-test-" + Guid.NewGuid().ToString("N"));
 
-    public static string Run(string script, string dataDir = null, string cloudUrl = null, int seed = -1)
+    // The built host's command line (HostRun and HostSession): its own data folder, --seed and --cloud when given.
+    public static ProcessStartInfo Start(string dataDir, string cloudUrl, int seed)
     {
-        dataDir = dataDir ?? NewDataDir();
-        Directory.CreateDirectory(dataDir);
-        var scriptFile = Path.Combine(dataDir, "script.txt");
-        File.WriteAllText(scriptFile, script.Replace("\r", ""));
-        var psi = new ProcessStartInfo("dotnet")
-        {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false,
-            WorkingDirectory = AppContext.BaseDirectory,
-        };
-        psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-        foreach (var a in new[] { "--data", dataDir, "--script", scriptFile })
+        var psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false, WorkingDirectory = AppContext.BaseDirectory };
+        foreach (var a in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--data", dataDir })
             psi.ArgumentList.Add(a);
         if (seed >= 0)
         {
@@ -36,6 +26,19 @@ public static class HostRun
             psi.ArgumentList.Add("--cloud");
             psi.ArgumentList.Add(cloudUrl);
         }
+        return psi;
+    }
+
+    public static string Run(string script, string dataDir = null, string cloudUrl = null, int seed = -1)
+    {
+        dataDir = dataDir ?? NewDataDir();
+        Directory.CreateDirectory(dataDir);
+        var scriptFile = Path.Combine(dataDir, "script.txt");
+        File.WriteAllText(scriptFile, script.Replace("\r", ""));
+        var psi = Start(dataDir, cloudUrl, seed);
+        psi.RedirectStandardError = true;
+        psi.ArgumentList.Add("--script");
+        psi.ArgumentList.Add(scriptFile);
         using var p = Process.Start(psi);
         var err = p.StandardError.ReadToEndAsync();
         var output = p.StandardOutput.ReadToEnd();

@@ -16,21 +16,8 @@ public sealed class HostSession : IDisposable
 
     public HostSession(int seed, string dataDir = null, string cloudUrl = null)
     {
-        var psi = new ProcessStartInfo("dotnet")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            UseShellExecute = false,
-            WorkingDirectory = AppContext.BaseDirectory,
-        };
-        psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
-        foreach (var a in new[] { "--data", dataDir ?? HostRun.NewDataDir(), "--seed", seed.ToString() })
-            psi.ArgumentList.Add(a);
-        if (cloudUrl != null)
-        {
-            psi.ArgumentList.Add("--cloud");
-            psi.ArgumentList.Add(cloudUrl);
-        }
+        var psi = HostRun.Start(dataDir ?? HostRun.NewDataDir(), cloudUrl, seed);
+        psi.RedirectStandardInput = true;
         m_host = Process.Start(psi);
     }
 

@@ -23,12 +23,11 @@ public class WindowTests
     }
 
     // A new player (no coins) clicks the store's 150-coin Hammer Bag: UIStore asks by UIMessageBox.ShowConfirm
-    // whether to get coins; OK runs UIStore's callback (the coin tab opens), Cancel or the back key only closes the box.
+    // whether to get coins; Cancel or the back key only closes the box (OK's coin tab: StoreTests).
     [Theory]
-    [InlineData("click " + Box + "RightBtn", true)]
-    [InlineData("click " + Box + "LeftBtn", false)]
-    [InlineData("back", false)]
-    public void StoreConfirmRunsItsCallbackOnOk(string answer, bool coinTab)
+    [InlineData("click " + Box + "LeftBtn")]
+    [InlineData("back")]
+    public void StoreConfirmCancelOrBackOnlyClosesTheBox(string answer)
     {
         Assert.True(LocalUser.Current.Coins < 150);
         LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.GIFT);
@@ -43,8 +42,8 @@ public class WindowTests
         Assert.Contains(Box + "MessageLabel label=\"Not enough coins. Get more?\"", asked);
         Assert.Contains(Box + "RightBtn/Label label=\"OK\"", asked);
         Assert.DoesNotContain(Box, answered);
-        Assert.Equal(coinTab, answered.Contains("UIStore/Other/GoldTrans/"));
-        Assert.Equal(!coinTab, answered.Contains("GiftBagName label=\"Hammer Bag\""));
+        Assert.DoesNotContain("UIStore/Other/GoldTrans/", answered);
+        Assert.Contains("GiftBagName label=\"Hammer Bag\"", answered);
     }
 
     // The first-time guide of stage 2 (Ftue.txt) shows when a returning player's map comes up; after its NextBtn the

@@ -6,10 +6,8 @@ public class EventDelegate
     public delegate void Callback();
 
     Callback m_callback;
-    public bool oneShot;
 
     public EventDelegate(Callback call) { m_callback = call; }
-
 
     public bool Execute()
     {
@@ -29,7 +27,6 @@ public class EventDelegate
             del.Execute();
             if (i >= list.Count) break;
             if (list[i] != del) continue;
-            if (del.oneShot) { list.RemoveAt(i); continue; }
             ++i;
         }
     }
@@ -41,21 +38,5 @@ public class EventDelegate
         list.Clear();
         list.Add(del);
         return del;
-    }
-
-    public static EventDelegate Add(List<EventDelegate> list, Callback callback, bool oneShot = false)
-    {
-        if (list == null) return null;
-        foreach (EventDelegate d in list)
-            if (d != null && d.m_callback == callback) return d;
-        EventDelegate del = new EventDelegate(callback) { oneShot = oneShot };
-        list.Add(del);
-        return del;
-    }
-
-    public static bool Remove(List<EventDelegate> list, Callback callback)
-    {
-        if (list == null) return false;
-        return list.RemoveAll(d => d != null && d.m_callback == callback) > 0;
     }
 }

@@ -70,22 +70,19 @@ public class UIButton : UIButtonColor
 
     protected virtual void OnClick()
     {
-        if (current != null || !isEnabled) return;
+        if (!isEnabled) return;
+        UIButton previous = current;
         current = this;
-        try { EventDelegate.Execute(onClick); }
-        finally { current = null; }
+        EventDelegate.Execute(onClick);
+        current = previous;
     }
 }
 
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
-    public delegate void VectorDelegate(GameObject go, Vector2 delta);
 
     public VoidDelegate onClick;
-    public BoolDelegate onPress;
-    public VectorDelegate onDrag;
 
     public static UIEventListener Get(GameObject go)
     {
@@ -95,8 +92,6 @@ public class UIEventListener : MonoBehaviour
     }
 
     void OnClick() { if (onClick != null && !Blocked()) onClick(gameObject); }
-    void OnPress(bool isPressed) { if (onPress != null && !Blocked()) onPress(gameObject, isPressed); }
-    void OnDrag(Vector2 delta) { if (onDrag != null && !Blocked()) onDrag(gameObject, delta); }
 
     bool Blocked()
     {

@@ -11,12 +11,6 @@ namespace AnimationOrTween
 // Not abstract, so that a placeholder prefab can carry a plain one (it runs its onFinished and moves nothing).
 public class UITweener : MonoBehaviour
 {
-    public enum Style { Once, Loop, PingPong }
-
-    // The tween whose onFinished handlers are running.
-    public static UITweener current;
-
-    public Style style = Style.Once;
     public AnimationCurve animationCurve;   // null: linear
     public float delay;
     public float duration = 1f;
@@ -47,22 +41,12 @@ public class UITweener : MonoBehaviour
         if (m_wait > 0f) { m_wait -= dt; return; }
 
         m_factor += (duration > 0f ? dt / duration : 1f) * m_sign;
-        if (style == Style.Loop && (m_factor > 1f || m_factor < 0f)) m_factor -= Mathf.Floor(m_factor);
-        else if (style == Style.PingPong && (m_factor > 1f || m_factor < 0f))
-        {
-            m_factor = m_factor > 1f ? 2f - m_factor : -m_factor;
-            m_sign = -m_sign;
-        }
-
-        if (style == Style.Once && (duration <= 0f || m_factor > 1f || m_factor < 0f))
+        if (duration <= 0f || m_factor > 1f || m_factor < 0f)
         {
             m_factor = Mathf.Clamp01(m_factor);
             Sample(m_factor, true);
             enabled = false;
-            UITweener before = current;
-            current = this;
             EventDelegate.Execute(onFinished);
-            current = before;
         }
         else Sample(m_factor, false);
     }

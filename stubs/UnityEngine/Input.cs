@@ -22,10 +22,8 @@ namespace UnityEngine
             s_Down = s_NextDown; s_Up = s_NextUp; s_NextDown = new HashSet<KeyCode>(); s_NextUp = new HashSet<KeyCode>();
         }
 
-        public static bool GetKey(KeyCode k) => s_Held.Contains(k);
         public static bool GetKeyDown(KeyCode k) => s_Down.Contains(k);
         public static bool GetKeyUp(KeyCode k) => s_Up.Contains(k);
-        public static bool GetMouseButton(int b) => GetKey(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonDown(int b) => GetKeyDown(KeyCode.Mouse0 + b);
         public static bool GetMouseButtonUp(int b) => GetKeyUp(KeyCode.Mouse0 + b);
         public static Vector3 mousePosition => s_Mouse;

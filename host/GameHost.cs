@@ -49,12 +49,6 @@ public class GameHost
         env.EnableTD = true;
         env.EnableRiddleStage = true;
         env.OpenTimeStage = true;
-        env.AdsPlatform.Add(new GameEnviroment.AdParameters // the ad ids the game asks for
-        {
-            platform = TelviDor.AdPlatform.upltv, appId = "cooky", appKey = "cooky",
-            videoIds = { "freeCoins", "dailyReward", "hardLevelReward", "fiveMoves", "cdReduce", "oneMove", "freeSpin", "freeItem", "freeLife", "freeEntry" },
-            insertIds = { "backToMap", "tournament", "discount", "spin", "spinReward", "purchaseFailed", "purchaseCancel" },
-        });
 
         var cloudObj = new GameObject("CloudInitializing");
         cloudObj.SetActive(false);

@@ -5,10 +5,8 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// One JSON object of a cloud bucket: its fields by key, and Save (create or replace), Refresh, Delete, and its body.
 /// </summary>
-public class CloudObject
+public class CloudObject : CloudJson
 {
-    protected JObject m_data = new JObject();
-
     public CloudBucket Bucket { get; set; }
     /// <summary>The object's id on the server; null until it is first saved.</summary>
     public string Id { get; set; }
@@ -20,18 +18,6 @@ public class CloudObject
     public CloudObject(CloudBucket bucket)
     {
         Bucket = bucket;
-    }
-
-    public JToken this[string key]
-    {
-        get { return m_data[key]; }
-        set { m_data[key] = value; }
-    }
-
-    public T Get<T>(string key, T defaultValue = default(T))
-    {
-        JToken token = m_data[key];
-        return token == null || token.Type == JTokenType.Null ? defaultValue : token.ToObject<T>();
     }
 
     internal void Load(JObject json)

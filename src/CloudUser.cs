@@ -6,10 +6,8 @@ using Newtonsoft.Json.Linq;
 /// A cloud account: login name and password, its attributes on the server, register, login (by password or token),
 /// update and delete. A login keeps the access token in CloudInitializing.Instance.Token.
 /// </summary>
-public class CloudUser
+public class CloudUser : CloudJson
 {
-    protected JObject m_data = new JObject();
-
     public string Passward { get; set; }
 
     public string Account
@@ -38,18 +36,6 @@ public class CloudUser
     public DateTime ServerTime
     {
         get { return CloudRequestState.ServerTime; }
-    }
-
-    public JToken this[string key]
-    {
-        get { return m_data[key]; }
-        set { m_data[key] = value; }
-    }
-
-    public T Get<T>(string key, T defaultValue = default(T))
-    {
-        JToken token = m_data[key];
-        return token == null || token.Type == JTokenType.Null ? defaultValue : token.ToObject<T>();
     }
 
     protected static string UsersUrl(string rest)

@@ -155,11 +155,9 @@ public class GlobalVars
     public static void EnterGame()
     {
         Initor.CheckMapInit();
-        {
-            MapController.Instance.DeActiveMap();
-            MapController.Instance.OpenFog(false, false);
-            MapController.Instance.HideMapObj();
-        }
+        MapController.Instance.DeActiveMap();
+        MapController.Instance.OpenFog(false, false);
+        MapController.Instance.HideMapObj();
         cameraMap.GetComponent<Camera>().enabled = false;
         cameraGame.SetActive(true);
     }

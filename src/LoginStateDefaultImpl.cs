@@ -104,7 +104,7 @@ public class LoginStateDefaultImpl : LoginState
         PopUpSubWindow(UIWindowManager.Singleton.GetUIWindow<UINoMoreHearts>());
     }
 
-    /// <summary>Back closes the top popup; with none open it asks whether to quit.</summary>
+    /// <summary>Back closes the top popup; with none open it is the HUD's quit button (which ends a guide first).</summary>
     public override void OnBackKey()
     {
         base.OnBackKey();
@@ -116,6 +116,6 @@ public class LoginStateDefaultImpl : LoginState
             return;
         }
         if (!ClosePopUpWindow())
-            PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIQuitConfirm>());
+            HudManager.Instance.OnQuitClicked();
     }
 }

@@ -39,7 +39,7 @@ public class UIRetry : UIWindow
     public override void OnShow()
     {
         base.OnShow();
-        GetChildComponent<UILabel>("StageLabel").text = string.Format(Localization.Get("UILevel"), GlobalVars.CurStageNum);
+        GetChildComponent<UILabel>("StageLabel").text = UIWindowManager.Singleton.GetUIWindow<UIGameHead>().GetChildComponent<UILabel>("StageLabel").text; // titled as the head, for each mode
         GetChildComponent<Transform>("ReduceHeart").gameObject.SetActive(m_showReduceHeart);
         m_showReduceHeart = false;
         RefreshFriendsRank();

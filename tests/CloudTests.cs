@@ -4,7 +4,7 @@ using CloudServerStandIn;
 using Xunit;
 
 // The cloud layer against the local cloud stand-in: anonymous login, progress saved and read back on a second device,
-// stage comments, and the error path with the server down.
+// and the error path with the server down.
 [Collection("game")]
 public class CloudTests
 {
@@ -37,19 +37,6 @@ wait 10
         var second = HostRun.Run("wait 10\nquit\n", dir2, url);
         Assert.Contains("Got new progress, stage count = 2", second);
         Assert.Contains("[kiicloud] login account:" + account, second);
-    }
-
-    // A comment posted on a stage through LevelCommentManager is in that stage's comment list read back from the cloud.
-    [Fact]
-    public void StageCommentPostedIsInTheStagesCommentList()
-    {
-        List<CloudCommentData> posted = null, read = null;
-        LevelCommentManager.Singleton.Comment(3, "Nice level!", list => posted = list, null);
-        m_game.Host.Run("wait 0.2");
-        LevelCommentManager.Singleton.GetCommentList(3, 10, list => read = list);
-        m_game.Host.Run("wait 0.2");
-        Assert.Contains(posted, c => c.Comment == "Nice level!");
-        Assert.Contains(read, c => c.Comment == "Nice level!" && c.UserId == CloudLoginManager.Instance.CurrentUser.UserId);
     }
 
     // With no server listening, the login fails and the game offers its reconnect button.

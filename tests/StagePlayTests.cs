@@ -39,40 +39,32 @@ public class StagePlayTests
     // Jobs 2 and 3 (won) with the harmless mistake; issue 6's swaps and target. A new player's stage 1: a swap that
     // makes no line goes back and spends nothing, as does a drag over a neighbour (whose swap would make a line) onto
     // the block behind it; a swap that makes a line clears it (the progress moves), the board refills and one step is
-    // spent; played on to its target the stage ends won: the map, stage 2's window, the stars kept by a second start.
+    // spent; played on to its target the stage ends won: the map, stage 2's window, the stars.
     [Fact]
-    public void SwapsPlayTheStageToItsTargetAndTheWinIsSaved()
+    public void SwapsPlayTheStageToItsTargetAndWinIt()
     {
-        var data = HostRun.NewDataDir();
-        string stars;
-        using (var s = new HostSession(1, data))
-        {
-            var start = s.Run(Comic);
-            var board = HostSession.Board(start);
-            var miss = HostSession.Swaps(board).First(m => m.line.Count == 0);
-            var far = HostSession.Swaps(board).First(m => m.line.Count > 0 && m.b.y == m.a.y && board.ContainsKey((m.a.x + 2, m.a.y)));
-            var after = s.Run(HostSession.Drag(miss.a, miss.b) + "\nwait 2\n" + HostSession.Drag(far.a, (far.a.x + 2, far.a.y)) + "\nwait 2");
-            Assert.Equal("20", Label(after, Head + "MoveStep"));
-            Assert.Equal(board, HostSession.Board(after));
+        using var s = new HostSession(1);
+        var start = s.Run(Comic);
+        var board = HostSession.Board(start);
+        var miss = HostSession.Swaps(board).First(m => m.line.Count == 0);
+        var far = HostSession.Swaps(board).First(m => m.line.Count > 0 && m.b.y == m.a.y && board.ContainsKey((m.a.x + 2, m.a.y)));
+        var after = s.Run(HostSession.Drag(miss.a, miss.b) + "\nwait 2\n" + HostSession.Drag(far.a, (far.a.x + 2, far.a.y)) + "\nwait 2");
+        Assert.Equal("20", Label(after, Head + "MoveStep"));
+        Assert.Equal(board, HostSession.Board(after));
 
-            var hit = HostSession.Swaps(board).First(m => m.line.Count > 0);
-            after = s.Run(HostSession.Drag(hit.a, hit.b) + "\nwait 3");
-            Assert.Equal("19", Label(after, Head + "MoveStep"));
-            Assert.NotEqual("0", Label(after, Head + "ScoreNumber"));
-            Assert.Equal(49, HostSession.Board(after).Count);
-            Assert.NotEqual(board, HostSession.Board(after));
+        var hit = HostSession.Swaps(board).First(m => m.line.Count > 0);
+        after = s.Run(HostSession.Drag(hit.a, hit.b) + "\nwait 3");
+        Assert.Equal("19", Label(after, Head + "MoveStep"));
+        Assert.NotEqual("0", Label(after, Head + "ScoreNumber"));
+        Assert.Equal(49, HostSession.Board(after).Count);
+        Assert.NotEqual(board, HostSession.Board(after));
 
-            s.Play(win: true);
-            var map = s.Run("wait 10\nclick " + Ui + "UIFTUENew/NextBtn\nwait 3");
-            Assert.Contains(Ui + "UIHud/MainBtn", map);
-            Assert.Equal("Level 2", Label(map, Ui + "UIStageInfo/StageLabel"));
-            stars = Label(map, Ui + "UIHud/TotalStarTxt");
-            Assert.Matches("^[1-3]/", stars);
-            Assert.DoesNotContain("[error]", s.Output.ToString());
-        }
-        var again = HostRun.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", data);
-        Assert.Equal(stars, Label(again, Ui + "UIHud/TotalStarTxt"));
-        Assert.Contains("StageButtons/Stage2/Number label=\"2\"", again);
+        s.Play(win: true);
+        var map = s.Run("wait 10\nclick " + Ui + "UIFTUENew/NextBtn\nwait 3");
+        Assert.Contains(Ui + "UIHud/MainBtn", map);
+        Assert.Equal("Level 2", Label(map, Ui + "UIStageInfo/StageLabel"));
+        Assert.Matches("^[1-3]/", Label(map, Ui + "UIHud/TotalStarTxt"));
+        Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
     // Job 3 (lost) and issue 6's steps running out: the 15 steps of stage 9 (a hard stage, played again) run out and

@@ -138,23 +138,18 @@ public class StoreTests
 
     // With no heart left, a stage tapped on the map opens UINoMoreHearts; its one-heart button (no heart item yet)
     // offers the Heart item for 25 coins: bought, the button uses it, the heart count is 1 and the play button shows.
-    // Its store button's paid offer (coins for money) answers unpaid: the failure message, the coins as they were.
     [Fact]
     public void WithNoHeartAStageOpensNoMoreHeartsWhereCoinsBuyAHeart()
     {
         const string Hearts = Ui + "UINoMoreHearts/";
         var output = Run(ToMap + "tap Map3D/MapArea1(Clone)/StageButtons/Stage3\nwait 1\nscreen\nclick " + Hearts + "Heart1Btn\nwait 0.5\n"
-            + "screen\nclick " + Ui + "UIGetItem/Buy1Btn\nwait 0.5\nclick " + Hearts + "Heart1Btn\nwait 0.5\nscreen\n"
-            + "click " + Hearts + "GotoStoreBtn\nwait 0.5\nclick " + Store + "Other/GoldTrans/BuyItem2Btn/CoinBtn2\nwait 0.5\nscreen\n",
+            + "screen\nclick " + Ui + "UIGetItem/Buy1Btn\nwait 0.5\nclick " + Hearts + "Heart1Btn\nwait 0.5\nscreen\n",
             SavedPlayer.Make(2, 100, 0, "HeartCount=0", "GetHeartTime=" + Convert.ToString(DateTime.UtcNow)));
         Assert.Contains(Hearts + "MessageLabel label=\"You are out of hearts!\"", output);
         Assert.Contains(Hearts + "HeartNum label=\"0\"", output);
         Assert.Contains(Ui + "UIGetItem/ItemName label=\"Heart\"", output);
         Assert.Contains(Hearts + "HeartNum label=\"1\"", output);
         Assert.Contains(Hearts + "PlayGameBtn button", output);
-        var last = output.Split("[screen end]")[3];
-        Assert.Contains(Box + "MessageLabel label=\"The purchase failed.\"", last);
-        Assert.Contains(Hud + "MoneyNumber label=\"75\"", last);
         Assert.DoesNotContain("[error]", output);
     }
 

@@ -195,7 +195,6 @@ namespace UnityEngine
         // --- Invoke timers ---
         internal static void AddInvoke(MonoBehaviour b, string m, float time, float repeat) => s_Invokes.Add((b, m, Time.s_Time + Exact(time), repeat));
         internal static void CancelInvoke(MonoBehaviour b, string m) => s_Invokes.RemoveAll(i => i.b == (object)b && (m == null || i.m == m));
-        internal static bool IsInvoking(MonoBehaviour b, string m) => s_Invokes.Any(i => i.b == (object)b && (m == null || i.m == m));
         static void RunInvokes()
         {
             foreach (var i in s_Invokes.ToArray())

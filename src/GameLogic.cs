@@ -490,6 +490,7 @@ public class GameLogic
             return false;
         }
         m_combo++;
+        LocalUser.Current.GameStatistics.MaxCombo = Math.Max(LocalUser.Current.GameStatistics.MaxCombo, m_combo);
         EatBlocks(matched, BlockScore * m_combo);
         return true;
     }
@@ -722,6 +723,7 @@ public class GameLogic
             u.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);
         }
+        ArchivementManager.Instance.RefreshArchivement();
     }
     #endregion
 

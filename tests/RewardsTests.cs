@@ -83,23 +83,27 @@ public class RewardsTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Job 3 and the harmless mistake: 5 stages passed reach the first target of "Stage master": its reward (20 coins)
-    // is claimed once from the achievements of the main menu; then it aims at 15 stages and its button, the target not
-    // reached, gives nothing.
+    // Job 3, issue 26 and the harmless mistake: stage 5 won by play reaches the first target of "Stage master" in the
+    // same start: its reward (20 coins) is claimed once from the achievements of the main menu; then it aims at 15
+    // stages and its button, the target not reached, gives nothing.
     [Fact]
     public void AchievementReachedInPlayIsClaimedOnce()
     {
-        var s = Screens(HostRun.Run(Login + "click " + Hud + "MainBtn\nwait 1\nclick " + Hud + "ArchivementBtn\nwait 0.5\n"
-            + "screen\nclick " + Item + "GetBtn\nwait 2\nscreen\nclick " + Item + "GetBtn\nwait 2\nscreen\nquit\n",
-            SavedPlayer.Make(5, 0, 0)));
+        using var p = new HostSession(1, SavedPlayer.Make(4, 0, 0));
+        p.Run(Login + "click " + Ui + "UIGift/CancelBtn\nwait 1\ntap Map3D/MapArea1(Clone)/StageButtons/Stage5\nwait 1\n"
+            + "click " + Ui + "UIStageInfo/PlayBtn\nwait 5");
+        p.Play(win: true);
+        var s = new[] { p.Run("wait 10\nclick " + Ui + "UIStageInfo/CloseBtn\nwait 1\nclick " + Hud + "MainBtn\nwait 1\n"
+            + "click " + Hud + "ArchivementBtn\nwait 0.5"), p.Run("click " + Item + "GetBtn\nwait 2"), p.Run("click " + Item + "GetBtn\nwait 2") };
+        var coins = int.Parse(Label(s[0], Hud + "MoneyNumber")) + 20;
         Assert.Equal("Stage master", Label(s[0], Item + "Name"));
         Assert.Equal("5/5", Label(s[0], Item + "Progress"));
         Assert.Contains(Item + "GetBtn button\n", s[0]);
         Assert.Equal("5/15", Label(s[1], Item + "Progress"));
         Assert.Contains(Item + "GetBtn button(disabled)", s[1]);
-        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
-        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
-        Assert.Single(Regex.Matches(string.Concat(s), "Source Coins 20 Archivement"));
-        Assert.DoesNotContain("[error]", string.Concat(s));
+        Assert.Equal(coins.ToString(), Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal(coins.ToString(), Label(s[2], Hud + "MoneyNumber"));
+        Assert.Single(Regex.Matches(p.Output.ToString(), "Source Coins 20 Archivement"));
+        Assert.DoesNotContain("[error]", p.Output.ToString());
     }
 }

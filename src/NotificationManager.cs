@@ -50,7 +50,8 @@ public class NotificationManager : MonoBehaviour
     public void RemovePushBackFlag()
     {
         int days = (int)(GlobalVars.TimeNow - new DateTime(DB.GetLong("PushTime"))).TotalDays;
-        m_popItem = new NotificationItem { AlertDay = days, Content = string.Format(Localization.Get("PushBackNotice"), days) };
+        m_popItem = new NotificationItem { AlertDay = days, Content = string.Format(Localization.Get("PushBackNotice"), days),
+            Rewards = CapsConfig.TranslateStrToRewards(new ConfigOperator("CapsConfig").GetStringValue("PushBackRewards")) };
         DB.DeleteKey("PushBackTime");
     }
 

@@ -8,7 +8,8 @@ public class NoticeStoryTests
     const string Ui = "NGUIRootUI/CenterAnchor/";
 
     // Back two days after the reminder set at the last quit (NotificationManager's PushBackTime): the map pops the
-    // welcome-back notice (CookyNotification -> UINoticeAlert), and InGameNoticeManager shows the achievement reached
+    // welcome-back notice (CookyNotification -> UINoticeAlert) with its gift (CapsConfig PushBackRewards), whose
+    // button adds it, and InGameNoticeManager shows the achievement reached
     // (UIInGameNotice at the top), which hides after a while.
     [Fact]
     public void ComingBackByTheReminderAndAnAchievementRaiseTheirNotices()
@@ -22,7 +23,11 @@ public class NoticeStoryTests
         Assert.Contains("NGUIRootUI/TopAnchor/UIInGameNotice/NoticeLabel label=\"Achievement reached: Stage master\"", screens[0]);
         Assert.DoesNotContain("UIInGameNotice", screens[1]);
         Assert.Contains(Ui + "UINoticeAlert/MessageLabel label=\"Welcome back! You were away 3 days. Here is a gift.\"", screens[1]);
+        Assert.Contains(Ui + "UINoticeAlert/Item1/Img sprite=BoxGold", screens[1]);
+        Assert.Contains(Ui + "UINoticeAlert/Item1/Num label=\"50\"", screens[1]);
+        Assert.Contains(Ui + "UIHud/MoneyNumber label=\"0\"", screens[1]);
         Assert.DoesNotContain("UINoticeAlert", screens[2]);
+        Assert.Contains(Ui + "UIHud/MoneyNumber label=\"50\"", screens[2]);
         Assert.DoesNotContain("[error]", output);
     }
 

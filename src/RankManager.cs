@@ -160,7 +160,7 @@ public class RankManager
             record.HeadUrl = CloudLoginManager.Instance.GetUserHeadStr();
             record.ChallengeLevel = level;
             record.ChallengeScore = level * CloudChallenge.LevelScore + score;
-            record.Save(null);
+            record.Save((o, s) => InitChallengeData(UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().OnFinishLoadingRank));
         });
         CloudLoginManager.Instance.UploadUserData();
     }

@@ -659,7 +659,7 @@ public class UIChallengeList : UIWindow {
 		} else {
 			m_notice.text = Localization.Get ("ChallengeNotice1");
 		}
-		if(uiWindowState == UIWindowStateEnum.Show){
+		if(Visible){
 			RefreshList();
 			RefreshPetPosition ();
 		}

@@ -35,26 +35,30 @@ public class ChallengeTests
     }
 
     // The list (its rule and reward, its rooms: joining another room), then a challenge run (the challenge head
-    // shows its round), left at once: the day's result is in the room's ranking. A second entry with no chance
-    // left and no coins is refused by the code's own check: the coin store opens instead of a challenge.
+    // shows its round) whose first stage is lost: the list that comes back at once has the day's result in the room's
+    // ranking. A second entry with no chance left and no coins is refused by the code's own check: the coin store
+    // opens instead of a challenge.
     [Fact]
     public void ChallengeListRoomsAndADaysResultInTheRoomsRankingThenNoChanceNoCoinsIsRefused()
     {
         string url = CloudServer.Start(), dir = PlayerFromAnotherDevice(url, "Gina");
         Post(url + "/api/apps/cooky/buckets/ChallengeRoom/objects", "{\"RoomId\":10900,\"Area\":1,\"State\":1,\"EmptyPosition\":1000}");
         HostRun.Run("wait 10\nquit\n", dir, url);   // the first start on this device downloads the progress
-        var output = HostRun.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\n" + List +
-            "click " + Ui + "UIChallengeList/RewardBtn\nwait 1\nscreen\nclick " + Ui + "UIChallengeRuleAndReward/CancelBtn\nwait 1\n" +
-            "click " + Ui + "UIChallengeList/RoomBtn\nwait 1\nclick " + Ui + "UIChallengeRoomList/RoomItem1(Clone)/JoinBtn\nwait 3\nscreen\n" +
-            "click " + Ui + "UIChallengeList/ChallengeBtn\nwait 5\nscreen\nback\nwait 1\nclick " + Ui + "UIMessageBox/LeftBtn\nwait 3\n" +
-            List + "click " + Ui + "UIChallengeList/CancelBtn\nwait 2\n" + List + "screen\n" +
-            "click " + Ui + "UIChallengeList/ChallengeBtn\nwait 2\nscreen\n", dir, url);
+        using var s = new HostSession(1, dir, url);
+        s.Run("wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\n" + List + "click " + Ui + "UIChallengeList/RewardBtn\nwait 1");
+        s.Run("click " + Ui + "UIChallengeRuleAndReward/CancelBtn\nwait 1\nclick " + Ui + "UIChallengeList/RoomBtn\nwait 1\n" +
+            "click " + Ui + "UIChallengeRoomList/RoomItem1(Clone)/JoinBtn\nwait 3");
+        s.Run("click " + Ui + "UIChallengeList/ChallengeBtn\nwait 5");
+        s.Play(win: false);
+        var list = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpChallengeBtn\nwait 3\nclick " + Ui + "UIChallengeStage/ConfirmBtn\nwait 3");
+        s.Run("click " + Ui + "UIChallengeList/ChallengeBtn\nwait 2");
+        var output = s.Output.ToString();
         Assert.Contains(Ui + "UIChallengeRuleAndReward/item1/GoldTxt label=\"200\"", output);
         Assert.Contains(Ui + "UIChallengeList/SectionLabel label=\"Room 900\"", output);
         Assert.Contains("NGUIRootGameArea/TopAnchor/UIGameChallengeHead/RoundLabel label=\"Round 1\"", output);
-        Assert.Contains(Ui + "UIChallengeList/ClipPanel/RankItem1/Name label=\"Gina\"", output);
-        Assert.Contains(Ui + "UIChallengeList/Notice label=\"You are No.1 of 1 players!\"", output);
-        Assert.Contains(Ui + "UIChallengeList/ChanceTxt label=\"0\"", output);
+        Assert.Contains(Ui + "UIChallengeList/ClipPanel/RankItem1/Name label=\"Gina\"", list);
+        Assert.Contains(Ui + "UIChallengeList/Notice label=\"You are No.1 of 1 players!\"", list);
+        Assert.Contains(Ui + "UIChallengeList/ChanceTxt label=\"0\"", list);
         Assert.Contains(Ui + "UIStore/Other/GoldTrans/BuyItem1Btn/CoinBtn1", output);
         Assert.Single(Regex.Matches(output, @"Load stage 10\d\d"));   // the refused entry played no stage
         Assert.DoesNotContain("[error]", output);

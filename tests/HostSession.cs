@@ -69,8 +69,8 @@ public sealed class HostSession : IDisposable
     // The collect targets still open on the game head: colour -> count.
     public static Dictionary<string, int> Targets(string screen)
     {
-        var colours = Regex.Matches(screen, @"UIGameHead/Collect(\d) sprite=(\w+)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
-        return Regex.Matches(screen, @"UIGameHead/Collect(\d)Num label=""(\d+)""").Where(m => colours.ContainsKey(m.Groups[1].Value))
+        var colours = Regex.Matches(screen, @"Head/Collect(\d) sprite=(\w+)").ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
+        return Regex.Matches(screen, @"Head/Collect(\d)Num label=""(\d+)""").Where(m => colours.ContainsKey(m.Groups[1].Value))
             .ToDictionary(m => colours[m.Groups[1].Value], m => int.Parse(m.Groups[2].Value));
     }
 
@@ -80,7 +80,7 @@ public sealed class HostSession : IDisposable
     public string Play(bool win, int maxMoves = 40)
     {
         string screen = Run("");
-        for (int i = 0; i < maxMoves && screen.Contains("UIGameHead/MoveStep") && !screen.Contains("/UIGameEnd/"); i++)
+        for (int i = 0; i < maxMoves && screen.Contains("Head/MoveStep") && !screen.Contains("/UIGameEnd/"); i++)
         {
             var need = Targets(screen).Where(t => t.Value > 0).Select(t => t.Key).ToList();
             if (win && need.Count == 0)

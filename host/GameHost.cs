@@ -24,7 +24,13 @@ public class GameHost
             else if (args[i] == "--seed") GlobalVars.Seed = new MyRandom(int.Parse(args[++i])); // a fixed board
         }
         var host = new GameHost();
-        host.Start(data, cloud ?? CloudServer.Start());
+        if (cloud == null)
+        {
+            // kept in cloud.json beside the data folder: data folders side by side (devices, reinstalls) share it
+            cloud = CloudServer.Start(System.IO.Path.Combine(Directory.GetParent(data).FullName, "cloud.json"));
+            host.Out.WriteLine("[host] cloud stand-in at " + cloud);
+        }
+        host.Start(data, cloud);
         TextReader input = script != null ? new StreamReader(script) : Console.In;
         string line;
         while (!EngineLoop.QuitRequested && (line = input.ReadLine()) != null)

@@ -13,20 +13,13 @@ public class CloudBucket
 
     public string Name { get; set; }
     public BucketScope Scope { get; set; }
-    /// <summary>The group of a Group bucket.</summary>
-    public string Group { get; set; }
     public HeadParameters HeadPars { get; set; }
 
     public CloudBucket(string name, BucketScope scope = BucketScope.Application)
     {
         Name = name;
         Scope = scope;
-        switch (scope)
-        {
-            case BucketScope.Application: m_url = "{0}/api/apps/{1}/buckets/{2}/{3}"; break;
-            case BucketScope.Group: m_url = "{0}/api/apps/{1}/groups/{2}/buckets/{3}/{4}"; break;
-            case BucketScope.User: m_url = "{0}/api/apps/{1}/users/me/buckets/{2}/{3}"; break;
-        }
+        m_url = "{0}/api/apps/{1}/buckets/{2}/{3}";
     }
 
     internal HeadParameters Pars()
@@ -37,8 +30,7 @@ public class CloudBucket
     internal string ObjectUrl(string rest)
     {
         var pars = Pars();
-        return Scope == BucketScope.Group ? string.Format(m_url, pars.Url, pars.AppId, Group, Name, rest)
-            : string.Format(m_url, pars.Url, pars.AppId, Name, rest);
+        return string.Format(m_url, pars.Url, pars.AppId, Name, rest);
     }
 
     public CloudObject CreateNewObj()

@@ -8,7 +8,8 @@ using System.IO;
 // script of commands, and returns all it printed.
 public static class HostRun
 {
-    public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "cooky-test-" + Guid.NewGuid().ToString("N"));
+    // A data folder in a fresh folder of its own, so the host's cloud.json beside it is the test's own too.
+    public static string NewDataDir() => Path.Combine(Path.GetTempPath(), "cooky-test-" + Guid.NewGuid().ToString("N"), "data");
 
     // The built host's command line (HostRun and HostSession): its own data folder, --seed and --cloud when given.
     public static ProcessStartInfo Start(string dataDir, string cloudUrl, int seed)

@@ -18,9 +18,8 @@ public class RewardsTests
     static string[] Screens(string output) => output.Split("[screen end]");
 
     // Job 1 and job 4: stage 5 reached, never signed in: the map pops the sign-in window with day 1's 20 coins; taken
-    // once, a second claim that day only closes the window. The next day (the save's claim date moved back one day) the
-    // cloud token of the old stand-in fails: DailyRewardBtn waits in UIConnectWaitting, logs in to the local stand-in
-    // and opens the window on day 2, whose hammer is added.
+    // once, a second claim that day only closes the window. The next day (the claim date of the save and of the cloud
+    // account moved back one day) DailyRewardBtn opens the window on day 2, whose hammer is added.
     [Fact]
     public void DailyRewardIsTakenOnceADayAndTheNextDayGivesTheNext()
     {
@@ -39,17 +38,20 @@ public class RewardsTests
         var prefs = Path.Combine(data, "PlayerPrefs.json");
         var json = JObject.Parse(File.ReadAllText(prefs));
         var yesterday = DateTime.Now.AddDays(-1);
-        json["DailyGetRewardDay"] = ((yesterday.Year % 100) * 10000 + yesterday.Month * 100 + yesterday.Day).ToString();
+        int day = (yesterday.Year % 100) * 10000 + yesterday.Month * 100 + yesterday.Day;
+        json["DailyGetRewardDay"] = day.ToString();
         File.WriteAllText(prefs, json.ToString());
-        var output = HostRun.Run(Login + "click " + Hud + "DailyRewardBtn\nwait 0.5\nscreen\nwait 5\nscreen\n"
+        var cloud = Path.Combine(data, "..", "cloud.json"); // the account on the host's cloud keeps the date too
+        var kept = JObject.Parse(File.ReadAllText(cloud));
+        kept.SelectToken("users.*")["DailyGetRewardDay"] = day;
+        File.WriteAllText(cloud, kept.ToString());
+        var output = HostRun.Run(Login + "click " + Hud + "DailyRewardBtn\nwait 0.5\nscreen\n"
             + "click " + Daily + "OKBtn\nwait 8\nscreen\nquit\n", data);
         s = Screens(output);
-        Assert.Contains(Ui + "UIConnectWaitting/", s[0]);
-        Assert.Contains("[kiicloud] login account:", s[1]);
-        Assert.Contains(Daily + "Day2Board/Selected", s[1]);
-        Assert.Equal("Get", Label(s[1], Daily + "OKText"));
-        Assert.Contains("AddItem Item = ItemInGame_Hammer count = 1", s[2]);
-        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
+        Assert.Contains(Daily + "Day2Board/Selected", s[0]);
+        Assert.Equal("Get", Label(s[0], Daily + "OKText"));
+        Assert.Contains("AddItem Item = ItemInGame_Hammer count = 1", s[1]);
+        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
         Assert.DoesNotContain("[error]", output);
     }
 

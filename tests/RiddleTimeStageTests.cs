@@ -70,7 +70,8 @@ public class RiddleTimeStageTests
     // A paying player (PayScore above NormalScore) who wins stage 31 and so reaches 32 gets TimeStage.txt's group for
     // 32: stage 32's info lists 33, 35 and 38 with their 48 hours; the map's marker on 35 opens UITimeStageInfo with its
     // reward, whose PlayBtn only closes it, and stage 35 itself, not reached, does not open. Stage 32 won: the head
-    // reaches 33, its box opens and gives its 20 coins; the next start keeps the opened box and the coins.
+    // reaches 33, its box opens and gives its 20 coins; the next start (the day's second login pops the lucky draw)
+    // keeps the opened box and the coins.
     [Fact]
     public void TimeStagesStartAtTheirTriggerAndTheReachedOneIsKept()
     {
@@ -99,7 +100,7 @@ public class RiddleTimeStageTests
             s.Run("click " + TimeStage + "BtCollect\nwait 5");
             Assert.DoesNotContain("[error]", s.Output.ToString());
         }
-        var output = HostRun.Run(SavedPlayer.ToMap + "tap " + Area3 + "StageButtons/Stage3\nwait 3\nscreen\nquit\n", data);
+        var output = HostRun.Run(SavedPlayer.ToMap + "click NGUIRootUI/CenterAnchor/UIActivityDraw/CancelBtn\nwait 1\ntap " + Area3 + "StageButtons/Stage3\nwait 3\nscreen\nquit\n", data);
         Assert.Contains(TimeStage + "Box1_1", output);
         Assert.Contains(TimeStage + "Stage2/StageInfo/StageNum label=\"35\"", output);
         Assert.Contains("UIHud/MoneyNumber label=\"520\"", output);

@@ -1,4 +1,3 @@
-using CloudServerStandIn;
 using Xunit;
 
 public class StartTests
@@ -12,19 +11,21 @@ public class StartTests
         Assert.DoesNotContain("[error]", output);
     }
 
-    // The new player wins stage 1 and comes to the map with its HUD. The second start with the same data folder (and
-    // cloud) ends its loading at the login screen; PlayBtn brings the map with the star and stage 2 the first one saved.
+    // The new player wins stage 1 and comes to the map with its HUD. The second start with the same data folder logs in
+    // with the saved token to the cloud its host kept (cloud.json beside the folder) and ends its loading at the login
+    // screen; PlayBtn brings the map with the star and stage 2 the first one saved.
     [Fact]
     public void MapHudComesUpAndASecondStartKeepsWhatTheFirstSaved()
     {
         const string Ui = "NGUIRootUI/CenterAnchor/";
-        string url = CloudServer.Start(), dir = HostRun.NewDataDir();
-        var first = HostRun.Run(CloudTests.WinStage1 + "screen\nquit\n", dir, url, 1);
-        var second = HostRun.Run("wait 10\nscreen\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", dir, url);
+        string dir = HostRun.NewDataDir();
+        var first = HostRun.Run(CloudTests.WinStage1 + "screen\nquit\n", dir, null, 1);
+        var second = HostRun.Run("wait 10\nscreen\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", dir);
         var login = second.Split("[screen end]")[0];
 
         Assert.Contains(Ui + "UILogin/PlayBtn button", login);
         Assert.DoesNotContain("UIHud", login);
+        Assert.DoesNotContain("ConnectFailedBtn", login);
         foreach (var map in new[] { first, second.Substring(login.Length) })
         {
             Assert.Contains(Ui + "UIHud/MapBtn button", map);

@@ -1,7 +1,8 @@
 // Stand-in for the game's cloud back-end (a Kii Cloud style REST API): not the real server, a plain local one on
-// 127.0.0.1 that keeps users, tokens, bucket objects and object bodies in memory and answers the paths the game's
-// cloud classes call: user register, token login, users/me read/update/delete, object create/read/replace/delete,
-// object body upload/publish, and bucket queries evaluating the clause JSON (all, and, or, not, eq, in, range, prefix).
+// 127.0.0.1 that keeps users, tokens, bucket objects and object bodies (in memory, and in a JSON file when it is given
+// one) and answers the paths the game's cloud classes call: user register, token login, users/me read/update/delete,
+// application bucket object create/read/replace/delete, object body upload/publish, and bucket queries evaluating the
+// clause JSON (all, and, or, not, eq, in, range, prefix).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,16 +33,20 @@ namespace CloudServerStandIn
         static string s_baseUrl;
         static Dictionary<string, JObject> s_users;                        // userID -> user (with its password)
         static Dictionary<string, string> s_tokens;                        // access token -> userID
-        static Dictionary<string, Dictionary<string, JObject>> s_buckets;  // scope/bucket -> objectID -> object
-        static Dictionary<string, Reply> s_bodies;                         // scope/bucket/objectID -> body
+        static Dictionary<string, Dictionary<string, JObject>> s_buckets;  // bucket -> objectID -> object
+        static Dictionary<string, Reply> s_bodies;                         // bucket/objectID -> body (bytes base64 in the file)
         static Dictionary<string, string> s_published;                     // published key -> body key
         static long s_lastNumber;
+        static string s_file;
 
         static readonly Regex s_userPath = new Regex("^/api/apps/[^/]+/users(?:/([^/]+))?$");
-        static readonly Regex s_bucketPath = new Regex("^/api/apps/[^/]+/(?:(users|groups)/([^/]+)/)?buckets/([^/]+)/(query|objects(?:/([^/]+)(/body(/publish)?)?)?)$");
+        static readonly Regex s_bucketPath = new Regex("^/api/apps/[^/]+/buckets/([^/]+)/(query|objects(?:/([^/]+)(/body(/publish)?)?)?)$");
 
-        /// <summary>Starts the server (empty) on a free port of 127.0.0.1 and returns its base URL; returns the URL if it already runs.</summary>
-        public static string Start()
+        /// <summary>
+        /// Starts the server on a free port of 127.0.0.1 with what file keeps (empty without a file) and returns its
+        /// base URL; returns the URL if it already runs.
+        /// </summary>
+        public static string Start(string file = null)
         {
             lock (s_lock)
             {
@@ -52,12 +57,14 @@ namespace CloudServerStandIn
                 int port = ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
                 s_baseUrl = "http://127.0.0.1:" + port;
-                s_users = new Dictionary<string, JObject>();
-                s_tokens = new Dictionary<string, string>();
-                s_buckets = new Dictionary<string, Dictionary<string, JObject>>();
-                s_bodies = new Dictionary<string, Reply>();
+                s_file = file;
+                var kept = file != null && File.Exists(file) ? JObject.Parse(File.ReadAllText(file)) : new JObject();
+                s_users = Kept<Dictionary<string, JObject>>(kept, "users");
+                s_tokens = Kept<Dictionary<string, string>>(kept, "tokens");
+                s_buckets = Kept<Dictionary<string, Dictionary<string, JObject>>>(kept, "buckets");
+                s_bodies = Kept<Dictionary<string, Reply>>(kept, "bodies");
                 s_published = new Dictionary<string, string>();
-                s_lastNumber = 100000;
+                s_lastNumber = (long?)kept["lastNumber"] ?? 100000;
                 s_listener = new HttpListener();
                 s_listener.Prefixes.Add(s_baseUrl + "/");
                 s_listener.Start();
@@ -67,7 +74,21 @@ namespace CloudServerStandIn
             }
         }
 
-        /// <summary>Stops the server; what it kept is dropped.</summary>
+        static T Kept<T>(JObject kept, string name) where T : new()
+        {
+            return kept[name] == null ? new T() : kept[name].ToObject<T>();
+        }
+
+        // Writes what the server keeps back to its file, if it has one.
+        static void Save()
+        {
+            lock (s_lock)
+                if (s_file != null)
+                    File.WriteAllText(s_file, new JObject { ["users"] = JObject.FromObject(s_users), ["tokens"] = JObject.FromObject(s_tokens),
+                        ["buckets"] = JObject.FromObject(s_buckets), ["bodies"] = JObject.FromObject(s_bodies), ["lastNumber"] = s_lastNumber }.ToString());
+        }
+
+        /// <summary>Stops the server; what it kept stays only in its file.</summary>
         public static void Stop()
         {
             lock (s_lock)
@@ -88,7 +109,12 @@ namespace CloudServerStandIn
                 try { ctx = listener.GetContext(); }
                 catch (Exception) { return; }
                 Reply reply;
-                try { reply = Handle(ctx.Request); }
+                try
+                {
+                    reply = Handle(ctx.Request);
+                    if (reply.Status < 300 && ctx.Request.HttpMethod != "GET" && !ctx.Request.Url.AbsolutePath.EndsWith("/query"))
+                        Save();
+                }
                 catch (Exception e) { reply = Error(400, "INVALID_INPUT_DATA", e.Message); }
                 try
                 {
@@ -202,8 +228,6 @@ namespace CloudServerStandIn
                 s_users.Remove(id);
                 foreach (var token in s_tokens.Where(t => t.Value == id).Select(t => t.Key).ToList())
                     s_tokens.Remove(token);
-                foreach (var key in s_buckets.Keys.Where(k => k.StartsWith("users/" + id + "/")).ToList())
-                    s_buckets.Remove(key);
                 return new Reply(204);
             }
             if (method != "POST")
@@ -221,22 +245,14 @@ namespace CloudServerStandIn
 
         static Reply Bucket(Match m, string method, string me, byte[] raw, string contentType)
         {
-            string scope = "app";
-            if (m.Groups[1].Success)
-            {
-                string owner = m.Groups[2].Value == "me" ? me : m.Groups[2].Value;
-                if (owner == null)
-                    return Error(401, "UNAUTHORIZED");
-                scope = m.Groups[1].Value + "/" + owner;
-            }
-            string key = scope + "/" + m.Groups[3].Value;
+            string key = m.Groups[1].Value;
             Dictionary<string, JObject> bucket;
             if (!s_buckets.TryGetValue(key, out bucket))
                 bucket = new Dictionary<string, JObject>();
 
-            if (m.Groups[4].Value == "query")
+            if (m.Groups[2].Value == "query")
                 return method == "POST" ? Query(bucket, Json(raw)) : Error(405, "METHOD_NOT_ALLOWED");
-            if (!m.Groups[5].Success)
+            if (!m.Groups[3].Success)
             {
                 if (method != "POST")
                     return Error(405, "METHOD_NOT_ALLOWED");
@@ -244,11 +260,11 @@ namespace CloudServerStandIn
                 return new Reply(201, new JObject { ["objectID"] = created["_id"], ["createdAt"] = created["_created"], ["dataType"] = "application/json" });
             }
 
-            string id = m.Groups[5].Value;
+            string id = m.Groups[3].Value;
             JObject obj;
             bucket.TryGetValue(id, out obj);
             string bodyKey = key + "/" + id;
-            if (m.Groups[7].Success)
+            if (m.Groups[5].Success)
             {
                 if (method != "POST")
                     return Error(405, "METHOD_NOT_ALLOWED");
@@ -258,7 +274,7 @@ namespace CloudServerStandIn
                 s_published[published] = bodyKey;
                 return new Reply(201, new JObject { ["url"] = s_baseUrl + "/published/" + published });
             }
-            if (m.Groups[6].Success)
+            if (m.Groups[4].Success)
             {
                 if (obj == null)
                     return Error(404, "OBJECT_NOT_FOUND");

@@ -719,6 +719,11 @@ public class GameLogic
                 u.StageAvailableCount = n + 1;
                 DB.SetInt("StageAvailableCount", n + 1);
             }
+            if (MapController.Instance.IsAreaFirstStage())
+            {
+                GlobalVars.NeedPlayArearTip = 1;
+                DB.SetInt("NeedPlayArearTip", GlobalVars.NeedPlayArearTip);
+            }
             u.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);
         }

@@ -168,7 +168,7 @@ public class GlobalVars
         UILoading.ShowLoading(() =>
         {
             GameState.Instance.BackToMap();
-            UILoading.HideLoading();
+            UILoading.HideLoading(MapUI.Instance.ShowMapStory);
         });
     }
 

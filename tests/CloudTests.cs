@@ -11,8 +11,12 @@ public class CloudTests
     readonly GameFixture m_game;
     public CloudTests(GameFixture game) { m_game = game; }
 
-    // A new player's start with --seed 1: the comic, then stage 1 won in two swaps, then the map.
-    public const string WinStage1 = @"wait 10
+    // A new player's start with --seed 1: the comic, then stage 1 won in two swaps, then the map with area 1's story,
+    // its two lines touched through.
+    public const string WinStage1 = FirstMap + Story;
+    const string Tip = "NGUIRootUI/CenterAnchor/UIStory/DialogImg";
+    public const string Story = $"drag {Tip} {Tip}\nwait 3\ndrag {Tip} {Tip}\nwait 10\n";
+    public const string FirstMap = @"wait 10
 click NGUIRootUI/CenterAnchor/UIComic/BtSkip
 wait 5
 drag NGUIRootGameArea/CenterAnchor/GameArea/Block_1_3 NGUIRootGameArea/CenterAnchor/GameArea/Block_1_4

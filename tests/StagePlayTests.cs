@@ -63,7 +63,7 @@ public class StagePlayTests
             Assert.NotEqual(board, HostSession.Board(after));
 
             s.Play(win: true);
-            var map = s.Run("wait 10\nclick " + Ui + "UIFTUENew/NextBtn\nwait 3");
+            var map = s.Run("wait 10\n" + CloudTests.Story + "click " + Ui + "UIFTUENew/NextBtn\nwait 3");
             Assert.Contains(Ui + "UIHud/MainBtn", map);
             Assert.Equal("Level 2", Label(map, Ui + "UIStageInfo/StageLabel"));
             stars = Label(map, Ui + "UIHud/TotalStarTxt");

@@ -12,14 +12,15 @@ public class StartTests
         Assert.DoesNotContain("[error]", output);
     }
 
-    // The new player wins stage 1 and comes to the map with its HUD. The second start with the same data folder (and
-    // cloud) ends its loading at the login screen; PlayBtn brings the map with the star and stage 2 the first one saved.
+    // The new player wins stage 1 and comes to the map with its HUD and area 1's story (AreaTips.txt). The second start
+    // with the same data folder (and cloud) ends its loading at the login screen; PlayBtn brings the map with the star
+    // and stage 2 the first one saved, and not the story again.
     [Fact]
     public void MapHudComesUpAndASecondStartKeepsWhatTheFirstSaved()
     {
         const string Ui = "NGUIRootUI/CenterAnchor/";
         string url = CloudServer.Start(), dir = HostRun.NewDataDir();
-        var first = HostRun.Run(CloudTests.WinStage1 + "screen\nquit\n", dir, url, 1);
+        var first = HostRun.Run(CloudTests.FirstMap + "screen\nquit\n", dir, url, 1);
         var second = HostRun.Run("wait 10\nscreen\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nscreen\nquit\n", dir, url);
         var login = second.Split("[screen end]")[0];
 
@@ -29,9 +30,11 @@ public class StartTests
         {
             Assert.Contains(Ui + "UIHud/MapBtn button", map);
             Assert.Contains(Ui + "UIHud/TotalStarTxt label=\"1/45\"", map);
-            Assert.Contains("Map3D/MapArea1(Clone)/StageButtons/Stage2/Number label=\"2\"", map);
             Assert.DoesNotContain("StageButtons/Stage3/", map);
         }
+        Assert.Contains(Ui + "UIStory/DialogContent label=\"Welcome to Cooky Town!\"", first);
+        Assert.Contains("Map3D/MapArea1(Clone)/StageButtons/Stage2/Number label=\"2\"", second);
+        Assert.DoesNotContain("UIStory", second);
         Assert.DoesNotContain("[error]", first + second);
     }
 }

@@ -865,6 +865,7 @@ public class MapController
     /// </summary>
     public void OnPortalToNextArea()
     {
+        bool reached = m_moveToType == MoveFlow.MoveToPortal; // the head moved here: the area is reached for the first time
         if (m_moveToType == MoveFlow.MoveToPortal)
         {
             CloudStore.Instance.SyncFriendsDatas();
@@ -881,6 +882,7 @@ public class MapController
                 UILoading.HideLoading(() =>
                 {
                     StartMapFtue();
+                    if (reached) GlobalVars.NeedPlayArearTip = 1;
                     m_mapUI.ShowMapStory();
 
                 });

@@ -16,14 +16,16 @@ public class MapBlockerTests
     static string AtBlocker(int stars, int coins) => SavedPlayer.Make(15, coins, 0, "StageAvailableCount=" + SavedPlayer.Obscure(15),
         "StageStars=" + string.Join(",", Enumerable.Range(0, 30).Select(i => i < 15 ? stars : 0)));
 
-    // After the blocker opens: its story, a touch, then the second area with stage 16; the area picker (HUD MapBtn)
-    // offers the second area.
+    // After the blocker opens: its story, a touch, then the second area with stage 16 and its own story (AreaTips.txt),
+    // a touch; the area picker (HUD MapBtn) offers the second area.
     static void AssertNextAreaOpen(HostSession s)
     {
         var story = s.Run("wait 6");
         Assert.Equal("The way is open. On to new lands!", Label(story, Ui + "UIStory/DialogContent"));
         var map = s.Run($"drag {Ui}UIStory/DialogImg {Ui}UIStory/DialogImg\nwait 8");
         Assert.Contains("Map3D/MapArea2(Clone)/StageButtons/Stage1/Number label=\"16\"", map);
+        Assert.Equal("Welcome to the Candy Hills!", Label(map, Ui + "UIStory/DialogContent"));
+        s.Run($"drag {Ui}UIStory/DialogImg {Ui}UIStory/DialogImg\nwait 3");
         Assert.Contains(Ui + "UIBlockerSelector/Area2 button", s.Run("click " + Ui + "UIHud/MapBtn\nwait 1"));
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }

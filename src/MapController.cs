@@ -866,7 +866,7 @@ public class MapController
     public void OnPortalToNextArea()
     {
         bool reached = m_moveToType == MoveFlow.MoveToPortal; // the head moved here: the area is reached for the first time
-        if (m_moveToType == MoveFlow.MoveToPortal)
+        if (reached)
         {
             CloudStore.Instance.SyncFriendsDatas();
         }

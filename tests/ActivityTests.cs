@@ -10,8 +10,6 @@ public class ActivityTests
     const string Ui = "NGUIRootUI/CenterAnchor/", Hud = Ui + "UIHud/", Draw = Ui + "UIActivityDraw/";
     const string Open = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nclick " + Hud + "LuckyDrawBtn\nwait 0.5\nscreen\n";
 
-    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
-
     // The day's first start gives a free draw ticket, which the draw spends before any coin: the wheel picks one of
     // ActivityLuckyDrawReward.txt's rewards by its weights, and Get adds it (coins, pet points, hearts or an item).
     [Fact]
@@ -21,14 +19,14 @@ public class ActivityTests
         var s = HostRun.Run(Open + "click " + Draw + "DrawTrans/DrawBtn\nwait 15\nscreen\nclick " + Draw + "RewardTrans/GetBtn\n"
             + "wait 8\nscreen\nquit\n", data).Split("[screen end]");
         Assert.Contains("AddItem Item = ItemDrawChance count = 1", s[0]);
-        Assert.Equal("x1", Label(s[0], Draw + "DrawTrans/Item/ItemNum"));
-        Assert.Equal("Hammer", Label(s[0], Draw + "Wheel/Fan(Clone)/Item/ItemName"));
+        Assert.Equal("x1", HostSession.Label(s[0], Draw + "DrawTrans/Item/ItemNum"));
+        Assert.Equal("Hammer", HostSession.Label(s[0], Draw + "Wheel/Fan(Clone)/Item/ItemName"));
         Assert.Contains("Gamb:StartWithFreeTicket", s[1]);
-        Assert.Equal("x0", Label(s[1], Draw + "DrawTrans/Item/ItemNum"));
-        Assert.Equal("40", Label(s[1], Hud + "MoneyNumber"));
-        string name = Label(s[1], Draw + "RewardTrans/Item/ItemName"), count = Label(s[1], Draw + "RewardTrans/Item/Count");
+        Assert.Equal("x0", HostSession.Label(s[1], Draw + "DrawTrans/Item/ItemNum"));
+        Assert.Equal("40", HostSession.Label(s[1], Hud + "MoneyNumber"));
+        string name = HostSession.Label(s[1], Draw + "RewardTrans/Item/ItemName"), count = HostSession.Label(s[1], Draw + "RewardTrans/Item/Count");
         if (name == "Coins")
-            Assert.Equal((40 + int.Parse(count)).ToString(), Label(s[2], Hud + "MoneyNumber"));
+            Assert.Equal((40 + int.Parse(count)).ToString(), HostSession.Label(s[2], Hud + "MoneyNumber"));
         else if (name == "Pet points")
             Assert.Equal(SavedPlayer.Obscure(int.Parse(count)), (string)JObject.Parse(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")))["PetPoint"]);
         else if (name == "Unlimited Hearts")
@@ -48,13 +46,13 @@ public class ActivityTests
         var s = HostRun.Run(Open + "click " + Draw + "DrawTrans/DrawBtn\nwait 15\nscreen\nclick " + Draw + "RewardTrans/GetBtn\n"
             + "wait 8\nscreen\nclick " + Draw + "DrawTrans/DrawBtn\nwait 1\nscreen\nquit\n",
             SavedPlayer.Make(8, 35, 0, "LukyDrawFreeTimes=3")).Split("[screen end]");
-        Assert.Equal("x0", Label(s[0], Draw + "DrawTrans/Item/ItemNum"));
-        Assert.Equal("35", Label(s[0], Draw + "DrawTrans/DrawBtn/ByCoin/DrawCoin"));
-        Assert.Equal("0", Label(s[1], Hud + "MoneyNumber"));
-        Assert.Equal("Rainbow", Label(s[1], Draw + "RewardTrans/Item/ItemName"));
+        Assert.Equal("x0", HostSession.Label(s[0], Draw + "DrawTrans/Item/ItemNum"));
+        Assert.Equal("35", HostSession.Label(s[0], Draw + "DrawTrans/DrawBtn/ByCoin/DrawCoin"));
+        Assert.Equal("0", HostSession.Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal("Rainbow", HostSession.Label(s[1], Draw + "RewardTrans/Item/ItemName"));
         Assert.Contains("AddItem Item = ItemInGame_Rainbow count = 1", s[2]);
         Assert.Contains(Ui + "UIStore/", s[3]);
-        Assert.Equal("0", Label(s[3], Hud + "MoneyNumber"));
+        Assert.Equal("0", HostSession.Label(s[3], Hud + "MoneyNumber"));
         Assert.Single(Regex.Matches(string.Concat(s), "CoinStartCount"));
         Assert.DoesNotContain("[error]", string.Concat(s));
     }

@@ -34,6 +34,9 @@ public sealed class HostSession : IDisposable
         return sb.ToString();
     }
 
+    // The text of the label at path on a screen.
+    public static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
+
     // The board on a screen: colour of each block by (x, y).
     public static Dictionary<(int x, int y), string> Board(string screen)
     {

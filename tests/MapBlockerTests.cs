@@ -7,10 +7,9 @@ using Xunit;
 public class MapBlockerTests
 {
     const string Ui = "NGUIRootUI/CenterAnchor/", Board = Ui + "UIBlocker/StageBoard/", Blocker = "Map3D/MapArea1(Clone)/Blocker1";
-    const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nclick " + Ui + "UIGift/CancelBtn\nwait 1\n"
+    // A returning player's start (SavedPlayer): the map, with the offers its arrival pops up closed.
+    public const string ToMap = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\nclick " + Ui + "UIGift/CancelBtn\nwait 1\n"
         + "click " + Ui + "UIChallengeNotice/CloseBtn\nwait 1\n";
-
-    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
 
     // Stage 15 won with `stars` stars on every stage of the area: the head stands at the blocker.
     static string AtBlocker(int stars, int coins) => SavedPlayer.Make(15, coins, 0, "StageAvailableCount=" + SavedPlayer.Obscure(15),
@@ -21,10 +20,10 @@ public class MapBlockerTests
     static void AssertNextAreaOpen(HostSession s)
     {
         var story = s.Run("wait 6");
-        Assert.Equal("The way is open. On to new lands!", Label(story, Ui + "UIStory/DialogContent"));
+        Assert.Equal("The way is open. On to new lands!", HostSession.Label(story, Ui + "UIStory/DialogContent"));
         var map = s.Run($"drag {Ui}UIStory/DialogImg {Ui}UIStory/DialogImg\nwait 8");
         Assert.Contains("Map3D/MapArea2(Clone)/StageButtons/Stage1/Number label=\"16\"", map);
-        Assert.Equal("Welcome to the Candy Hills!", Label(map, Ui + "UIStory/DialogContent"));
+        Assert.Equal("Welcome to the Candy Hills!", HostSession.Label(map, Ui + "UIStory/DialogContent"));
         s.Run($"drag {Ui}UIStory/DialogImg {Ui}UIStory/DialogImg\nwait 3");
         Assert.Contains(Ui + "UIBlockerSelector/Area2 button", s.Run("click " + Ui + "UIHud/MapBtn\nwait 1"));
         Assert.DoesNotContain("[error]", s.Output.ToString());
@@ -38,15 +37,15 @@ public class MapBlockerTests
         using var s = new HostSession(1, AtBlocker(1, 100));
         s.Run(ToMap);
         var blocker = s.Run("tap " + Blocker + "\nwait 2");
-        Assert.Equal("Collect 30 stars", Label(blocker, Board + "CollectLeftLabel"));
-        Assert.Equal("15/30", Label(blocker, Board + "StarCountLabel"));
-        Assert.Equal("Unlock for 90 coins", Label(blocker, Board + "CostGoldLabel"));
+        Assert.Equal("Collect 30 stars", HostSession.Label(blocker, Board + "CollectLeftLabel"));
+        Assert.Equal("15/30", HostSession.Label(blocker, Board + "StarCountLabel"));
+        Assert.Equal("Unlock for 90 coins", HostSession.Label(blocker, Board + "CostGoldLabel"));
         var more = s.Run("click " + Ui + "UIBlocker/CollectMoreStar\nwait 1");
         Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()),
             Regex.Matches(more, @"UIGetMoreStar/ListLevel/Level\(Clone\)/LevelTxt label=""(\d+)""").Select(m => m.Groups[1].Value));
         Assert.Contains("Level(Clone)/Star sprite=MapPointStar1_hard", more);
         var paid = s.Run("click " + Ui + "UIGetMoreStar/CancelBtn\nwait 1\ntap " + Blocker + "\nwait 2\nclick " + Board + "BuyBtn\nwait 1");
-        Assert.Equal("10", Label(paid, Ui + "UIHud/MoneyNumber"));
+        Assert.Equal("10", HostSession.Label(paid, Ui + "UIHud/MoneyNumber"));
         AssertNextAreaOpen(s);
     }
 
@@ -58,7 +57,7 @@ public class MapBlockerTests
         using var s = new HostSession(1, AtBlocker(3, 0));
         s.Run(ToMap);
         var complete = s.Run("tap " + Blocker + "\nwait 2");
-        Assert.Equal("[88ff88]45[-]/30", Label(complete, Ui + "UIBlockComplete/StarCount"));
+        Assert.Equal("[88ff88]45[-]/30", HostSession.Label(complete, Ui + "UIBlockComplete/StarCount"));
         s.Run("click " + Ui + "UIBlockComplete/ConfirmBtn");
         AssertNextAreaOpen(s);
     }
@@ -73,8 +72,8 @@ public class MapBlockerTests
         var store = s.Run("tap " + Blocker + "\nwait 2\nclick " + Board + "BuyBtn\nwait 1");
         Assert.Contains(Ui + "UIStore/TabBtn3 sprite=store_button_CoinsBright_page", store);
         var again = s.Run("click " + Ui + "UIStore/Other/CloseBtn\nwait 1\nclick " + Ui + "UIBlocker/CloseBtn\nwait 1\ntap " + Blocker + "\nwait 2");
-        Assert.Equal("15/30", Label(again, Board + "StarCountLabel"));
-        Assert.Equal("0", Label(again, Ui + "UIHud/MoneyNumber"));
+        Assert.Equal("15/30", HostSession.Label(again, Board + "StarCountLabel"));
+        Assert.Equal("0", HostSession.Label(again, Ui + "UIHud/MoneyNumber"));
         Assert.Contains("Map3D/MapArea1(Clone)/StageButtons/Stage15", again);
         Assert.DoesNotContain("MapArea2", again);
         Assert.DoesNotContain("[error]", s.Output.ToString());
@@ -96,13 +95,13 @@ public class MapBlockerTests
         Assert.Contains("UIGameHead/Collect1 sprite=Orange", game);
         s.Play(win: false);
         var devil = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpBtn\nwait 3");
-        Assert.Equal("x50", Label(devil, Ui + "UIDevilRewards/Reward0/CountLabel"));
-        Assert.Equal("Rainbow", Label(devil, Ui + "UIDevilRewards/Reward1/ItemName"));
+        Assert.Equal("x50", HostSession.Label(devil, Ui + "UIDevilRewards/Reward0/CountLabel"));
+        Assert.Equal("Rainbow", HostSession.Label(devil, Ui + "UIDevilRewards/Reward1/ItemName"));
         var retry = s.Run("click " + Ui + "UIDevilRewards/NextLevelBtn\nwait 8");
-        Assert.Equal("Level 9", Label(retry, Ui + "UIRetry/StageLabel"));
+        Assert.Equal("Level 9", HostSession.Label(retry, Ui + "UIRetry/StageLabel"));
         var bag = s.Run("click " + Ui + "UIRetry/CloseBtn\nwait 3\nclick " + Ui + "UIHud/MainBtn\nwait 1\nclick " + Ui + "UIHud/BagBtn\nwait 1");
-        Assert.Equal("50", Label(bag, Ui + "UIHud/MoneyNumber"));
-        Assert.Equal("Rainbow", Label(bag, Ui + "UIBaggage/Item0/ItemName"));
+        Assert.Equal("50", HostSession.Label(bag, Ui + "UIHud/MoneyNumber"));
+        Assert.Equal("Rainbow", HostSession.Label(bag, Ui + "UIBaggage/Item0/ItemName"));
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 }

@@ -13,8 +13,6 @@ public class RewardsTests
     const string Mission = Ui + "UIMission/", Item = Ui + "UIArchivement/Item/";
     const string Login = "wait 10\nclick " + Ui + "UILogin/PlayBtn\nwait 3\n";
 
-    static string Label(string screen, string path) => Regex.Match(screen, Regex.Escape(path) + " label=\"([^\"]*)\"").Groups[1].Value;
-
     static string[] Screens(string output) => output.Split("[screen end]");
 
     // Job 1 and job 4: stage 5 reached, never signed in: the map pops the sign-in window with day 1's 20 coins; taken
@@ -26,13 +24,13 @@ public class RewardsTests
         var data = SavedPlayer.Make(4, 0, 0, "DailyGetRewardDay=0");
         var s = Screens(HostRun.Run(Login + "screen\nclick " + Daily + "OKBtn\nwait 3\nclick " + Hud + "DailyRewardBtn\n"
             + "wait 0.5\nscreen\nclick " + Daily + "OKBtn\nwait 1\nscreen\nquit\n", data));
-        Assert.Equal("Get", Label(s[0], Daily + "OKText"));
+        Assert.Equal("Get", HostSession.Label(s[0], Daily + "OKText"));
         Assert.Contains(Daily + "Day1Board/Selected", s[0]);
-        Assert.Equal("OK", Label(s[1], Daily + "OKText"));
+        Assert.Equal("OK", HostSession.Label(s[1], Daily + "OKText"));
         Assert.Contains(Daily + "Day1Board/Checked", s[1]);
-        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal("20", HostSession.Label(s[1], Hud + "MoneyNumber"));
         Assert.DoesNotContain(Daily, s[2]);
-        Assert.Equal("20", Label(s[2], Hud + "MoneyNumber"));
+        Assert.Equal("20", HostSession.Label(s[2], Hud + "MoneyNumber"));
         Assert.Single(Regex.Matches(string.Concat(s), "Source Coins 20 DailyRewards"));
 
         var prefs = Path.Combine(data, "PlayerPrefs.json");
@@ -49,9 +47,9 @@ public class RewardsTests
             + "click " + Daily + "OKBtn\nwait 8\nscreen\nquit\n", data);
         s = Screens(output);
         Assert.Contains(Daily + "Day2Board/Selected", s[0]);
-        Assert.Equal("Get", Label(s[0], Daily + "OKText"));
+        Assert.Equal("Get", HostSession.Label(s[0], Daily + "OKText"));
         Assert.Contains("AddItem Item = ItemInGame_Hammer count = 1", s[1]);
-        Assert.Equal("20", Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal("20", HostSession.Label(s[1], Hud + "MoneyNumber"));
         Assert.DoesNotContain("[error]", output);
     }
 
@@ -64,24 +62,24 @@ public class RewardsTests
         using var s = new HostSession(1, SavedPlayer.Make(4, 0, 0));
         s.Run(Login + "click " + Ui + "UIGift/CancelBtn\nwait 1");
         var m = s.Run("click " + Hud + "MissionBtn\nwait 0.5");
-        Assert.Equal("First steps", Label(m, Mission + "MissionTitle"));
-        Assert.Equal("4/5", Label(m, Mission + "ProgressLabel"));
-        Assert.Equal("Go", Label(m, Mission + "OKBtnLabel"));
+        Assert.Equal("First steps", HostSession.Label(m, Mission + "MissionTitle"));
+        Assert.Equal("4/5", HostSession.Label(m, Mission + "ProgressLabel"));
+        Assert.Equal("Go", HostSession.Label(m, Mission + "OKBtnLabel"));
         var game = s.Run("click " + Mission + "OKBtn\nwait 3\nclick " + Ui + "UIStageInfo/PlayBtn\nwait 5");
         Assert.Contains("UIGameHead/StageLabel label=\"Level 5\"", game);
         s.Play(win: true);
         s.Run("wait 10\nclick " + Ui + "UIStageInfo/CloseBtn\nwait 1");
         m = s.Run("click " + Hud + "MissionBtn\nwait 0.5");
-        Assert.Equal("5/5", Label(m, Mission + "ProgressLabel"));
-        Assert.Equal("Get reward", Label(m, Mission + "OKBtnLabel"));
-        var coins = int.Parse(Label(m, Hud + "MoneyNumber"));
+        Assert.Equal("5/5", HostSession.Label(m, Mission + "ProgressLabel"));
+        Assert.Equal("Get reward", HostSession.Label(m, Mission + "OKBtnLabel"));
+        var coins = int.Parse(HostSession.Label(m, Hud + "MoneyNumber"));
         var next = s.Run("click " + Mission + "OKBtn\nwait 3");
-        Assert.Equal((coins + 50).ToString(), Label(next, Hud + "MoneyNumber"));
-        Assert.Equal("Smash!", Label(next, Mission + "MissionTitle"));
-        Assert.Equal("0/1", Label(next, Mission + "ProgressLabel"));
+        Assert.Equal((coins + 50).ToString(), HostSession.Label(next, Hud + "MoneyNumber"));
+        Assert.Equal("Smash!", HostSession.Label(next, Mission + "MissionTitle"));
+        Assert.Equal("0/1", HostSession.Label(next, Mission + "ProgressLabel"));
         var closed = s.Run("click " + Mission + "OKBtn\nwait 1");
         Assert.DoesNotContain(Mission, closed);
-        Assert.Equal((coins + 50).ToString(), Label(closed, Hud + "MoneyNumber"));
+        Assert.Equal((coins + 50).ToString(), HostSession.Label(closed, Hud + "MoneyNumber"));
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
@@ -97,14 +95,14 @@ public class RewardsTests
         p.Play(win: true);
         var s = new[] { p.Run("wait 10\nclick " + Ui + "UIStageInfo/CloseBtn\nwait 1\nclick " + Hud + "MainBtn\nwait 1\n"
             + "click " + Hud + "ArchivementBtn\nwait 0.5"), p.Run("click " + Item + "GetBtn\nwait 2"), p.Run("click " + Item + "GetBtn\nwait 2") };
-        var coins = int.Parse(Label(s[0], Hud + "MoneyNumber")) + 20;
-        Assert.Equal("Stage master", Label(s[0], Item + "Name"));
-        Assert.Equal("5/5", Label(s[0], Item + "Progress"));
+        var coins = int.Parse(HostSession.Label(s[0], Hud + "MoneyNumber")) + 20;
+        Assert.Equal("Stage master", HostSession.Label(s[0], Item + "Name"));
+        Assert.Equal("5/5", HostSession.Label(s[0], Item + "Progress"));
         Assert.Contains(Item + "GetBtn button\n", s[0]);
-        Assert.Equal("5/15", Label(s[1], Item + "Progress"));
+        Assert.Equal("5/15", HostSession.Label(s[1], Item + "Progress"));
         Assert.Contains(Item + "GetBtn button(disabled)", s[1]);
-        Assert.Equal(coins.ToString(), Label(s[1], Hud + "MoneyNumber"));
-        Assert.Equal(coins.ToString(), Label(s[2], Hud + "MoneyNumber"));
+        Assert.Equal(coins.ToString(), HostSession.Label(s[1], Hud + "MoneyNumber"));
+        Assert.Equal(coins.ToString(), HostSession.Label(s[2], Hud + "MoneyNumber"));
         Assert.Single(Regex.Matches(p.Output.ToString(), "Source Coins 20 Archivement"));
         Assert.DoesNotContain("[error]", p.Output.ToString());
     }

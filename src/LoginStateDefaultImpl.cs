@@ -108,7 +108,7 @@ public class LoginStateDefaultImpl : LoginState
     public override void OnBackKey()
     {
         base.OnBackKey();
-        if (GlobalVars.IsLoading || GlobalVars.LockBackButton)
+        if (GlobalVars.IsLoading || GlobalVars.LockBackButton || UIWindowManager.Singleton.IsVisible<UIStory>())
             return;
         if (UIWindowManager.Singleton.IsVisible<UIMessageBox>())
         {

@@ -641,6 +641,7 @@ public class UIChallengeList : UIWindow {
 
 	public void OnFinishLoadingRank() {
 		WindowHelper.LoadingData (this, false);
+		GetChildComponent<UILabel>("UserCount").text = RankManager.Singleton.CurrChallengeUserCount.ToString();
 		if (CloudLoginManager.Instance.CurrentUser.ChallengeLevel > -1) {
 			int stage;
 			int round;

@@ -326,6 +326,7 @@ public class UIChallengeStage : UIWindow
                 m_lastLevelTotalScore = ChallengeManager.CurrChallengeScore;
 
                 MissionManager.Instance.InvokeMissionOnce(MissionManager.MissionCase.FinishChallengeStage, ChallengeManager.CurrChallengeProgress, 0, 0);
+                LocalUser.Current.GameStatistics.FinishedChallengeStage(ChallengeManager.CurrChallengeProgress);
             }
 
             ShowLoading(true);

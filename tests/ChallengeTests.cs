@@ -35,11 +35,11 @@ public class ChallengeTests
     }
 
     // The list (its rule and reward, its rooms: joining another room), then a challenge run (the challenge head
-    // shows its round) whose first stage is lost: the list that comes back at once has the day's result in the room's
-    // ranking. A second entry with no chance left and no coins is refused by the code's own check: the coin store
-    // opens instead of a challenge.
+    // shows its round) whose first stage is passed and second lost: the list that comes back at once has the day's
+    // result in the room's ranking and its player count, and the passed stage counts for "Challenger". A second entry
+    // with no chance left and no coins is refused by the code's own check: the coin store opens instead of a challenge.
     [Fact]
-    public void ChallengeListRoomsAndADaysResultInTheRoomsRankingThenNoChanceNoCoinsIsRefused()
+    public void ChallengeListRoomsAndADaysResultInTheRoomsRankingAndAchievementThenNoChanceNoCoinsIsRefused()
     {
         string url = CloudServer.Start(), dir = PlayerFromAnotherDevice(url, "Gina");
         Post(url + "/api/apps/cooky/buckets/ChallengeRoom/objects", "{\"RoomId\":10900,\"Area\":1,\"State\":1,\"EmptyPosition\":1000}");
@@ -49,9 +49,12 @@ public class ChallengeTests
         s.Run("click " + Ui + "UIChallengeRuleAndReward/CancelBtn\nwait 1\nclick " + Ui + "UIChallengeList/RoomBtn\nwait 1\n" +
             "click " + Ui + "UIChallengeRoomList/RoomItem1(Clone)/JoinBtn\nwait 3");
         s.Run("click " + Ui + "UIChallengeList/ChallengeBtn\nwait 5");
+        s.Play(win: true);
+        s.Run("wait 10\nclick " + Ui + "UIChallengeStage/ConfirmBtn\nwait 5");
         s.Play(win: false);
         var list = s.Run("click NGUIRootUI/BottomAnchor/UIGameEnd/GiveUpChallengeBtn\nwait 3\nclick " + Ui + "UIChallengeStage/ConfirmBtn\nwait 3");
-        s.Run("click " + Ui + "UIChallengeList/ChallengeBtn\nwait 2");
+        var achievements = s.Run("click " + Ui + "UIChallengeList/CancelBtn\nwait 2\nclick " + Ui + "UIHud/MainBtn\nwait 1\nclick " + Ui + "UIHud/ArchivementBtn\nwait 1");
+        s.Run("click " + Ui + "UIArchivement/CloseBtn\nwait 1\n" + List + "click " + Ui + "UIChallengeList/ChallengeBtn\nwait 2");
         var output = s.Output.ToString();
         Assert.Contains(Ui + "UIChallengeRuleAndReward/item1/GoldTxt label=\"200\"", output);
         Assert.Contains(Ui + "UIChallengeList/SectionLabel label=\"Room 900\"", output);
@@ -59,6 +62,8 @@ public class ChallengeTests
         Assert.Contains(Ui + "UIChallengeList/ClipPanel/RankItem1/Name label=\"Gina\"", list);
         Assert.Contains(Ui + "UIChallengeList/Notice label=\"You are No.1 of 1 players!\"", list);
         Assert.Contains(Ui + "UIChallengeList/ChanceTxt label=\"0\"", list);
+        Assert.Contains(Ui + "UIChallengeList/UserCount label=\"1\"", list);
+        Assert.Matches("Name label=\"Challenger\"\n.*\n.*Progress label=\"1/5\"", achievements);
         Assert.Contains(Ui + "UIStore/Other/GoldTrans/BuyItem1Btn/CoinBtn1", output);
         Assert.Single(Regex.Matches(output, @"Load stage 10\d\d"));   // the refused entry played no stage
         Assert.DoesNotContain("[error]", output);

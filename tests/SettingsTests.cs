@@ -66,7 +66,7 @@ public class SettingsTests
         Assert.Contains(Info + "LevelTxt label=\"5\"", screens[0]);
         Assert.Contains(Info + "StarTxt label=\"15\"", screens[0]);
         Assert.Contains(Name + "OKBtn button(disabled)", screens[1]);
-        Assert.Contains(Name + "EnterNameLabel label=\"3 to 12 letters\"", screens[1]);
+        Assert.Contains(Name + "EnterNameLabel label=\"At least 4 letters\"", screens[1]);
         Assert.Contains(Name + "EnterNameLabel label=\"This name cannot be used.\"", screens[2]);
         Assert.Contains(Info + "NameText label=\"User\"", screens[2]);
         Assert.DoesNotContain(Name, screens[3]);

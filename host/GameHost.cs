@@ -123,7 +123,7 @@ public class GameHost
             case "tap":
                 return With(parts, Tap);
             case "drag":
-                var to = parts.Length > 2 ? GameObject.Find(parts[2]) : null;
+                var to = parts.Length > 2 ? Find(parts[2]) : null;
                 return With(parts, from => Drag(from, to)) && to != null;
             case "type":
                 return With(parts, go =>
@@ -163,7 +163,7 @@ public class GameHost
 
     bool With(string[] parts, Action<GameObject> act)
     {
-        var go = parts.Length > 1 ? GameObject.Find(parts[1]) : null;
+        var go = parts.Length > 1 ? Find(parts[1]) : null;
         if (go == null)
         {
             Out.WriteLine("[host] no active object at " + (parts.Length > 1 ? parts[1] : "?"));
@@ -172,6 +172,17 @@ public class GameHost
         act(go);
         Frame();
         return true;
+    }
+
+    // PATH#N is the N-th active object at PATH, counted as `screen` lists them: a list's items are copies with one path.
+    static GameObject Find(string path)
+    {
+        int hash = path.LastIndexOf('#');
+        if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out int n))
+            return GameObject.Find(path);
+        path = path.Substring(0, hash);
+        return EngineLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(false))
+            .Where(t => "/" + Path(t) == path || ("/" + Path(t)).EndsWith("/" + path)).ElementAtOrDefault(n - 1)?.gameObject;
     }
 
     // The screen position of an object, through the camera of its own root (the map's 3D camera, the game camera...).

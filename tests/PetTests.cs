@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using UnityEngine;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -99,22 +98,12 @@ public class PetTests
     }
 }
 
-// The pet spin and a locked pet, in the game started in this process: the list's items are copies of one prefab item,
-// all named "Pet(Clone)", which a host path cannot tell apart, so the test finds the item by its picture (as the player
-// does) and taps it as the host's click does (OnClick).
+// The pet spin and a locked pet, in the game started in this process.
 [Collection("game")]
 public class PetSpinTests
 {
     readonly GameFixture m_game;
     public PetSpinTests(GameFixture game) { m_game = game; }
-
-    string Tap(string picture)
-    {
-        var item = GameObject.Find("NGUIRootUI/CenterAnchor/UIPetList").GetComponentsInChildren<UIButton>(false)
-            .First(b => b.name == "Pet(Clone)" && b.normalSprite == picture);
-        item.gameObject.SendMessage("OnClick");
-        return Screen("wait 1");
-    }
 
     string Screen(string command)
     {
@@ -137,11 +126,11 @@ public class PetSpinTests
         BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
         m_game.Host.Run("wait 1");
 
-        var locked = Tap("Block6_1");
+        var locked = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#5\nwait 1"); // the Jester (Block6_1)
         Assert.Contains("UIPetList/Unlock label=\"Opens at stage 12.\"", locked);
         Assert.DoesNotContain("Enough/", locked);
 
-        var hidden = Tap("None");
+        var hidden = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#9\nwait 1"); // the first hidden pet (None)
         Assert.Contains("UIPetList/PetName label=\"Hidden pet\"", hidden);
         Assert.Contains("UIPetList/Enough/LevelUpBtn/PetLevelUpTxt1 label=\"Find a pet\"", hidden);
         var found = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Enough/LevelUpBtn\nwait 3");

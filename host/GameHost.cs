@@ -181,8 +181,8 @@ public class GameHost
         if (hash < 0 || !int.TryParse(path.Substring(hash + 1), out int n))
             return GameObject.Find(path);
         path = path.Substring(0, hash);
-        return EngineLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(false))
-            .Where(t => "/" + Path(t) == path || ("/" + Path(t)).EndsWith("/" + path)).ElementAtOrDefault(n - 1)?.gameObject;
+        return EngineLoop.Roots.SelectMany(r => r.GetComponentsInChildren<Transform>(false)).Select(t => (t, at: "/" + Path(t)))
+            .Where(x => x.at == path || x.at.EndsWith("/" + path)).ElementAtOrDefault(n - 1).t?.gameObject;
     }
 
     // The screen position of an object, through the camera of its own root (the map's 3D camera, the game camera...).

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -12,14 +11,6 @@ public class DataTests
     public DataTests(GameFixture game) { m_game = game; }
 
     static GameRewards.RewardValue Reward(GameRewards rewards, int i = 0) => rewards.Items[i];
-
-    string Screen()
-    {
-        var sb = ((StringWriter)m_game.Host.Out).GetStringBuilder();
-        sb.Clear();
-        m_game.Host.Run("screen");
-        return sb.ToString();
-    }
 
     // Archivement.txt: ten rows, e.g. "CollectStars 1 10,40,90 1 gold:20;petpoint:20;gold:100 IconStar 0 2 0".
     [Fact]
@@ -125,7 +116,7 @@ public class DataTests
     {
         LoginState.Instance.PopUpSubWindow(UIWindowManager.Singleton.GetUIWindow<UIDailyRewards>());
         m_game.Host.Run("wait 0.5");
-        var screen = Screen();
+        var screen = m_game.Run("screen");
         BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
         m_game.Host.Run("wait 0.5");
         Assert.Contains("UIDailyRewards/Day1Board/CountLabel label=\"x20\"", screen);

@@ -17,6 +17,16 @@ public class GameFixture : IDisposable
         Host.Run("wait 10");
     }
 
+    // Runs the script's lines on the game in this process and returns what they printed.
+    public string Run(string script)
+    {
+        var log = ((StringWriter)Host.Out).GetStringBuilder();
+        log.Clear();
+        foreach (var line in script.Split('\n'))
+            Host.Run(line);
+        return log.ToString();
+    }
+
     public void Dispose() => CloudServer.Stop();
 }
 

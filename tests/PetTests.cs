@@ -105,16 +105,6 @@ public class PetSpinTests
     readonly GameFixture m_game;
     public PetSpinTests(GameFixture game) { m_game = game; }
 
-    string Screen(string command)
-    {
-        var log = ((StringWriter)m_game.Host.Out).GetStringBuilder();
-        int start = log.Length;
-        foreach (var line in command.Split('\n'))
-            m_game.Host.Run(line);
-        m_game.Host.Screen();
-        return log.ToString(start, log.Length - start);
-    }
-
     // A hidden pet (PetData.txt weight > 0) is found with PetSpinNeedPoint (100) pet points and joins at level 1; a
     // locked pet (the Jester opens at stage 12) shows where it opens and offers no button to spend anything on it.
     [Fact]
@@ -126,14 +116,14 @@ public class PetSpinTests
         BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIPetList>());
         m_game.Host.Run("wait 1");
 
-        var locked = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#5\nwait 1"); // the Jester (Block6_1)
+        var locked = m_game.Run("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#5\nwait 1\nscreen"); // the Jester (Block6_1)
         Assert.Contains("UIPetList/Unlock label=\"Opens at stage 12.\"", locked);
         Assert.DoesNotContain("Enough/", locked);
 
-        var hidden = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#9\nwait 1"); // the first hidden pet (None)
+        var hidden = m_game.Run("click NGUIRootUI/CenterAnchor/UIPetList/Pet(Clone)#9\nwait 1\nscreen"); // the first hidden pet (None)
         Assert.Contains("UIPetList/PetName label=\"Hidden pet\"", hidden);
         Assert.Contains("UIPetList/Enough/LevelUpBtn/PetLevelUpTxt1 label=\"Find a pet\"", hidden);
-        var found = Screen("click NGUIRootUI/CenterAnchor/UIPetList/Enough/LevelUpBtn\nwait 3");
+        var found = m_game.Run("click NGUIRootUI/CenterAnchor/UIPetList/Enough/LevelUpBtn\nwait 3\nscreen");
         var pet = PetManager.Singleton.MyPets.Keys.Except(owned).Single();
         Assert.True(PetManager.Singleton.GetPetData(pet).weight > 0);
         Assert.Contains("UIPetList/PetName label=\"" + PetManager.Singleton.GetPetData(pet).name + "\"", found);
@@ -141,7 +131,7 @@ public class PetSpinTests
         Assert.Equal(points - 100, LocalUser.Current.PetPoint);
         Assert.Equal(coins, LocalUser.Current.Coins);
         Assert.DoesNotContain("[error]", found + hidden + locked);
-        Screen("click NGUIRootUI/CenterAnchor/UIPetList/CancelBtn\nwait 1");
+        m_game.Run("click NGUIRootUI/CenterAnchor/UIPetList/CancelBtn\nwait 1");
         // the game in this process is shared: give the found pet back, as other tests count a new player's pets
         PetManager.Singleton.MyPets.Remove(pet);
         PetManager.Singleton.NewPets.Remove(pet);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using CloudServerStandIn;
 using UnityEngine;
@@ -13,15 +12,6 @@ public class WindowTests
 
     const string Box = "NGUIRootUI/CenterAnchor/UIMessageBox/";
 
-    string Run(string script)
-    {
-        var sb = ((StringWriter)m_game.Host.Out).GetStringBuilder();
-        sb.Clear();
-        foreach (var line in script.Split('\n'))
-            m_game.Host.Run(line);
-        return sb.ToString();
-    }
-
     // A new player (no coins) clicks the store's 150-coin Hammer Bag: UIStore asks by UIMessageBox.ShowConfirm
     // whether to get coins; Cancel or the back key only closes the box (OK's coin tab: StoreTests).
     [Theory]
@@ -31,13 +21,13 @@ public class WindowTests
     {
         Assert.True(LocalUser.Current.Coins < 150);
         LoginState.Instance.PopUpStoreUI(UIStore.StoreTab.GIFT);
-        Run("wait 0.5");
+        m_game.Run("wait 0.5");
         var bag = GameObject.Find("NGUIRootUI/CenterAnchor/UIStore").GetComponentsInChildren<UILabel>(false)
             .Single(l => l.name == "GiftBagName" && l.text == "Hammer Bag").transform.parent;
         bag.Find("Texture").gameObject.SendMessage("OnClick");
-        var asked = Run("wait 0.5\nscreen");
-        var answered = Run(answer + "\nwait 0.5\nscreen");
-        Run("click NGUIRootUI/CenterAnchor/UIStore/Other/CloseBtn\nwait 0.5");
+        var asked = m_game.Run("wait 0.5\nscreen");
+        var answered = m_game.Run(answer + "\nwait 0.5\nscreen");
+        m_game.Run("click NGUIRootUI/CenterAnchor/UIStore/Other/CloseBtn\nwait 0.5");
 
         Assert.Contains(Box + "MessageLabel label=\"Not enough coins. Get more?\"", asked);
         Assert.Contains(Box + "RightBtn/Label label=\"OK\"", asked);

@@ -124,7 +124,7 @@ public class GameHost
                 return With(parts, Tap);
             case "drag":
                 var to = parts.Length > 2 ? Find(parts[2]) : null;
-                return With(parts, from => Drag(from, to)) && to != null;
+                return to != null && With(parts, from => Drag(from, to));
             case "type":
                 return With(parts, go =>
                 {

@@ -1007,6 +1007,7 @@ public class ActivityManager : BaseManager
             m_dailyActivityProgress = 0;
             m_dailyActivityDate = today;
             m_dailyActivityRewardGetProgress = 0;
+            DB.SetInt("ActivityRewardGetProgress", m_dailyActivityRewardGetProgress);
 
             SaveDailyActivityProgress();
         }

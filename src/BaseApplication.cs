@@ -198,7 +198,10 @@ public class BaseApplication
             bind.callback = threadEndCb;
             bind.thread = new System.Threading.Thread(bind.Proc);
             bind.thread.IsBackground = true;
-            m_threadBinds.Add(bind);
+            lock (m_threadBinds)
+            {
+                m_threadBinds.Add(bind);
+            }
             bind.thread.Start();
         }
         else
@@ -219,7 +222,10 @@ public class BaseApplication
             ThreadBind bind = new ThreadBind();
             bind.callback = threadEndCb;
             bind.isEnd = true;
-            m_threadBinds.Add(bind);
+            lock (m_threadBinds)
+            {
+                m_threadBinds.Add(bind);
+            }
         }
         else if(threadEndCb!=null)
         {
@@ -371,17 +377,30 @@ public class BaseApplication
                 }
                 backKeyPress = false;
             }
+            lock (m_threadBinds)
+            {
             if (m_threadBinds.Count > 0)
             {
                 for (int i = m_threadBinds.Count; i > 0; i--)
                 {
                     if ((m_threadBinds[i - 1].isEnd) || !m_threadBinds[i - 1].thread.IsAlive)
                     {
-                        if (m_threadBinds[i - 1].callback != null)
-                            m_threadBinds[i - 1].callback();
+                        System.Action cb = m_threadBinds[i - 1].callback;
                         m_threadBinds.RemoveAt(i - 1);
+                        if (cb != null)
+                        {
+                            try
+                            {
+                                cb();
+                            }
+                            catch (System.Exception ex)
+                            {
+                                Debug.LogError(ex);
+                            }
+                        }
                     }
                 }
+            }
             }
         }
         catch (System.Exception e)

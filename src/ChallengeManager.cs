@@ -69,7 +69,7 @@ public class ChallengeManager
         {
             if (stageStr.Length > 0)
                 stageStr += "_";
-            stageStr += GetChallengStage(i == 0).ToString();
+            stageStr += GetChallengStage(day, i == 0).ToString();
         }
         return stageStr;
     }

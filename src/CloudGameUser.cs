@@ -80,27 +80,18 @@ public class CloudGameUser : CloudUser
                 property.Remove();
     }
 
-    /// <summary>
-    /// Uploads the attributes, then the public data copied from them; when it ends, CloudLoginManager may upload again
-    /// (its IsUploadingUserData is cleared).
-    /// </summary>
+    /// <summary>Uploads the attributes, then the public data copied from them.</summary>
     public void Save(Action onSuccess, Action onError)
     {
-        Action done = () =>
-        {
-            if (CloudLoginManager.Instance != null)
-                CloudLoginManager.Instance.IsUploadingUserData = false;
-        };
         Update((user, state) =>
         {
             if (!state.ResponseSuccess)
             {
-                done();
                 if (onError != null)
                     onError();
                 return;
             }
-            SavePublicData(() => { done(); if (onSuccess != null) onSuccess(); }, () => { done(); if (onError != null) onError(); });
+            SavePublicData(onSuccess, onError);
         });
     }
 

@@ -621,7 +621,10 @@ public class CloudLoginManager
             HTTPRequest request = new HTTPRequest(new System.Uri(headurl), HTTPMethods.Get, false, false, (req, resp) =>
             {
                 if (headTexture.hasDestroyed)
+                {
+                    m_downLoadHeadMap.Remove(headurl);
                     return;
+                }
                 if (resp != null)
                 {
                     if (resp.IsSuccess)
@@ -716,14 +719,18 @@ public class CloudLoginManager
                         }
 
                     }
-                    else if (callback != null)
+                    else
                     {
-                        callback(null);
+                        m_downLoadHeadMap.Remove(headurl);
+                        if (callback != null)
+                            callback(null);
                     }
                 }
-                else if (callback != null)
+                else
                 {
-                    callback(null);
+                    m_downLoadHeadMap.Remove(headurl);
+                    if (callback != null)
+                        callback(null);
                 }
             });
             HTTPManager.SendRequest(request);
@@ -816,9 +823,15 @@ public class CloudLoginManager
 
         CurrentUser.Save(() =>
         {
+            IsUploadingUserData = false;
             DB.ClearCoreResourceChange();
             if (onSuccess != null)
                 onSuccess();
-        }, onError);
+        }, () =>
+        {
+            IsUploadingUserData = false;
+            if (onError != null)
+                onError();
+        });
     }
 }

@@ -98,7 +98,7 @@ public class CloudSyncManager
                         {
 							result[i] = Math.Max(array1[i], array2[i]);		
                         }
-						else if(result.Length < i)
+						else if(i < result.Length)
                         {
 							result[i] = array1[i];
                         }
@@ -140,7 +140,7 @@ public class CloudSyncManager
 						{
 							result[i] = Math.Min(array1[i], array2[i]);
 						}
-						else if (result.Length < i)
+						else if (i < result.Length)
 						{
 							result[i] = array1[i];
 						}
@@ -221,7 +221,7 @@ public class CloudSyncManager
                     {
 						long value = Math.Max(Convert.ToInt64(val), CloudLoginManager.Instance.CurrentUser.Get<long>(key));
 						flag.Property.SetValue(LocalUser.Current, value);
-						DB.SetFloat(flag.Property.Name, value);
+						DB.SetLong(flag.Property.Name, value);
 					}
 					if (flag.Property.FieldType == typeof(float))
 					{
@@ -258,7 +258,7 @@ public class CloudSyncManager
 					{
 						long value = Math.Min(Convert.ToInt64(val), CloudLoginManager.Instance.CurrentUser.Get<long>(key));
 						flag.Property.SetValue(LocalUser.Current, value);
-						DB.SetFloat(flag.Property.Name, value);
+						DB.SetLong(flag.Property.Name, value);
 					}
 					if (flag.Property.FieldType == typeof(float))
 					{
@@ -295,7 +295,7 @@ public class CloudSyncManager
 					{
 						long value = CloudLoginManager.Instance.CurrentUser.Get<long>(key);
 						flag.Property.SetValue(LocalUser.Current, value);
-						DB.SetFloat(flag.Property.Name, value);
+						DB.SetLong(flag.Property.Name, value);
 					}
 					if (flag.Property.FieldType == typeof(string))
 					{
@@ -440,7 +440,7 @@ public class CloudSyncManager
 			{
 				long value = CloudLoginManager.Instance.CurrentUser.Get<long>(key);
 				flag.Property.SetValue(LocalUser.Current, value);
-				DB.SetFloat(flag.Property.Name, value);
+				DB.SetLong(flag.Property.Name, value);
 			}
 			else if (flag.Property.FieldType == typeof(float))
 			{

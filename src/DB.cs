@@ -92,7 +92,7 @@ public static class DB
 
     public static float GetFloat(string key, float defaultValue = 0f) { return (float)GetNumber(key, defaultValue); }
 
-    /// <summary>Kept with double precision: the sync code saves longs (ticks) this way too.</summary>
+    /// <summary>Kept with double precision.</summary>
     public static void SetFloat(string key, double value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
 
     public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }

@@ -114,7 +114,7 @@ public class CookyMapController : MapController {
 		}
 		base.RefreshRiddleFTUE(riddle, stage);
 		if(stage == -1) {//clear ftue
-			Transform point = riddle.Find("RiddlePoint");
+			Transform point = riddle.parent.Find("RiddlePoint");
 			if(point != null) {
 				Destroy(point.gameObject);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 /// <summary>
@@ -70,8 +71,8 @@ public class CapsConfig
         var config = new ConfigOperator("CapsConfig");
         TotalStageCount = config.GetIntValue("TotalStageCount");
         MapAreaEndStageArray = ParseStringToIntArray(config.GetStringValue("MapAreaEndStage"));
-        MapStartPosZ = Convert.ToSingle(config.GetStringValue("MapStartPosZ"));
-        Map2FogColor = config.GetStringValue("Map2FogColor").Split(',').Select(p => Convert.ToSingle(p)).ToArray();
+        MapStartPosZ = Convert.ToSingle(config.GetStringValue("MapStartPosZ"), CultureInfo.InvariantCulture);
+        Map2FogColor = config.GetStringValue("Map2FogColor").Split(',').Select(p => Convert.ToSingle(p, CultureInfo.InvariantCulture)).ToArray();
         RiddleBoxOpenTime = ParseStringToIntArray(config.GetStringValue("RiddleBoxOpenTime"));
         PetSpinNeedPoint = config.GetIntValue("PetSpinNeedPoint");
         ChallengeGold499 = ParseStringToIntArray(config.GetStringValue("ChallengeGold499"));
@@ -112,7 +113,7 @@ public class CapsConfig
 
     private static ScoreChange ReadScore(ConfigOperator config, string key)
     {
-        var values = config.GetStringValue(key).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => Convert.ToSingle(p)).ToArray();
+        var values = config.GetStringValue(key).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(p => Convert.ToSingle(p, CultureInfo.InvariantCulture)).ToArray();
         return new ScoreChange { val = values.Length > 0 ? values[0] : 0, valWhenRepeat = values.Length > 1 ? values[1] : 0 };
     }
 
@@ -224,8 +225,8 @@ public class CapsConfig
                 Name = values[1],
                 type = values[2].ToInt(),
                 PayType = values[3].ToInt(),
-                Price = Convert.ToSingle(values[4]),
-                PayPrice = Convert.ToSingle(values[5]),
+                Price = Convert.ToSingle(values[4], CultureInfo.InvariantCulture),
+                PayPrice = Convert.ToSingle(values[5], CultureInfo.InvariantCulture),
                 PayIndex = values[6].ToInt(),
                 BuyCount = values[7].ToInt(),
                 ShowInStore = values[8] == "1",

@@ -109,7 +109,7 @@ public class CustomConfig  {
 			string[] arr = z.Split (new char[]{ ',' });
 			CapsConfig.MapAreaEndPoszArray = new float[arr.Length];
 			for (int i = 0; i < CapsConfig.MapAreaEndPoszArray.Length; i++) {
-				CapsConfig.MapAreaEndPoszArray [i] = System.Convert.ToSingle (arr [i]);
+				CapsConfig.MapAreaEndPoszArray [i] = System.Convert.ToSingle (arr [i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 	}

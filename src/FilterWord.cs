@@ -92,7 +92,7 @@ public class FilterWord
 
     bool IsIllegal(string source, int index, int length)
     {
-        string word = source.Substring(index, length);
+        string word = ToDBC(source.Substring(index, length));
         if (word[0] <= 255)
         {
             word = word.ToLower();

@@ -728,7 +728,10 @@ public class GameLogic
             u.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);
         }
-        ArchivementManager.Instance.RefreshArchivement();
+        if (ArchivementManager.Instance != null)
+        {
+            ArchivementManager.Instance.RefreshArchivement();
+        }
     }
     #endregion
 

@@ -349,7 +349,7 @@ public class GameUserItemManager : BaseManager
             {
                 if (m_timerItems[i].Item == item)
                 {
-                    count++;
+                    count += m_timerItems[i].Count;
                 }
             }
             return count;
@@ -361,7 +361,7 @@ public class GameUserItemManager : BaseManager
             {
                 if (m_temporaryFreeboxItem[i].Item == item)
                 {
-                    count++;
+                    count += m_temporaryFreeboxItem[i].Count;
                 }
             }
             return count;
@@ -373,7 +373,7 @@ public class GameUserItemManager : BaseManager
             {
                 if (m_temporaryPetItem[i].Item == item)
                 {
-                    count++;
+                    count += m_temporaryPetItem[i].Count;
                 }
             }
             return count;

@@ -55,6 +55,8 @@ public class HeartManager
         if (DB.HasKey("FreeHeartEndTime"))
         {
             freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"));
+            if (freeHeartEndTime < GlobalVars.TimeUtcNow)
+                freeHeartEndTime = GlobalVars.TimeUtcNow;
             freeHeartEndTime = freeHeartEndTime.AddHours(lastHours);
         }
         else
@@ -205,6 +207,7 @@ public class HeartManager
 
     public static void EnterStage()
     {
+        isRedueceHeartTemporary = false;
         if (!IsFreeHeart())
         {
             if (ActivityManager.Singleton == null || !ActivityManager.Singleton.IsNoLimitHeartAvailable())
@@ -221,6 +224,7 @@ public class HeartManager
     {
         if (isRedueceHeartTemporary)
         {
+            isRedueceHeartTemporary = false;
             AddHeart(1);
         }
     }

@@ -188,7 +188,7 @@ public class LevelCommentManager:BaseManager
         {
             return false;
         }
-        if (m_levelCommentScores[stage-1] > score)
+        if (m_levelCommentScores != null && m_levelCommentScores[stage-1] > score)
         {
             return false;
         }

@@ -203,6 +203,11 @@ public class MissionManager : BaseManager
             {
             }
 
+            if (m_curMission == null)
+            {
+                return false;
+            }
+
             TDGAMission.OnBegin(string.Format("Mission{0:D3}", LocalUser.Current.CurMission));
             if (GetCurMissionProgress() < GetCurMissionTargetProgress())
             {

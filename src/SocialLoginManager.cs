@@ -114,8 +114,8 @@ public class SocialLoginManager
             CurrentLoginState = SocialLoginState.Success;
         var adapterName = m_curLoginAdapter.GetType().ToString();
         MyInfo.Id = DB.GetString(adapterName + "_Id");
-        MyInfo.NickName = DB.GetString(adapterName + "nickName");
-        MyInfo.PlatformHeadUrl = DB.GetString(adapterName + "headUrl");
+        MyInfo.NickName = DB.GetString(adapterName + "_NickName");
+        MyInfo.PlatformHeadUrl = DB.GetString(adapterName + "_HeadUrl");
     }
 
     public void FillUserData(string nickName,string ID,string headUrl,Hashtable data)

@@ -434,6 +434,7 @@ public abstract class SocialPlatform
                 OnError();
                 OnError = null;
             }
+            yield break;
         }
 
         try

@@ -96,6 +96,11 @@ public class StatisticsData
             m_openBoxGolds = new List<int>();
         }
 
+        if (m_unlockBoxHelps == null)
+        {
+            m_unlockBoxHelps = new List<int>();
+        }
+
 
         for (int i = 1; i < 48; i++)
         {

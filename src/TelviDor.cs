@@ -578,12 +578,12 @@ public class TelviDor : MBSingleton<TelviDor>
 
                     if (adsState != AdsRuleState.Success)
                     {
-                        return false;
+                        continue;
                     }
                     else if (adsState == AdsRuleState.Success && parme.state == AdState.None)
                     {
                         LoadAd(platform, adtype);
-                        return false;
+                        continue;
                     }
                     
 
@@ -593,7 +593,7 @@ public class TelviDor : MBSingleton<TelviDor>
                     }
                     else {
                         Debug.Log(id + "的状态为:" + parme.state);
-                        return false;
+                        continue;
                     }
                 }
             }
@@ -812,6 +812,10 @@ public class TelviDor : MBSingleton<TelviDor>
         var action = ServerFlag.Instance.GetConfigByName("actionInter");
         if (action==null || action.ToString() != "1")
         {
+            if (callback != null)
+            {
+                callback();
+            }
             return;
         }
         AdPlatform platform = AdPlatform.none;
@@ -842,6 +846,7 @@ public class TelviDor : MBSingleton<TelviDor>
                 if (ad!=null && (adsRule=ad.Rule.ConditionMatch()) == AdsRuleState.Success)
                 {
                     m_adParameters[platform][AdType.Insert].insertCallback = callback;
+                    m_adParameters[platform][AdType.Insert].requestingInsertId = ad.id;
                     Debug.Log("Show Insert Ad:"+ad.id+" Platform:"+platform);
                     m_plugin.CallStatic("ShowInterstitial", platform.ToString(),ad.id);
                     return;
@@ -870,6 +875,7 @@ public class TelviDor : MBSingleton<TelviDor>
         AdPlatform platform = AdPlatform.none;
         if ((platform = GetPriority(AdType.Banner)) != AdPlatform.none)
         {
+            m_adParameters[platform][AdType.Banner].requestBannerId = m_adParameters[platform][AdType.Banner].Ids.FirstOrDefault().id;
             m_plugin.CallStatic("ShowBanner", platform.ToString());
         }
     }
@@ -921,14 +927,15 @@ public class TelviDor : MBSingleton<TelviDor>
                     if (m_adParameters[platform].ContainsKey(AdType.Video))
                     {
                         ad = m_adParameters[platform][AdType.Video].Ids.FirstOrDefault(p => p.id == videoId);
-                        if (ad != null && ad.Rule.ConditionMatch() == AdsRuleState.Success)
-                        {
-                            m_adParameters[platform][AdType.Video].videoCallback = callback;
-                            Debug.Log("Show Video Ad:" + ad.id);
-                            m_plugin.CallStatic("ShowRewardVideo", platform.ToString());
-                            return;
-                        }
                     }
+                }
+                if (ad != null && ad.Rule.ConditionMatch() == AdsRuleState.Success)
+                {
+                    m_adParameters[platform][AdType.Video].videoCallback = callback;
+                    m_adParameters[platform][AdType.Video].reuqestVideoId = ad.id;
+                    Debug.Log("Show Video Ad:" + ad.id);
+                    m_plugin.CallStatic("ShowRewardVideo", platform.ToString());
+                    return;
                 }
 
             }
@@ -978,6 +985,7 @@ public class TelviDor : MBSingleton<TelviDor>
         AdPlatform platform = AdPlatform.none;
         if ((platform = GetPriority(AdType.Native)) != AdPlatform.none)
         {
+            m_adParameters[platform][AdType.Native].requestNativeId = m_adParameters[platform][AdType.Native].Ids.FirstOrDefault().id;
             m_plugin.CallStatic("ShowNative", platform.ToString());
         }
     }

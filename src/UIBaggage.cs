@@ -190,6 +190,7 @@ public class UIBaggage : UIWindow
         {
             if(span .Hours>0)
                 return span.Days + Localization.Get("TxtDays") + " " + span.Hours + Localization.Get("TxtHours") + " " + span.Minutes + Localization.Get("TxtMin");
+            return span.Days + Localization.Get("TxtDays") + " " + span.Minutes + Localization.Get("TxtMin");
         }
         if (span.Hours>0)
         {

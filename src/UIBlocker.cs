@@ -157,7 +157,7 @@ public class UIBlocker : UIWindow
         m_goldcost.SetNumberRapid(CapsConfig.GetItemPrice(PurchasedItem.ItemPreGame_UnlockLevel));
         m_starCount.text = totalstar + "/" + CapsConfig.Blockers[GlobalVars.CurBlockerIndex].UnLockStar;
         GetChildComponent<Transform>("UnLockForFacebook").gameObject.SetActive(!GameEnviroment.Instance.OffLineMode);
-        if (GameEnviroment.Instance.OffLineMode)
+        if (!GameEnviroment.Instance.OffLineMode)
         {
             WindowHelper.LoadingData(this, true, null);
             if (CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess)
@@ -188,6 +188,7 @@ public class UIBlocker : UIWindow
                     if (i < unLockUserNum)
                     {
                         m_socialTrans.LocalPositionX((3-unLockUserNum) * 75);
+                        m_socialHeads[i].gameObject.SetActive(true);
                         if (m_listmsg.Count > i)
                         {
                             var user = CloudStore.Instance.GetFriend(m_listmsg[i].FromUserId);

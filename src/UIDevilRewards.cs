@@ -138,9 +138,9 @@ public class UIDevilRewards : UIWindow
 
     private void OnDoubleReward()
     {
-        if (GlobalVars.Ads.IsGiftAdAvailable(videoId))
+        if (m_nextLevelBtn.isEnabled && GlobalVars.Ads.IsGiftAdAvailable(videoId))
         {
-            GlobalVars.Ads.ShowGiftAd(() => { GetReward(true); }, videoId);
+            GlobalVars.Ads.ShowGiftAd(() => { if (m_nextLevelBtn.isEnabled) GetReward(true); }, videoId);
         }
     }
 

@@ -76,7 +76,7 @@ public class UIFriendsRequest : UIWindow
 
             for (int i = 0; i < m_select.Length; i++)
             {
-                if (m_select[i])
+                if (m_select[i] && m_listFriendData != null && i < m_listFriendData.Count)
                 {
                     var fd = m_listFriendData[i];
                     if (m_type == 0)

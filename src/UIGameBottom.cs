@@ -548,8 +548,12 @@ public class UIGameBottom : UIWindow
 			}
 			else if (GlobalVars.UsingItem == PurchasedItem.ItemInGame_Rainbow)
 			{
-				AddEffect("Effects/CookyboxEffect",Vector3.zero,false);
 				LogicBlock block = GameLogic.Singleton.m_blockArea.GetBlock(pos);
+				if (block == null)
+				{
+					return;
+				}
+				AddEffect("Effects/CookyboxEffect",Vector3.zero,false);
 				GameLogic.Singleton.ItemEatAColor(block.color);
 				UseItem(userItem);		
 				

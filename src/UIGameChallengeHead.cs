@@ -313,7 +313,7 @@ public class UIGameChallengeHead : UIWindow
         GameLogic.Singleton.CollectTargetUIPos[0] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[0].transform.localPosition.x, -37.005817f, 0);
         GameLogic.Singleton.CollectTargetUIPos[1] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[1].transform.localPosition.x, -37.005917f, 0);
         GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[2].transform.localPosition.x, -37.005917f, 0);
-        GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.005917f, 0);
+        GameLogic.Singleton.CollectTargetUIPos[3] = new Vector3(-59.63453f + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.005917f, 0);
         RefreshTarget();
         if (GlobalVars.DeveloperMode)
         {
@@ -609,7 +609,8 @@ public class UIGameChallengeHead : UIWindow
         base.OnUpdate();
         int curTemp = m_currentScore;
         m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5);
-        if (curTemp != m_currentScore && m_currentScore - m_lastChangeScore >= 50)
+        if (m_currentScore == curTemp) m_currentScore = m_targetScore;
+        if (curTemp != m_currentScore && (m_currentScore - m_lastChangeScore >= 50 || m_currentScore == m_targetScore))
         {
             this.m_scoreDrawer.SetNumberRapid(m_currentScore);
             m_lastChangeScore = m_currentScore;

@@ -391,7 +391,7 @@ public class UIGameHead : UIWindow
 		GameLogic.Singleton.CollectTargetUIPos[0] = new Vector3(-59.63453F + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[0].transform.localPosition.x, -37.005817F, 0);
 		GameLogic.Singleton.CollectTargetUIPos[1] = new Vector3(-59.63453F + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[1].transform.localPosition.x, -37.005917F, 0);
 		GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453F + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[2].transform.localPosition.x, -37.005917F, 0);
-		GameLogic.Singleton.CollectTargetUIPos[2] = new Vector3(-59.63453F + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.005917F, 0);
+		GameLogic.Singleton.CollectTargetUIPos[3] = new Vector3(-59.63453F + BaseApplication.BaseSingleton.Width / 2 + m_collectNum[3].transform.localPosition.x, -37.005917F, 0);
 
 		RefreshTarget();
 
@@ -554,9 +554,10 @@ public class UIGameHead : UIWindow
 		base.OnUpdate();
 		var tempScore = m_currentScore;
 		m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5.0f);
+		if (m_currentScore == tempScore) m_currentScore = m_targetScore;
 		if (tempScore != m_currentScore)
 		{
-			if (m_currentScore - m_lastChangeScore >= 50)
+			if (m_currentScore - m_lastChangeScore >= 50 || m_currentScore == m_targetScore)
 			{
 				m_scoreDrawer.SetNumberRapid(m_currentScore);
 				m_lastChangeScore = m_currentScore;

@@ -274,8 +274,8 @@ public class UIGameHeadRank : UIWindow
             m_rankDatas[m_myRankIndex] = m_rankDatas[m_myRankIndex - 1];
             m_rankDatas[m_myRankIndex - 1] = temp;
 
-            RefreshItem(m_rankItems[m_myRankIndex], false, m_myRankIndex);
             --m_myRankIndex;
+            RefreshItem(m_rankItems[m_myRankIndex + 1], false, m_myRankIndex + 1);
         }
         RefreshItem(m_rankItems[m_myRankIndex], false, m_myRankIndex);
         if (m_myRankIndex == 0)

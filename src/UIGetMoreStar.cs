@@ -25,6 +25,7 @@ public class UIGetMoreStar : UIWindow
 
     public override void OnShow()
     {
+        Clear();
         var index = 0;
         for (var i = 0; i < LocalUser.Current.StageAvailableCount; ++i)
         {

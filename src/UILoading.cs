@@ -65,10 +65,10 @@ public class UILoading : UIWindow
         GlobalVars.IsLoading = true;
         UIWindowManager.Singleton.GetUIWindow<UILoading>().ShowWindow(loadingFunc);
         UIWindowManager.Singleton.GetUIWindow<UILoading>().m_loadingCondition = condition;
+        UIWindowManager.Singleton.GetUIWindow<UILoading>().m_timeOutCallBack = timeOutFunc;
         if (timeOutTime > 0.1f)
         {
             UIWindowManager.Singleton.GetUIWindow<UILoading>().m_timeOutTime = Timer.GetSysTimeSinceStartUp() + timeOutTime;
-            UIWindowManager.Singleton.GetUIWindow<UILoading>().m_timeOutCallBack = timeOutFunc;
 
             if (!RankManager.Singleton.IsCachedDataAvailable())
             {

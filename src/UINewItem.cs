@@ -63,7 +63,7 @@ public class UINewItem : UIWindow
         {
             UIWindowManager.Singleton.CreateWindow<UINewItem>();
         }
-        LocalUser.Current.Coins -= m_instance.m_addGold + goldNum;
+        LocalUser.Current.Coins -= goldNum;
         if (m_instance.m_addGold == 0 && goldNum > 0)
         {
             m_instance.m_goldIndex = m_instance.m_freeIndex;

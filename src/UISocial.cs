@@ -244,9 +244,19 @@ public class UISocial : UIWindow
             string failStr = string.Empty;
             if (m_listMsg != null && m_listMsg.Count > 0)
             {
+                int friendCount = CloudLoginManager.Instance.CurrentUser.Friends.Count(p => string.IsNullOrEmpty(p.SocialPlateformId));
                 foreach (CloudMessageData m in m_listMsg)
                 {
                     if (m.IsRead) continue;
+                    if (m.MsgType == KiiMsgType.SendFriendRequest)
+                    {
+                        if (friendCount >= 20)
+                        {
+                            failStr = Localization.Get("MessageFriendsCountLimit");
+                            continue;
+                        }
+                        friendCount++;
+                    }
                     if (m.MsgType == KiiMsgType.SendGiftHeart || m.MsgType == KiiMsgType.SendAskHeart)
                     {
                         if (CloudLoginManager.Instance.CurrentUser.FriendHeart >= 5)
@@ -265,7 +275,16 @@ public class UISocial : UIWindow
                         }
                         CloudLoginManager.Instance.CurrentUser.SendFriendHeart++;
                     }
-                    m.Read();
+                    if (m.MsgType == KiiMsgType.SendFriendRequest)
+                    {
+                        m.Read(() =>
+                        {
+                            MapController.Instance.RefreshMapStages();
+                            RefreshFriends();
+                        });
+                    }
+                    else
+                        m.Read();
                     bExist = true;
                 }
                 if(bExist)

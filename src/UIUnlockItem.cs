@@ -152,22 +152,23 @@ public class UIUnlockItem : UIWindow
             var tempvalue = new List<int>();
             for (int i = 0; i < m_rewards.Count; i++)
             {
+                Transform item = m_items[Math.Min(i, m_items.Length - 1)];
                 switch (m_rewards[i].Type)
                 {
                     case GameRewardType.Gold:
                         {
-                            HudManager.Instance.PlayFlyEffect(HudFlyEffect.Gold, m_items[i], m_rewards[i].Value);
+                            HudManager.Instance.PlayFlyEffect(HudFlyEffect.Gold, item, m_rewards[i].Value);
                             break;
                         }
                     case GameRewardType.PetPoint:
                         {
-                            HudManager.Instance.PlayFlyEffect(HudFlyEffect.PetPoint, m_items[i], m_rewards[i].Value);
+                            HudManager.Instance.PlayFlyEffect(HudFlyEffect.PetPoint, item, m_rewards[i].Value);
                             break;
                         }
                     case GameRewardType.Item:
                         {
                             items.Add(m_rewards[i].ItemId);
-                            temp.Add(m_items[i]);
+                            temp.Add(item);
                             tempvalue.Add(m_rewards[i].Value);
                             break;
                         }

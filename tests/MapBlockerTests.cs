@@ -29,8 +29,9 @@ public class MapBlockerTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // 15 stars of 30: UIBlocker shows the stars needed and the coin price; its "more stars" button lists the stages
-    // not yet won with three stars; 100 coins pay the 90 of the unlock: 10 left, the next area opens.
+    // 15 stars of 30: UIBlocker shows the stars needed, the coin price and the three friends to ask; its "more stars"
+    // button lists the stages not yet won with three stars, once each when opened again; 100 coins pay the 90 of the
+    // unlock: 10 left, the next area opens.
     [Fact]
     public void BlockerOpensForCoinsAndListsStagesForMoreStars()
     {
@@ -40,10 +41,14 @@ public class MapBlockerTests
         Assert.Equal("Collect 30 stars", HostSession.Label(blocker, Board + "CollectLeftLabel"));
         Assert.Equal("15/30", HostSession.Label(blocker, Board + "StarCountLabel"));
         Assert.Equal("Unlock for 90 coins", HostSession.Label(blocker, Board + "CostGoldLabel"));
+        Assert.Equal("Ask friends", HostSession.Label(blocker, Board + "AskBtnLabel"));
+        Assert.Contains(Board + "Head3 button(disabled)", blocker);
         var more = s.Run("click " + Ui + "UIBlocker/CollectMoreStar\nwait 1");
         Assert.Equal(Enumerable.Range(1, 15).Select(i => i.ToString()),
             Regex.Matches(more, @"UIGetMoreStar/ListLevel/Level\(Clone\)/LevelTxt label=""(\d+)""").Select(m => m.Groups[1].Value));
         Assert.Contains("Level(Clone)/Star sprite=MapPointStar1_hard", more);
+        var again = s.Run("click " + Ui + "UIGetMoreStar/CancelBtn\nwait 1\ntap " + Blocker + "\nwait 2\nclick " + Ui + "UIBlocker/CollectMoreStar\nwait 1");
+        Assert.Equal(15, Regex.Matches(again, @"UIGetMoreStar/ListLevel/Level\(Clone\)/LevelTxt").Count);
         var paid = s.Run("click " + Ui + "UIGetMoreStar/CancelBtn\nwait 1\ntap " + Blocker + "\nwait 2\nclick " + Board + "BuyBtn\nwait 1");
         Assert.Equal("10", HostSession.Label(paid, Ui + "UIHud/MoneyNumber"));
         AssertNextAreaOpen(s);

@@ -33,8 +33,8 @@ public class StagePlayTests
 
     // Jobs 2 and 3 (won) with the harmless mistake; issue 6's swaps and target. A new player's stage 1: a swap that
     // makes no line goes back and spends nothing, as does a drag over a neighbour (whose swap would make a line) onto
-    // the block behind it; a swap that makes a line clears it (the progress moves), the board refills and one step is
-    // spent; played on to its target the stage ends won: the map, stage 2's window, the stars.
+    // the block behind it; a swap that makes a line clears it (the head counts up to its whole score), the board
+    // refills and one step is spent; played on to its target the stage ends won: the map, stage 2's window, the stars.
     [Fact]
     public void SwapsPlayTheStageToItsTargetAndWinIt()
     {
@@ -50,7 +50,7 @@ public class StagePlayTests
         var hit = HostSession.Swaps(board).First(m => m.line.Count > 0);
         after = s.Run(HostSession.Drag(hit.a, hit.b) + "\nwait 3");
         Assert.Equal("19", HostSession.Label(after, Head + "MoveStep"));
-        Assert.NotEqual("0", HostSession.Label(after, Head + "ScoreNumber"));
+        Assert.Equal("1140", HostSession.Label(after, Head + "ScoreNumber"));   // the whole score of the swap (seed 1)
         Assert.Equal(49, HostSession.Board(after).Count);
         Assert.NotEqual(board, HostSession.Board(after));
 

@@ -3,8 +3,8 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Issue 15: the lucky draw of ActivityManager (its Activity* files) in UIActivityDraw, opened from the HUD of a
-// returning player who has passed the 8 stages that open it (SavedPlayer writes the save before the start).
+// The lucky draw of ActivityManager (its Activity* files) in UIActivityDraw, opened from the HUD of a returning player
+// who has passed the 8 stages that open it (SavedPlayer writes the save before the start).
 public class ActivityTests
 {
     const string Ui = "NGUIRootUI/CenterAnchor/", Hud = Ui + "UIHud/", Draw = Ui + "UIActivityDraw/";
@@ -38,8 +38,8 @@ public class ActivityTests
     }
 
     // No ticket left (the three free draws used): a draw costs 35 coins and the first coin draws follow
-    // ActivityLuckyDrawRand.txt (3: the Rainbow); the harmless mistake: with 0 coins the next draw is refused, the
-    // store's coin tab opens and nothing is spent.
+    // ActivityLuckyDrawRand.txt (3: the Rainbow); with 0 coins the next draw is refused, the store's coin tab opens and
+    // nothing is spent.
     [Fact]
     public void CoinDrawSpendsItsCostAndNothingLeftIsRefused()
     {

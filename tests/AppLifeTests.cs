@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-// Issue 22: rewarded videos with no ad ready, the developer panel, quitting, pausing and resuming, driven through the
+// Rewarded videos with no ad ready, the developer panel, quitting, pausing and resuming, driven through the
 // host on a returning player's save.
 public class AppLifeTests
 {

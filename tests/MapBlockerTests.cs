@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Issue 18: the blocker at the end of the first map area (Blockers.txt: after stage 15, 30 stars), stages to win
+// The blocker at the end of the first map area (Blockers.txt: after stage 15, 30 stars), stages to win
 // more stars, and the hard ("devil") stages with their rewards; driven through the host on a returning player's save.
 public class MapBlockerTests
 {
@@ -67,8 +67,8 @@ public class MapBlockerTests
         AssertNextAreaOpen(s);
     }
 
-    // Harmless mistake: too few stars and no coins: the unlock is refused (the store opens at its coins), nothing is
-    // taken and the blocker stays.
+    // Too few stars and no coins: the unlock is refused (the store opens at its coins), nothing is taken and the
+    // blocker stays.
     [Fact]
     public void BlockerWithTooFewStarsAndCoinsStaysClosed()
     {

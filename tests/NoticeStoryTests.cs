@@ -1,7 +1,7 @@
 using System;
 using Xunit;
 
-// Issue 21: the in-game notices and the server's notice, driven through the host on a returning player's save.
+// The in-game notices and the server's notice, driven through the host on a returning player's save.
 // (The blocker's story in UIStory is driven by MapBlockerTests, the comic's skip into stage 1 by the start tests.)
 public class NoticeStoryTests
 {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Issue 13: the daily sign-in reward, the missions and the achievements, each from the HUD of a returning player's map
+// The daily sign-in reward, the missions and the achievements, each from the HUD of a returning player's map
 // (SavedPlayer writes the save before the start).
 public class RewardsTests
 {
@@ -15,9 +15,9 @@ public class RewardsTests
 
     static string[] Screens(string output) => output.Split("[screen end]");
 
-    // Job 1 and job 4: stage 5 reached, never signed in: the map pops the sign-in window with day 1's 20 coins; taken
-    // once, a second claim that day only closes the window. The next day (the claim date of the save and of the cloud
-    // account moved back one day) DailyRewardBtn opens the window on day 2, whose hammer is added.
+    // Stage 5 reached, never signed in: the map pops the sign-in window with day 1's 20 coins; taken once, a second
+    // claim that day only closes the window. The next day (the claim date of the save and of the cloud account moved
+    // back one day) DailyRewardBtn opens the window on day 2, whose hammer is added.
     [Fact]
     public void DailyRewardIsTakenOnceADayAndTheNextDayGivesTheNext()
     {
@@ -53,9 +53,9 @@ public class RewardsTests
         Assert.DoesNotContain("[error]", output);
     }
 
-    // Job 2 and the harmless mistake: 4 of mission 0's 5 stages finished; its Go button leads to stage 5, played to a
-    // win; then the mission is at 5/5 and its 50 coins are claimed once: the next mission (a hammer used) starts at
-    // 0/1, and its OK, the reward not reached, only closes the window.
+    // 4 of mission 0's 5 stages finished; its Go button leads to stage 5, played to a win; then the mission is at 5/5
+    // and its 50 coins are claimed once: the next mission (a hammer used) starts at 0/1, and its OK, the reward not
+    // reached, only closes the window.
     [Fact]
     public void MissionProgressesWithStagesAndItsRewardIsClaimedOnce()
     {
@@ -83,9 +83,9 @@ public class RewardsTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Job 3, issue 26 and the harmless mistake: stage 5 won by play reaches the first target of "Stage master" in the
-    // same start: its reward (20 coins) is claimed once from the achievements of the main menu; then it aims at 15
-    // stages and its button, the target not reached, gives nothing.
+    // Stage 5 won by play reaches the first target of "Stage master" in the same start: its reward (20 coins) is
+    // claimed once from the achievements of the main menu; then it aims at 15 stages and its button, the target not
+    // reached, gives nothing.
     [Fact]
     public void AchievementReachedInPlayIsClaimedOnce()
     {

@@ -8,7 +8,7 @@ using CloudServerStandIn;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Issue 20: the rating window (UIComment), the player's info and name, and the settings with the reward code, driven
+// The rating window (UIComment), the player's info and name, and the settings with the reward code, driven
 // through the host on a returning player's save (SavedPlayer).
 public class SettingsTests
 {

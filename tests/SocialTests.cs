@@ -38,7 +38,7 @@ public class SocialTests
         Assert.DoesNotContain("[error]", sent + accepted + asked);
     }
 
-    // Harmless mistake: looking for a player by a number nobody has: the game's own "not found" message.
+    // Looking for a player by a number nobody has: the game's own "not found" message.
     [Fact]
     public void AddingAFriendByAnUnknownIdShowsNotFound()
     {

@@ -1,8 +1,8 @@
 using System.Linq;
 using Xunit;
 
-// Issue 11, a stage played from the map, and issue 6, the match-3 play of GameLogic as GameStateDefaultImpl sets it
-// up: each test drives the host as a player would, picking its swaps from the board on the screen (HostSession).
+// A stage played from the map and the match-3 play of GameLogic as GameStateDefaultImpl sets it up: each test drives
+// the host as a player would, picking its swaps from the board on the screen (HostSession).
 public class StagePlayTests
 {
     const string Ui = "NGUIRootUI/CenterAnchor/", Head = "NGUIRootGameArea/TopAnchor/UIGameHead/";
@@ -12,7 +12,7 @@ public class StagePlayTests
 
     static string Enter(int stage) => $"tap Map3D/MapArea1(Clone)/StageButtons/Stage{stage}\nwait 1\nclick {Ui}UIStageInfo/PlayBtn\nwait 5";
 
-    // Job 1: on the map a tap on a stage opens UIStageInfo with the stage's number and target; its play button starts
+    // On the map a tap on a stage opens UIStageInfo with the stage's number and target; its play button starts
     // the stage: the head shows the stage, its step limit and target, the board is up.
     [Fact]
     public void MapStageOpensItsWindowAndPlayStartsIt()
@@ -31,10 +31,10 @@ public class StagePlayTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Jobs 2 and 3 (won) with the harmless mistake; issue 6's swaps and target. A new player's stage 1: a swap that
-    // makes no line goes back and spends nothing, as does a drag over a neighbour (whose swap would make a line) onto
-    // the block behind it; a swap that makes a line clears it (the head counts up to its whole score), the board
-    // refills and one step is spent; played on to its target the stage ends won: the map, stage 2's window, the stars.
+    // A new player's stage 1: a swap that makes no line goes back and spends nothing, as does a drag over a neighbour
+    // (whose swap would make a line) onto the block behind it; a swap that makes a line clears it (the head counts up
+    // to its whole score), the board refills and one step is spent; played on to its target the stage ends won: the
+    // map, stage 2's window, the stars.
     [Fact]
     public void SwapsPlayTheStageToItsTargetAndWinIt()
     {
@@ -62,9 +62,9 @@ public class StagePlayTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Job 3 (lost) and issue 6's steps running out: the 15 steps of stage 9 (a hard stage, played again) run out and
-    // UIGameEnd tells why (the step limit); its offer of 5 more steps for money answers unpaid; giving up loses the
-    // stage: UIRetry, and the heart spent on entering stays spent on the map.
+    // The 15 steps of stage 9 (a hard stage, played again) run out and UIGameEnd tells why (the step limit); its offer
+    // of 5 more steps for money answers unpaid; giving up loses the stage: UIRetry, and the heart spent on entering
+    // stays spent on the map.
     [Fact]
     public void StepsRunOutIntoTheLostStageAndItsHeart()
     {
@@ -84,7 +84,7 @@ public class StagePlayTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Job 4: the player owns a hammer, a rainbow and an exchange (stage 9, all three unlocked): the hammer smashes the
+    // The player owns a hammer, a rainbow and an exchange (stage 9, all three unlocked): the hammer smashes the
     // block touched, the rainbow clears every block of the touched one's colour, the exchange swaps two blocks far
     // apart; each is used up and no step is spent.
     [Fact]
@@ -112,7 +112,7 @@ public class StagePlayTests
         Assert.DoesNotContain("[error]", s.Output.ToString());
     }
 
-    // Job 5: after a move the back key asks to quit (UIQuitGame); quitting loses the stage (UIRetry), whose close
+    // After a move the back key asks to quit (UIQuitGame); quitting loses the stage (UIRetry), whose close
     // button goes back to the map.
     [Fact]
     public void BackKeyQuitsTheStageAfterAskingAndGoesToTheMap()

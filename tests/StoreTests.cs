@@ -37,8 +37,8 @@ public class StoreTests
         Assert.DoesNotContain("[error]", output);
     }
 
-    // Harmless mistake: the Hammer (60) chosen with 30 coins: the game's "not enough coins" question, whose OK turns the
-    // store to its coin tab; nothing is taken.
+    // The Hammer (60) chosen with 30 coins: the game's "not enough coins" question, whose OK turns the store to its
+    // coin tab; nothing is taken.
     [Fact]
     public void ItemWithTooFewCoinsAsksForCoinsAndTakesNothing()
     {
@@ -54,7 +54,7 @@ public class StoreTests
         Assert.DoesNotContain("[error]", output);
     }
 
-    // Issue 8: coins bought with money through the store's own coin button. The billing stand-in answers unpaid: the
+    // Coins bought with money through the store's own coin button. The billing stand-in answers unpaid: the
     // game's failure message, no coins. Told by this test to pay, the same button adds the package's 100 coins.
     [Fact]
     public void CoinsBoughtWithMoneyAreRefusedUnlessTheTestMakesTheStandInPay()

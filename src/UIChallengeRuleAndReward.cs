@@ -63,11 +63,11 @@ public class UIChallengeRuleAndReward : UIWindow
 
         this.GetChildComponent<Transform>("rule").gameObject.SetActive(false);
         this.GetChildComponent<Transform>("reward").gameObject.SetActive(true);
-        var rank = 0;
         var gold = 0;
+        var nextGold = 0;
         var reputation = 0;
-        var petpoint = 0;
-        var nocountnum = 0;
+        var nextRank = 0;
+        var nextReputation = 0;
         var flag = false;
         for (var i = 0; i < 11; i++)
         {
@@ -106,9 +106,9 @@ public class UIChallengeRuleAndReward : UIWindow
                 typeIt = m_list[i];
             }
             ChallengeManager.GetChallengeReward(RankManager.Singleton.CurrChallengeUserCount,m_Reward[i],
-                out rank, out reputation, out petpoint, out gold, out nocountnum);
+                out gold, out reputation, out nextRank, out nextGold, out nextReputation);
             
-            UIToolkits.FindComponent<UILabel>(typeIt,"GoldTxt").text = rank.ToString();
+            UIToolkits.FindComponent<UILabel>(typeIt,"GoldTxt").text = gold.ToString();
             UIToolkits.FindComponent<UILabel>(typeIt,"ReputationTxt").text = reputation.ToString();
             UIToolkits.FindComponent<UILabel>(typeIt,"PetPointTxt").text = reputation.ToString();
             UIToolkits.FindComponent<UISprite>(typeIt, "bg").spriteName = bgName;

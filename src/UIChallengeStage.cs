@@ -13,8 +13,8 @@ public class UIChallengeStage : UIWindow
     private NumberDrawer m_totalScore;
     private NumberDrawer m_currGoldNum;
     private Transform m_goldLevelReward;
-    private int g1, g2;
-    private int r1, r2, r3;
+    private int m_gold, m_nextGold;
+    private int m_reputation, m_nextRank, m_nextReputation;
     private TweenScale m_continueBtn;
     private TweenScale m_goldEffect;
     private TweenScale m_changEffect1;
@@ -434,7 +434,7 @@ public class UIChallengeStage : UIWindow
 
     void ShowEndChallengeRewardInfo()
     {
-        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out g1, out r1, out r2,out g2, out r3);
+        ChallengeManager.GetChallengeReward(m_userCount, ChallengeManager.CurrChallengeRank, out m_gold, out m_reputation, out m_nextRank,out m_nextGold, out m_nextReputation);
 
         if (ChallengeManager.CurrChallengeProgress >= CloudLoginManager.Instance.CurrentUser.ChallengeLevel &&
             ChallengeManager.CurrChallengeScore >= CloudLoginManager.Instance.CurrentUser.ChallengeScore &&
@@ -443,9 +443,9 @@ public class UIChallengeStage : UIWindow
             m_noRewardTrans.gameObject.SetActive(false);
             m_endRewardTrans.gameObject.SetActive(true);
             m_endRewardTrans.FindComponent<UILabel>("RewardInfo").text = string.Format(Localization.Get("UIChallengeRankRewardInfo"), ChallengeManager.CurrChallengeRank);
-            m_endRewardTrans.FindComponent<NumberDrawer>("RankGold").SetNumberRapid(g1);
-            m_endRewardTrans.FindComponent<NumberDrawer>("RankReputation").SetNumberRapid(r1);
-            m_endRewardTrans.FindComponent<NumberDrawer>("RankPetPoint").SetNumberRapid(r1);
+            m_endRewardTrans.FindComponent<NumberDrawer>("RankGold").SetNumberRapid(m_gold);
+            m_endRewardTrans.FindComponent<NumberDrawer>("RankReputation").SetNumberRapid(m_reputation);
+            m_endRewardTrans.FindComponent<NumberDrawer>("RankPetPoint").SetNumberRapid(m_reputation);
         }
         else
         {

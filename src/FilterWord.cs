@@ -74,14 +74,14 @@ public class FilterWord
         }
     }
 
-    public bool IsIllegal(string source)
+    public bool IsLegal(string source)
     {
 
         for (int i = 0; i < source.Length; ++i)
         {
             for (int j = i + 1; j <= source.Length; ++j)
             {
-                if (!IsIllegal(source, i, j - i))
+                if (!IsLegal(source, i, j - i))
                 {
                     return false;
                 }
@@ -90,7 +90,7 @@ public class FilterWord
         return true;
     }
 
-    bool IsIllegal(string source, int index, int length)
+    bool IsLegal(string source, int index, int length)
     {
         string word = ToDBC(source.Substring(index, length));
         if (word[0] <= 255)
@@ -130,7 +130,7 @@ public class FilterWord
             {
                 if (j - i > m_maxLength)
                     break;
-                if (!IsIllegal(source, i, j - i))
+                if (!IsLegal(source, i, j - i))
                 {
                     for (int k = i; k < j; ++k)
                     {

@@ -313,7 +313,7 @@ namespace CloudServerStandIn
                     obj[p.Name] = p.Value.DeepClone();
             long now = Now();
             obj["_id"] = id;
-            obj["_owner"] = old != null ? old["_owner"] : (JToken)me;
+            obj["_owner"] = old != null ? old["_owner"] : me;
             obj["_created"] = old != null ? old["_created"] : now;
             obj["_modified"] = now;
             obj["_version"] = old != null ? (int)old["_version"] + 1 : 1;

@@ -93,10 +93,6 @@ public class FilterWord
     bool IsLegal(string source, int index, int length)
     {
         string word = ToDBC(source.Substring(index, length));
-        if (word[0] <= 255)
-        {
-            word = word.ToLower();
-        }
         if (m_wordSet.Contains(word))
         {
             return false;

@@ -457,6 +457,7 @@ public class CloudSyncManager
 			}
 			else
 			{
+				flag.Property.SetValue(LocalUser.Current, CloudLoginManager.Instance.CurrentUser.Get<string>(key));
 				DB.SetString(flag.Property.Name, CloudLoginManager.Instance.CurrentUser.Get<string>(key));
 			}
 		}

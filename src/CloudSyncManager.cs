@@ -457,8 +457,9 @@ public class CloudSyncManager
 			}
 			else
 			{
-				flag.Property.SetValue(LocalUser.Current, CloudLoginManager.Instance.CurrentUser.Get<string>(key));
-				DB.SetString(flag.Property.Name, CloudLoginManager.Instance.CurrentUser.Get<string>(key));
+				string value = CloudLoginManager.Instance.CurrentUser.Get<string>(key);
+				flag.Property.SetValue(LocalUser.Current, value);
+				DB.SetString(flag.Property.Name, value);
 			}
 		}
 	}
